@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+namespace Assets.Scripts.Settings
+{
+    [Serializable]
+    public class LanguageSettings : ScriptableObject
+    {
+        public FontOrder RegularFontOrder;
+        public FontOrder BoldFontOrder;
+    }
+
+    [Serializable]
+    public class FontOrder //sheeesh hard to read, but i want it faster than long if
+    {
+        public TMP_FontAsset MainFont;
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> DefaultFontOrder; 
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> JapaneseFontOrder;
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> ChineseTraditionalFontOrder;
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> ChineseSimplifiedFontOrder;
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> KoreanFontOrder;
+        [ListDrawerSettings(ShowIndexLabels = true)]
+        public List<TMP_FontAsset> ArabicFontOrder;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class OnbuDoctorBalloonSetting : AnimalWorldInteractionSetting
+{
+    public OnbuBodypartLocation Location;
+    public OnbuDoctorBalloon Prefab;
+}

@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class OnbuFoodThrowSetting : AnimalWorldInteractionSetting
+{
+    public OnbuFoodThrow Prefab;
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Gameplay.Events
+{
+    public enum PoisonType
+    {
+        None,
+        Low,
+        Medium,
+        High,
+        VeryHigh
+    }
+}

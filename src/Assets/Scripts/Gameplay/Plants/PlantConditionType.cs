@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Gameplay.Plants
+{
+    public enum PlantConditionType
+    {
+        Ideal,
+        Acceptable,
+        Deadly,
+        NoGrowth
+    }
+}

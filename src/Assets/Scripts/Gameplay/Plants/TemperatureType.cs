@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Gameplay.Plants
+{
+    public enum TemperatureType
+    {
+        Freezing,
+        Cold,
+        Normal,
+        Hot,
+        Torrid
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Settings
+{
+    public enum ProbabilityType
+    {
+        Simple,
+        Curve
+    }
+}

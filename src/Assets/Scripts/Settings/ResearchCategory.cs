@@ -1,0 +1,7 @@
+public enum ResearchCategory
+{
+    None,
+    Village,
+    Resources,
+    Onbu
+}

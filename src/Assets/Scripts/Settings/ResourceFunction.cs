@@ -1,0 +1,11 @@
+using System;
+
+namespace Assets.Scripts.Settings
+{
+    [Flags]
+    public enum ResourceFunction
+    {
+        None = 0,
+        Group = 1 << 0
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Flags]
+public enum SlotType : byte
+{
+    Input = 1 << 0,
+    Output = 1 << 1,
+    InputOutput = Input | Output
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Assets.Scripts.Settings
+{
+    [Serializable]
+    public struct VariantMapping
+    {
+        public ushort SourceVariant;
+        public ushort[] TargetVariants;
+    }
+}

@@ -1,0 +1,6 @@
+public enum WorkUpdateType : byte
+{
+    Time,
+    Heartbeat,
+    Poop
+}

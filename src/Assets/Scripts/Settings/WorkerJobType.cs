@@ -1,0 +1,7 @@
+public enum WorkerJobType : byte
+{
+    General,
+    Construction,
+    Transport,
+    Harvest
+}

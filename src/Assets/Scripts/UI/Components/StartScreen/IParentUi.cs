@@ -1,0 +1,9 @@
+namespace Assets.Scripts.UI.Components.StartScreen
+{
+    public interface IParentUi
+    {
+        void SelectNavigationObject();
+        void RefreshUi();
+        void ShowLoadingScreen();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BiomeDecorationSetting : ScriptableObjectGUID
+{
+    public WorldMapModelSetting MapModel;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Systems.WorldMap
+{
+    public class UsedUpIndicator : MonoBehaviour
+    {
+    }
+}
