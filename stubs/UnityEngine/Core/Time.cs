@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.Time (Unity engine): simulated clock with a fixed 1/60 s frame step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public const float FrameStep = 1f / 60f;
+
+        private static float _timeScale = 1f;
+
+        public static float timeScale
+        {
+            get { return _timeScale; }
+            set { _timeScale = value < 0f ? 0f : value; }
+        }
+
+        public static float deltaTime { get; private set; } = FrameStep;
+        public static float unscaledDeltaTime { get; private set; } = FrameStep;
+        public static float smoothDeltaTime => deltaTime;
+        public static float time { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float timeSinceLevelLoad => time - _levelLoadTime;
+        public static float realtimeSinceStartup { get; private set; }
+        public static int frameCount { get; private set; }
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+
+        private static float _levelLoadTime;
+
+        internal static void Advance()
+        {
+            frameCount++;
+            unscaledDeltaTime = FrameStep;
+            deltaTime = FrameStep * _timeScale;
+            time += deltaTime;
+            unscaledTime += FrameStep;
+            realtimeSinceStartup += FrameStep;
+        }
+
+        internal static void LevelLoaded()
+        {
+            _levelLoadTime = time;
+        }
+
+        internal static void Reset()
+        {
+            _timeScale = 1f;
+            deltaTime = FrameStep;
+            unscaledDeltaTime = FrameStep;
+            time = 0f;
+            unscaledTime = 0f;
+            realtimeSinceStartup = 0f;
+            frameCount = 0;
+            fixedDeltaTime = 0.02f;
+            _levelLoadTime = 0f;
+        }
+    }
+}
