@@ -1,0 +1,120 @@
+// Host side of the Unity Input System stand-in (no Unity counterpart): what a text console or a test uses to feed input.
+// Presses last one frame: pressed in the next frame, released in the frame after. The frame loop calls EndFrame() once
+// at the end of every frame.
+using System;
+using System.Linq;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public static class InputHost
+    {
+        public static bool TriggerAction(string mapSlashAction)
+        {
+            return TriggerAction(mapSlashAction, new Vector2(1f, 0f));
+        }
+
+        public static bool TriggerAction(string mapSlashAction, Vector2 value)
+        {
+            InputAction action = InputActionAsset.FindLoadedAction(mapSlashAction);
+            action?.Trigger(value);
+            return action != null;
+        }
+
+        public static bool PressKey(string keyName)
+        {
+            ButtonControl control = FindKey(keyName);
+            if (control == null)
+            {
+                return false;
+            }
+            control.Press(true);
+            if (control.device == Keyboard.current)
+            {
+                Keyboard.current.anyKey.Press(true);
+            }
+            return true;
+        }
+
+        public static bool SetKey(string keyName, bool pressed)
+        {
+            ButtonControl control = FindKey(keyName);
+            if (control == null)
+            {
+                return false;
+            }
+            if (pressed)
+            {
+                control.Press(false);
+                if (control.device == Keyboard.current)
+                {
+                    Keyboard.current.anyKey.Press(false);
+                }
+            }
+            else
+            {
+                control.Release();
+                if (!Keyboard.current.allKeys.Any(k => k.isPressed))
+                {
+                    Keyboard.current.anyKey.Release();
+                }
+            }
+            return true;
+        }
+
+        public static void MoveMouse(Vector2 screenPoint)
+        {
+            Mouse mouse = Mouse.current;
+            mouse.delta.Set(screenPoint - mouse.position.ReadValue());
+            mouse.position.Set(screenPoint);
+        }
+
+        public static void ClickMouse(Vector2 screenPoint, int button = 0)
+        {
+            MoveMouse(screenPoint);
+            Mouse mouse = Mouse.current;
+            ButtonControl control = button == 1 ? mouse.rightButton : button == 2 ? mouse.middleButton : mouse.leftButton;
+            control.Press(true);
+            if (button == 0)
+            {
+                mouse.press.Press(true);
+            }
+        }
+
+        public static void ScrollMouse(float delta)
+        {
+            Mouse.current.scroll.Set(new Vector2(0f, delta));
+        }
+
+        public static void EndFrame()
+        {
+            foreach (InputDevice device in InputSystem.devices)
+            {
+                device.EndFrame();
+            }
+            Mouse mouse = Mouse.current;
+            mouse.delta.x.Value = mouse.delta.y.Value = 0f;
+            mouse.scroll.x.Value = mouse.scroll.y.Value = 0f;
+            foreach (InputActionAsset asset in InputActionAsset.Loaded)
+            {
+                foreach (InputActionMap map in asset.actionMaps)
+                {
+                    foreach (InputAction action in map.actions)
+                    {
+                        action.EndFrame();
+                    }
+                }
+            }
+        }
+
+        private static ButtonControl FindKey(string keyName)
+        {
+            ButtonControl control = Keyboard.current[keyName];
+            if (control == null && Enum.TryParse(keyName, true, out KeyCode keyCode))
+            {
+                control = Input.ControlFor(keyCode);
+            }
+            return control;
+        }
+    }
+}

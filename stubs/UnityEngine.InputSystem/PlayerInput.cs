@@ -1,0 +1,31 @@
+// Stand-in for UnityEngine.InputSystem.PlayerInput (Unity Input System): the component holding the game's action asset,
+// its current action map and control scheme (the host has a keyboard and mouse: "KeyboardMouse" unless the asset names
+// no such scheme).
+namespace UnityEngine.InputSystem
+{
+    public class PlayerInput : MonoBehaviour
+    {
+        public InputActionAsset actions;
+
+        public InputActionMap currentActionMap { get; private set; }
+
+        public string currentControlScheme
+        {
+            get
+            {
+                if (actions == null || actions.ControlSchemeNames.Count == 0 || actions.ControlSchemeNames.Contains("KeyboardMouse"))
+                {
+                    return "KeyboardMouse";
+                }
+                return actions.ControlSchemeNames[0];
+            }
+        }
+
+        public void SwitchCurrentActionMap(string mapNameOrId)
+        {
+            currentActionMap?.Disable();
+            currentActionMap = actions.FindActionMap(mapNameOrId, true);
+            currentActionMap.Enable();
+        }
+    }
+}
