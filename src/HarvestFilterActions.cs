@@ -98,7 +98,7 @@ public class HarvestFilterActions : RingmenuActions
 
     public override bool[] GetImplementedSlots(World world) 
     {
-        if(world.CameraMovement.CameraMode != CameraMode.TopDown)
+        if(world.CameraMovement.CameraMode != CameraMode.Strategy)
             return new bool[8];
         
         return _impementedStrategySlots;

@@ -73,7 +73,7 @@ public class PriorityFilterActions : RingmenuActions
 
     public override bool[] GetImplementedSlots(World world) 
     {
-        if(world.CameraMovement.CameraMode != CameraMode.TopDown)
+        if(world.CameraMovement.CameraMode != CameraMode.Strategy)
             return new bool[8];
         
         return _impementedStrategySlots;

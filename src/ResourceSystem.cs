@@ -6,9 +6,8 @@ using MSLib.Collections;
 using UnityEngine;
 using Utilities;
 using static MSLib.Linq.FastLinq;
-using Collectable = Entities.Collectable;
-using Entity = Entities.Entity;
-using Worker = Entities.Worker;
+using Assets.Scripts.Gameplay.Scanner;
+using Assets.Scripts.Settings;
 
 public static class ResourceSystem
 {
@@ -278,7 +277,7 @@ public static class ResourceSystem
 
                         for (var bucketY = startCorner.Y; bucketY < yMax; bucketY++)
                         {
-                            if (tSlot->Priority >= Priority.Normal && tSlot->FreeResourceAmount > 0 &&
+                            if (tSlot->Priority >= Priority.Medium && tSlot->FreeResourceAmount > 0 &&
                                 tSlot->Output
                                 && tSlot != centerSlot)
                             {
@@ -366,7 +365,7 @@ public static class ResourceSystem
 
                         for (var bucketY = startCorner.Y; bucketY < yMax; bucketY++)
                         {
-                            if (tSlot->Priority >= Priority.PreciseHigh && tSlot->BucketRequestedResourceAmount > 0 &&
+                            if (tSlot->Priority >= Priority.High && tSlot->BucketRequestedResourceAmount > 0 &&
                                 tSlot->Input
                                 && tSlot != centerSlot)
                             {
@@ -447,7 +446,7 @@ public static class ResourceSystem
 
                         for (var bucketY = startCorner.Y; bucketY < yMax; bucketY++)
                         {
-                            if (tSlot->Priority >= Priority.Normal && tSlot->FreeStorageAmount > 0 &&
+                            if (tSlot->Priority >= Priority.Medium && tSlot->FreeStorageAmount > 0 &&
                                 tSlot->Input
                                 && tSlot != centerSlot)
                             {
@@ -479,7 +478,7 @@ public static class ResourceSystem
 
     public static unsafe void AddResourceSlot(this World world, GridPosition position,
         ResourceID resourceID,
-        SlotType type, Priority priority, int capacity, int amount)
+        SlotType type, Priority priority, int capacity, int amount = 0)
     {
         unsafe
         {
@@ -507,7 +506,7 @@ public static class ResourceSystem
         unsafe
         {
             slot = world.ResourceSlot(resourceID, position);
-            return slot->Priority != Priority.Zero;
+            return slot->Priority != Priority.Disabled;
         }
     }
 
@@ -565,7 +564,7 @@ public static class ResourceSystem
         for (var resource = 0; resource < world.ResourceSlots.Length; resource++)
         {
             var slot = world.ResourceSlot(new ResourceID(resource), position);
-            if (slot->Priority != Priority.Zero)
+            if (slot->Priority != Priority.Disabled)
                 action(world, slot);
         }
     }
@@ -616,7 +615,7 @@ public static class ResourceSystem
         }
 
         foreach (var occupant in Game.Settings.OccupantSettings.Where(o =>
-                     o.Type == OccupantType.Building && o.Building.BuildCategory != BuildCategory.None).ToArray())
+                     o.Type == OccupantType.Building && o.Building.BuildCategory != BuildingCategory.None).ToArray())
         {
             if (!buildingResearches.Contains(occupant.ID))
                 UnlockResources(world, occupant);

@@ -6,8 +6,11 @@ using I2.Loc;
 using Lean.Pool;
 using TalraDor.Linq;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Systems.Battle;
+using Assets.Scripts.Settings;
+using Assets.Scripts.Gameplay.Scanner;
 
-public static class WorkerSystem
+public static partial class WorkerSystem
 {
     public unsafe static void UpdateLogic(World world)
     {
@@ -192,7 +195,7 @@ public static class WorkerSystem
                         case SubTaskType.Work:
                             {
                                 FieldOccupant workTarget;
-                                if (subTask.GetTargetOccupant(world, out workTarget) && (*workTarget.Cold).Work.Type == subTask.WorkType && (*workTarget.Cold).Work.UpdateType == WorkUpdateType.FixedUpdate)
+                                if (subTask.GetTargetOccupant(world, out workTarget) && (*workTarget.Cold).Work.Type == subTask.WorkType && (*workTarget.Cold).Work.UpdateType == WorkUpdateType.Time)
                                 {
                                     if (subTask.WorkType == WorkType.Mining)
                                     {
@@ -680,7 +683,7 @@ public static class WorkerSystem
                 {
                     return true;
                 }
-                if ((*slot).Priority == ResourcePriority.Off)
+                if ((*slot).Priority == Priority.Disabled)
                 {
                     return true;
                 }
@@ -697,7 +700,7 @@ public static class WorkerSystem
                 {
                     return true;
                 }
-                if ((*slot).Priority == ResourcePriority.Off)
+                if ((*slot).Priority == Priority.Disabled)
                 {
                     return true;
                 }
@@ -708,7 +711,7 @@ public static class WorkerSystem
                     {
                         return true;
                     }
-                    if (fieldOccupant.State == FieldOccupantState.Prototype && fieldOccupant.Disabled)
+                    if (fieldOccupant.State == FieldOccupantState.MaterialGather && fieldOccupant.Disabled)
                     {
                         return true;
                     }
@@ -964,7 +967,7 @@ public static class WorkerSystem
         }
     }
 
-    public static bool TryAssignRandomMoveTask(this Worker worker, World world, float radius)
+    public static bool TryAssignRandomMoveTask(this Worker worker, World world, float radius = 2f)
     {
         for (int i = 0; i < 10; i++)
         {
@@ -1513,7 +1516,7 @@ public static class WorkerSystem
         worker.IdleTask = false;
     }
 
-    public static void ClearAllTasks(this Worker worker, World world, bool force)
+    public static void ClearAllTasks(this Worker worker, World world, bool force = false)
     {
         worker.ClearCurrentTask(world);
         worker.ClearNextTask(world);

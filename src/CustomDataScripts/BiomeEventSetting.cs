@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Systems.Battle;
 
 public class BiomeEventSetting : ScriptableObjectGUID {
     public TranslationTerm Name;

@@ -10,7 +10,11 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using Utilities;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
+[Command]
 public static class DevCommands {
     private static bool _isInitialized = false;
 
@@ -88,11 +92,11 @@ public static class DevCommands {
 
     public static void Shake()
     {
-        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.Shake);
+        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.ShakeBiome);
     }
 
     public static void TriggerQuake(int intensity) {
-        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.Quake, AnimalRegionType.FullAnimal, false, false, intensity, false);
+        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.ShakeBiome, AnimalRegionType.FullAnimal, false, false, intensity, false);
     }
 
     public static void AnimalCatchFood() {
@@ -438,7 +442,7 @@ public static class DevCommands {
         EntityID selectedEntity = world.Input.SelectedEntity;
 
         if (world.GetFieldOccupant(selectedEntity, out FieldOccupant fieldOccupant)) {
-            if (fieldOccupant.HasFunction(PlantFunction.DiseaseAttractant) || fieldOccupant.HasFunction(BuildingFunction.Infectable)) {
+            if (fieldOccupant.HasFunction(PlantFunction.Infectable) || fieldOccupant.HasFunction(BuildingFunction.Infectable)) {
                 FieldOccupantSystem.InfectOccupant(fieldOccupant, world, FieldOccupantID.None);
             }
         }

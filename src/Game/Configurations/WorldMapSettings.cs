@@ -1,5 +1,4 @@
 using Assets.Scripts.UI.Components.WorldMap;
-using Game;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

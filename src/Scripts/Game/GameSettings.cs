@@ -1,4 +1,5 @@
 using Assets.Scripts.UI.Components.SettingsDisplay;
+using Assets.Scripts.Settings;
 using Utilities;
 using System;
 using System.ComponentModel;

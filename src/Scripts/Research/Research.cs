@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Game;
 using System.IO;
-using Game.GameInput;
-using Game.Gui;
 using Facepunch.Steamworks;
 using System.Linq;
 

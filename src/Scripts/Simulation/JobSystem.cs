@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Utilities;
+using Assets.Scripts.Gameplay.Systems.Battle;
+using Assets.Scripts.Settings;
+using Assets.Scripts.Gameplay.Scanner;
 
 public static unsafe class JobSystem {
     private static readonly List<FreeWorker> FreeWorkers = new List<FreeWorker>();
@@ -206,7 +209,7 @@ public static unsafe class JobSystem {
         while (occupants.Next()) {
             var occupant = occupants.Current;
             if (occupant.State == FieldOccupantState.Complete &&
-                occupant.HasFunction(PlantFunction.Collect) &&
+                occupant.HasFunction(PlantFunction.Collectable) &&
                 occupant.Cold->MarkedForCollection &&
                 !occupant.Cold->CollectionJobTaken) {
                 var extraBasePriority = 0.5f; // low priority
@@ -371,7 +374,7 @@ public static unsafe class JobSystem {
                 }
 
                 var anim = occupant.Settings.Plant.Collectable.CollectAnimationType;
-                var work = SubTask.Work(job.Position, WorkType.CollectPlants, anim, true, false);
+                var work = SubTask.Work(job.Position, WorkType.Collect, anim, true, false);
                 var tasks = new[] {
                     SubTask.Move(occupant), SubTask.StartPlantCollection(occupant),
                     work, SubTask.WaitForFollowupTask()
@@ -584,7 +587,7 @@ public static unsafe class JobSystem {
     private static bool CreateFetchJobsForIdleWorkers(World world, ResourceSlot* slot, FieldOccupant occupant,
         Job[] jobs, out int jobCount) {
         jobCount = 0;
-        if (slot->Priority <= ResourceSlotPriority.Low) {
+        if (slot->Priority <= Priority.No) {
             return false;
         }
 
@@ -680,7 +683,7 @@ public static unsafe class JobSystem {
 
         // on input, fetch resources
         if (slot->Input && slot->BucketStorageAmount > 0) {
-            basePriority = slot->Priority >= ResourceSlotPriority.Default ? 1.0f + fillLevel : 1.0f - fillLevel;
+            basePriority = slot->Priority >= Priority.Medium ? 1.0f + fillLevel : 1.0f - fillLevel;
             basePriority = basePriority / 2.0f;
             basePriority = basePriority + baseDifficulty;
             jobType = onConstructionSite ? JobType.FetchConstructionResource : JobType.FetchResource;
@@ -699,7 +702,7 @@ public static unsafe class JobSystem {
                 baseDifficulty += 0.1f;
             }
 
-            basePriority = slot->Priority >= ResourceSlotPriority.Default ? 2.0f - fillLevel : fillLevel;
+            basePriority = slot->Priority >= Priority.Medium ? 2.0f - fillLevel : fillLevel;
             basePriority = basePriority / 2.0f;
             basePriority = basePriority + baseDifficulty;
             jobType = onConstructionSite ? JobType.MoveStacksFromConstructionSite : JobType.EmptyOutputSlots;

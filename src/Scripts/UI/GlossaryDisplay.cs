@@ -1,4 +1,3 @@
-using HelperMethods = Assets.Scripts.Util.HelperMethods;
 
 using System;
 using System.Collections.Generic;
@@ -9,6 +8,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System.Text;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
 [Serializable]
 public class GlossaryDisplay : PopUpComponent
@@ -446,7 +447,7 @@ public class GlossaryDisplay : PopUpComponent
             builder.AppendLine();
             builder.AppendLine(I2.Loc.LocalizationManager.GetTranslation("Glossary/Building/Mining", false));
             builder.AppendLine(" -------------- ");
-            if (building.Mining.MiningOccupant.Type == OccupantType.Plant && building.Mining.MiningOccupant.Plant.HasFunction(PlantFunction.Mining))
+            if (building.Mining.MiningOccupant.Type == OccupantType.Plant && building.Mining.MiningOccupant.Plant.HasFunction(PlantFunction.MiningSpot))
                 builder.AppendLine(UISystem.CreateGlossaryResourceLink(building.Mining.MiningOccupant.Plant.Mining.MiningResource));
             builder.AppendLine();
         }

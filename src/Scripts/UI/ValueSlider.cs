@@ -73,7 +73,7 @@ public class ValueSlider : Selectable
 	/// <param name="value"></param>
 	/// <param name="wholeNumbers">Round float value to integer</param>
 	/// <param name="showPercentage">If that is true progress text will show percentage value (default format is value/maxValue)</param>
-	public void Init(string titleTerm, float min, float max, float hundredPercent, float value, bool wholeNumbers, bool showPercentage) {
+	public void Init(string titleTerm, float min, float max, float hundredPercent, float value, bool wholeNumbers = false, bool showPercentage = true) {
 		_titleTerm = titleTerm;
 		_wasChanged = false;
 

@@ -168,7 +168,7 @@ public static class UISystem
         confirmAction();
     }
 
-    public static IEnumerator ShowLoadingScreen(bool show, bool instantly)
+    public static IEnumerator ShowLoadingScreen(bool show = true, bool instantly = false)
     {
         if (instantly)
         {
@@ -230,7 +230,7 @@ public static class UISystem
         Game.SceneReferences.UIRoot.SetToolTipText(text, shortcut);
     }
 
-    public static void ShowTechTree(World world, bool show)
+    public static void ShowTechTree(World world, bool show = true)
     {
         Game.SceneReferences.UIRoot.ResearchWindow.Show(world, show);
         if (show) AudioSystem.PlaySoundEffect(Game.Settings.AudioSettings.ResearchPopUpSound, Vector3.zero);
@@ -274,7 +274,7 @@ public static class UISystem
         return Game.SceneReferences.UIRoot.TwitchPollPopup.IsShown();
     }
 
-    public static void CloseAllOtherWindows(CloseableUIComponent stayOpen, World world)
+    public static void CloseAllOtherWindows(CloseableUIComponent stayOpen = null, World world = null)
     {
         if (stayOpen == null)
         {

@@ -33,7 +33,7 @@ public static class VegetationSystem
                         {
                             if (WorldUtil.IsGridRegionFreeAndNoPlot(world, gridpos, occupant.Size, region, false))
                             {
-                                WorldUtil.CreateFieldOccupant(world, occupant, gridpos, FieldOccupantState.Completed, true, 0);
+                                WorldUtil.CreateFieldOccupant(world, occupant, gridpos, FieldOccupantState.Complete, true, 0);
                                 break;
                             }
                         }
@@ -51,7 +51,7 @@ public static class VegetationSystem
                             }
                             if (goodcolor && WorldUtil.IsGridRegionFreeAndNoPlot(world, gridpos, occupant.Size, region, false))
                             {
-                                WorldUtil.CreateFieldOccupant(world, occupant, gridpos, FieldOccupantState.Completed, true, 0);
+                                WorldUtil.CreateFieldOccupant(world, occupant, gridpos, FieldOccupantState.Complete, true, 0);
                                 break;
                             }
                         }

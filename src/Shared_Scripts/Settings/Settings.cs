@@ -17,6 +17,7 @@ public class Settings : ScriptableObject
 	public bool MultiThreadedRendering;
 	public bool LimitNumberOfOccupantUpdates;
 	public int MaxNumberOfOccupantUpdates;
+	public float GridWidthInWorldUnits = 1f;
 
 
 	[Header("Play Test Settings")]
@@ -224,7 +225,7 @@ public class Settings : ScriptableObject
 	{
 		if (UISystem.GetCurrentInputDeviceType() == InputDeviceType.Gamepad && Game.SceneReferences != null)
 		{
-			GamepadCursorSettings.SetCursor(Game.SceneReferences.UIRoot.GamepadCursor, mode, negativ, hover ? GamepadCursorSettings.CursorState.Hover : GamepadCursorSettings.CursorState.Active);
+			GamepadCursorSettings.SetCursor(Game.SceneReferences.UIRoot.GamepadCursor, mode, negativ, hover ? GamepadCursorSettings.CursorState.Hover : GamepadCursorSettings.CursorState.Standard);
 		}
 		else
 		{

@@ -3,6 +3,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
 public class PlantTemperatureDisplay : MonoBehaviour
 {
@@ -34,7 +36,7 @@ public class PlantTemperatureDisplay : MonoBehaviour
     public void Init(World world, OccupantSettings occupant)
     {
         // Disables temperature display if occupant is not a plant, has no temperature dependant functions, not temp dependant
-        if (occupant.Type != OccupantType.Plant || !occupant.Plant.HasFunction(PlantFunction.GrowthTimeTemperature) || !occupant.Plant.LifeCycle.TemperatureDependent)
+        if (occupant.Type != OccupantType.Plant || !occupant.Plant.HasFunction(PlantFunction.LifeCycle) || !occupant.Plant.LifeCycle.TemperatureDependent)
         {
             gameObject.SetActive(false);
             return;

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using Object = UnityEngine.Object;
+using Assets.Scripts.Settings.GraphicsSettings;
 
 namespace Assets.Scripts.Settings
 {

@@ -5,6 +5,7 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Plants;
 
 public class NewResearchPopup : PopUpComponent
 {
@@ -64,7 +65,7 @@ public class NewResearchPopup : PopUpComponent
         int selectedIndex = -1;
 
         List<ResearchSetting> validResearch = Game.Settings.ResearchSettings
-            .Where(r => r.Category != ResearchCategory.Experiments)
+            .Where(r => r.Category != ResearchCategory.None)
             .Where(r => world.Research.IsReadyToBeResearched(r))
             .Where(r => world.Research.KnowledgeAmount >= r.KnowledgeCost)
             .ToList();

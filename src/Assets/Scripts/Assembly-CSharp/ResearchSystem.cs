@@ -51,7 +51,7 @@ public static class ResearchSystem
 				StartResearch(world, world.Research.FutureResearch[0]);
 				return;
 			}
-			if (world.Research.ShouldShowPopup && Game.SceneReferences.UIRoot.ResearchPopup.CanShow() && world.CameraMovement.CameraMode == UICameraMode.Free)
+			if (world.Research.ShouldShowPopup && Game.SceneReferences.UIRoot.ResearchPopup.CanShow() && world.CameraMovement.CameraMode == CameraMode.Strategy)
 			{
 				bool flag = false;
 				FieldOccupant fieldOccupant;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using Assets.Scripts.HelperStructs;
-using FastLinq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,7 +1,6 @@
 using System.IO;
 using System;
 using DG.Tweening;
-using FastLinq;
 using Lean.Pool;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -6,6 +6,8 @@ using UnityEngine;
 using System.IO;
 using UnityEngine.UI;
 using Random = System.Random;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
 
 [Serializable]
 public enum EAntiAliasingMode
@@ -817,7 +819,8 @@ public enum HumidityType
     Dry,
     Normal,
     Humid,
-    Damp
+    Damp,
+    Count
 }
 
 [Serializable]

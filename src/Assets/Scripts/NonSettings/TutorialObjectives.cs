@@ -208,7 +208,7 @@ public class TutorialObjectiveHornCommand : TutorialObjective
 	public override bool IsFulfilled(World world)
 	{
 		if (Any)
-			return world.Animal.LastHornCommand != AnimalMovementState.Unset;
+			return world.Animal.LastHornCommand != AnimalMovementState.None;
 
 		return world.Animal.LastHornCommand == HornCommand.DesiredMovementState;
 	}

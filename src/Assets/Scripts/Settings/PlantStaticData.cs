@@ -21,6 +21,7 @@ namespace Assets.Scripts.Settings
         LifeCycle = 1 << 0,
         Collectable = 1 << 1,
         Reproducible = 1 << 2,
+        OutsideCollectible = 1 << 3,
         Plantable = 1 << 5,
         MiningSpot = 1 << 6,
         Infectable = 1 << 7,

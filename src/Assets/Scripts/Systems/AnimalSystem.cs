@@ -5,6 +5,7 @@ using Assets.Scripts.HelperStructs;
 using MSLib.Linq;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Assets.Scripts.Settings;
 
 public static partial class AnimalSystem
 {
@@ -207,7 +208,7 @@ public static partial class AnimalSystem
                         {
 
                             if (WorldUtil.GetFieldOccupant(world, field->OccupantID, out FieldOccupant occupant) &&
-                                occupant.HasFunction(PlantFunction.RandomPoisonSpawn))
+                                occupant.HasFunction(PlantFunction.Infectable))
                             {
                                 possibleGrass.Add(occupant);
                             }

@@ -7,7 +7,7 @@ public static class AudioSystem
 {
     private static readonly List<AudioSource> CurrentClickSounds = new List<AudioSource>();
     
-    public static AudioSource PlaySoundEffect(SoundEffectSetting setting, Vector3 position)
+    public static AudioSource PlaySoundEffect(SoundEffectSetting setting, Vector3 position = default)
     {
         if (setting == null) return null;
         Transform parent = Game.SceneReferences != null ? Game.SceneReferences.SoundEffectParent : null;

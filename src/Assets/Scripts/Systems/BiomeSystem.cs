@@ -6,6 +6,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
 
 public class BiomeObject
 {
@@ -517,7 +519,7 @@ public static class BiomeSystem
     public static float ConvertToAnimalPoisonGain(World world, float basePoison)
     {
         var relativeFactor = Game.Settings.AnimalStatSettings.PoisonGainRelativeToVillagerPoisonGain;
-        var normalizedHeartrate = 60f / Game.Settings.AnimalStatSettings.HeartbeatTrends[(int)HeartbeatTrend.IsWellRested].TargetBpm; // Normalizing based on resting HR
+        var normalizedHeartrate = 60f / Game.Settings.AnimalStatSettings.HeartbeatTrends[(int)AnimalMovementState.Resting].TargetBpm; // Normalizing based on resting HR
         
         return basePoison * normalizedHeartrate * relativeFactor;
     }

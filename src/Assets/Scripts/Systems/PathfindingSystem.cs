@@ -15,7 +15,7 @@ public class PathInfo
     public bool HasError = false;
 }
 
-public static class PathfindingSystem
+public static unsafe class PathfindingSystem
 {
     public class Node
     {
@@ -178,7 +178,7 @@ public static class PathfindingSystem
         }
         
         var field = world.Field(position);
-        return field.Enabled && !field.Blocked;
+        return field->Enabled && !field->Blocked;
     }
     
     public static bool IsWalkableForPathFinding(World world, GridPosition position)
@@ -189,7 +189,7 @@ public static class PathfindingSystem
         }
         
         var field = world.Field(position);
-        return field.Enabled;
+        return field->Enabled;
     }
 
     static void ExpandDiagonaly(World world, Node current, GridPosition offset, GridPosition end, HashSet<GridPosition> closedList, List<Node> openList)
@@ -222,14 +222,14 @@ public static class PathfindingSystem
             movementCost = 100f;
         }
 
-        if (world.GetFieldOccupant(world.Field(nextPosition).OccupantID, out var occupant))
+        if (world.GetFieldOccupant(world.Field(nextPosition)->OccupantID, out var occupant))
         {
-            movementCost = occupant.Settings.WalkCost + world.Field(nextPosition).PoisonCount * Game.Settings.UpkeepSettings.GroundPoisonWalkCostMultiplier;
+            movementCost = occupant.Settings.WalkCost + world.Field(nextPosition)->PoisonCount * Game.Settings.UpkeepSettings.GroundPoisonWalkCostMultiplier;
         }
 
-        if (world.Field(nextPosition).MovementSpeed > 1)
+        if (world.Field(nextPosition)->MovementSpeed > 1)
         {
-            movementCost /= world.Field(nextPosition).MovementSpeed * 2f;
+            movementCost /= world.Field(nextPosition)->MovementSpeed * 2f;
         }
         
         var gValue = current.GValue + distance * movementCost;

@@ -21,6 +21,7 @@ using UnityEngine.UI;
 using UnityEngine.U2D;
 
 using BaseSimulationFrame = UnityEngine.Vector4;
+using Assets.Scripts.Settings.GraphicsSettings;
 
 [Serializable]
 public unsafe class World
@@ -648,7 +649,7 @@ public unsafe class World
               OccupantSettings s = Game.Settings.Level.SpawnGen.Settings.Occupants[spawn].Settings;
 
               if (WorldUtil.IsGridRegionFree(this, new GridPosition(i, j), s.Size, s.Region, false))
-                WorldUtil.CreateFieldOccupantInstantly(this, s, (i, j), FieldOccupantState.UnderConstruction);
+                WorldUtil.CreateFieldOccupantInstantly(this, s, (i, j), FieldOccupantState.Construction);
             }
           }
         }
@@ -660,7 +661,7 @@ public unsafe class World
         WorldUtil.DeleteOccupantInstantly(this, o);
 
       WorldUtil.CreateFieldOccupantInstantly(this,
-        occupant.Occupant, occupant.Position, FieldOccupantState.UnderConstruction);
+        occupant.Occupant, occupant.Position, FieldOccupantState.Construction);
     }
 
     foreach (var resource in level.StartResources)

@@ -9,6 +9,7 @@ using UnityEngine;
 using Utilities;
 using VoronoiLib;
 using VoronoiLib.Structures;
+using Assets.Scripts.Settings;
 
 [Serializable]
 public class MapTile

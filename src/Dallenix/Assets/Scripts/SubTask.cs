@@ -5,6 +5,8 @@ using I2.Loc;
 using UnityEngine;
 using Utilities;
 using Random = UnityEngine.Random;
+using Assets.Scripts.Gameplay.Systems.Battle;
+using Assets.Scripts.Settings;
 
 public struct SubTask {
     public SubTaskType Type;
@@ -146,7 +148,7 @@ public struct SubTask {
         };
     }
 
-    public static SubTask DiscardResource(ResourceID resourceID, int amount, bool hidden) {
+    public static SubTask DiscardResource(ResourceID resourceID, int amount, bool hidden = false) {
         return new SubTask {
             Type = SubTaskType.DiscardResource,
             ResourceID = resourceID,
@@ -163,8 +165,8 @@ public struct SubTask {
         return Work(target, type, animation, hasAnim, hidden);
     }
 
-    public static SubTask Work(FieldOccupantID target, WorkType type, AnimationType animation, bool hasAnim,
-        bool hidden) {
+    public static SubTask Work(FieldOccupantID target, WorkType type, AnimationType animation, bool hasAnim = true,
+        bool hidden = false) {
         return new SubTask {
             Type = SubTaskType.Work,
             Target = target,
@@ -175,8 +177,8 @@ public struct SubTask {
         };
     }
 
-    public static SubTask Work(GridPosition targetPosition, WorkType type, AnimationType animation, bool hasAnim,
-        bool hidden) {
+    public static SubTask Work(GridPosition targetPosition, WorkType type, AnimationType animation, bool hasAnim = true,
+        bool hidden = false) {
         return new SubTask {
             Type = SubTaskType.Work,
             TargetGridPosition = targetPosition,
@@ -608,7 +610,7 @@ public struct SubTask {
                     // Special case for grabbing from plantations
                     if (lastMoveTask != -1
                         && WorldUtil.GetFieldOccupant(world, subTask.TargetGridPosition, out var minedPlant)
-                        && minedPlant.HasFunction(PlantFunction.Mining)
+                        && minedPlant.HasFunction(PlantFunction.MiningSpot)
                         && WorldUtil.GetFieldOccupant(world, worker.Employer, out var factory)) {
                         int workIndex = -1;
                         if (factory.Cold->Work.GetWorkerIndex(worker.ID, out int existingWorkIndex)) {
@@ -744,7 +746,7 @@ public struct SubTask {
                         return occupant.Cold->Work.Required;
                     }
 
-                    if (WorkType == WorkType.Collect && occupant.HasFunction(PlantFunction.Collect)) {
+                    if (WorkType == WorkType.Collect && occupant.HasFunction(PlantFunction.Collectable)) {
                         return occupant.Settings.Plant.Collectable.CollectDuration;
                     }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Scripts.UI.Components;
+using SettingsDisplay = Assets.Scripts.UI.Components.SettingsDisplay;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 

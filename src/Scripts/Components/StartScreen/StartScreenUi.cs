@@ -105,12 +105,12 @@ namespace Assets.Scripts.Components.StartScreen
         #region Input Event Listener
         public void OnEnable()
         {
-            InputSystem.onDeviceChange += OnDeviceChange;
+            UnityEngine.InputSystem.InputSystem.onDeviceChange += OnDeviceChange;
         }
 
         public void OnDisable()
         {
-            InputSystem.onDeviceChange -= OnDeviceChange;
+            UnityEngine.InputSystem.InputSystem.onDeviceChange -= OnDeviceChange;
         }
 
         private void OnDeviceChange(InputDevice inputDevice, InputDeviceChange inputDeviceChange)

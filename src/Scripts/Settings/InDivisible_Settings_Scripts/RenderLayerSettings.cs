@@ -31,6 +31,7 @@ public class RenderLayerSettings : ScriptableObject
 	public float WorkerEatingAnimationSpeed = 0.5f;
 	public float WorkerSelectionSpriteYOffset = 0.02f;
 	public float WorkerPathSpriteYOffset = 0.02f;
+	public float WorkerPathTileSize = 0.5f;
 
 	[Header("Tools")]
 	public float RoadDeconstructionSpriteYOffset = 0.02f;

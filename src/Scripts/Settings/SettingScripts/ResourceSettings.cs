@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 
 public struct ResourceID

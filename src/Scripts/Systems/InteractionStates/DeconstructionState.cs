@@ -1,4 +1,5 @@
 using Assets.Scripts.Util;
+using Assets.Scripts.Settings;
 
 namespace Assets.Scripts.Systems.InteractionStates
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Utilities;
 using Assets.Scripts.HelperStructs;
+using Assets.Scripts.Settings;
 
 public static class FieldOccupantUtil
 {
@@ -323,7 +324,7 @@ public static class FieldOccupantUtil
             {
                 SubTask.Move(nearestCollectableOccupant),
                 SubTask.StartPlantCollection(nearestCollectableOccupant, productivityGain),
-                SubTask.Work(nearestCollectableOccupant.Position, WorkType.PlantCollection, animationType)
+                SubTask.Work(nearestCollectableOccupant.Position, WorkType.Collect, animationType)
             };
         }
 
@@ -367,26 +368,26 @@ public static class FieldOccupantUtil
     public static unsafe SubTask[] RequestScoutTask(World world, FieldOccupant occupant, Worker worker, ref ErrorMessage errorMessage)
     {
         var settings = occupant.Settings.Building;
-        if (occupant.Cold->Work.Type is WorkType.Nothing)
+        if (occupant.Cold->Work.Type is WorkType.None)
             occupant.AddEmploymentWork(WorkType.Standby, 1, settings.MaxWorkerCount, WorkUpdateType.Time, true);
 
         return new SubTask[]
         {
             SubTask.MoveHiddenIfNecessary(worker, occupant),
-            SubTask.Work(occupant.ID, WorkType.Scout)
+            SubTask.Work(occupant.ID, WorkType.Standby)
         };
     }
 
     public static unsafe SubTask[] RequestHornTowerTask(World world, FieldOccupant occupant, Worker worker, ref ErrorMessage errorMessage)
     {
         var settings = occupant.Settings.Building;
-        if (occupant.Cold->Work.Type is WorkType.Nothing)
+        if (occupant.Cold->Work.Type is WorkType.None)
             occupant.AddEmploymentWork(WorkType.Standby, 1, settings.MaxWorkerCount, WorkUpdateType.Time, true);
 
         return new SubTask[]
         {
             SubTask.MoveHiddenIfNecessary(worker, occupant),
-            SubTask.Work(occupant.ID, WorkType.Scout)
+            SubTask.Work(occupant.ID, WorkType.Standby)
         };
     }
 
@@ -409,10 +410,10 @@ public static class FieldOccupantUtil
         }
 
         Worker targetWorker;
-        WorldUtil.TryGetSuitableWorker(world, settings.WorkerType, occupant.Position.ToVector2, w => w.Poison >= 2 && w.ServiceWorker is WorkerID.None, out targetWorker);
+        WorldUtil.TryGetSuitableWorker(world, settings.WorkerType, occupant.Position.ToVector2, w => w.Poison >= 2 && w.ServiceWorker == default(WorkerID), out targetWorker);
         if (targetWorker == null)
         {
-            WorldUtil.TryGetSuitableWorker(world, settings.WorkerType, occupant.Position.ToVector2, w => w.Poison >= 1 && w.ServiceWorker is WorkerID.None, out targetWorker);
+            WorldUtil.TryGetSuitableWorker(world, settings.WorkerType, occupant.Position.ToVector2, w => w.Poison >= 1 && w.ServiceWorker == default(WorkerID), out targetWorker);
         }
 
         if (targetWorker != null)
@@ -743,7 +744,7 @@ public static class FieldOccupantUtil
         var recharge = settings.WorkerRecharge;
         var validResources = new List<ResourceSetting>();
 
-        if (recharge.Type == WorkerRechargeType.SpecificResource)
+        if (recharge.Type == ResourceType.Resource)
         {
             validResources.Add(recharge.Resource);
         }
@@ -870,11 +871,11 @@ public static class FieldOccupantUtil
 
         var work = occupant.Cold->Work;
 
-        if (work.Type != WorkType.Nothing && work.EmploymentType == EmploymentType.Contractor)
+        if (work.Type != WorkType.None && work.EmploymentType == EmploymentType.Contractor)
         {
             return true;
         }
-        if(occupant.State == FieldOccupantState.Blueprint)
+        if(occupant.State == FieldOccupantState.MaterialGather)
         {
             return true;
         }
@@ -901,7 +902,7 @@ public static class FieldOccupantUtil
                     return true;
                 }
             }
-            if(occupant.State == FieldOccupantState.Blueprint)
+            if(occupant.State == FieldOccupantState.MaterialGather)
             {
                 return true;
             }
@@ -924,7 +925,7 @@ public static class FieldOccupantUtil
 
         var duration = growthDuration - (growthDuration * occupant.Cold->GrowthModifier);
 
-        if (updateType == WorkUpdateType.Growth)
+        if (updateType == WorkUpdateType.Heartbeat)
             duration = Mathf.FloorToInt(duration);
 
         return duration;

@@ -2,6 +2,7 @@ using System.Linq;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Settings;
 
 /// <summary>
 /// Button wrapper around the scavenging building to display the mission progress.
@@ -145,7 +146,7 @@ public class ScavengingPartyButton : MonoBehaviour
                 statusText = LocalizationManager.GetTermTranslation("MainScene/Scavenging/Status/Ready");
                 
             }
-            else if ((building.State == FieldOccupantState.Construction || building.State == FieldOccupantState.Blueprints) && building.Cold->Work.Percentage < 1)
+            else if ((building.State == FieldOccupantState.Construction || building.State == FieldOccupantState.MaterialGather) && building.Cold->Work.Percentage < 1)
             {
                 StatusImage.enabled = true;
                 

@@ -259,7 +259,7 @@ public class MapSection
         {
             if (tile.IsOnMainPath)
             {
-                List<MapTile> neighbours = tile.GetNeighbours();
+                IEnumerable<MapTile> neighbours = tile.GetNeighbours();
                 foreach (MapTile n in neighbours)
                 {
                     if (n.BiomeId < 0)

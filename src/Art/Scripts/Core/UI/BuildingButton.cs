@@ -1,4 +1,3 @@
-using FastLinq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -49,7 +48,7 @@ public class BuildingButton : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 			world.Input.Reset();
 
 			world.Input.SelectedBuildableOccupant = _buildingSettings;
-			world.StateManager.ChangeInteractionMode(world, world.Input.SelectedBuildableOccupant.Building.HasFunction(BuildingFunction.Road) ? InteractionMode.RoadTool : InteractionMode.ConstructionTool);
+			world.StateManager.ChangeInteractionMode(world, world.Input.SelectedBuildableOccupant.Building.HasFunction(BuildingFunction.Road) ? InteractionMode.PlaceRoad : InteractionMode.PlaceBuilding);
 			if (!Game.SceneReferences.UIRoot.BuildingDisplay.GetPinned())
 			{
 				UISystem.ShowBuildingPanel(world, false);

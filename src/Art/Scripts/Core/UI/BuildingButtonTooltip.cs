@@ -1,4 +1,3 @@
-using FastLinq;
 using TMPro;
 using UnityEngine;
 

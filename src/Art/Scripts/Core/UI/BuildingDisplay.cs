@@ -70,7 +70,7 @@ public class BuildingDisplay : CloseableUIComponent
 	}
 	
 	public override void UpdateUi(World world) {
-		if (world.CameraMovement.CameraMode != CameraMode.Default) {
+		if (world.CameraMovement.CameraMode != CameraMode.Strategy) {
 			HideAllFilter(world);
 			return;
 		}

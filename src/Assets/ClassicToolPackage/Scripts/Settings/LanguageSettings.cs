@@ -9,12 +9,12 @@ namespace Assets.Scripts.Settings
     [Serializable]
     public class LanguageSettings : ScriptableObject
     {
-        public FontOrder RegularFontOrder;
-        public FontOrder BoldFontOrder;
+        public FontSettingsPair RegularFontOrder;
+        public FontSettingsPair BoldFontOrder;
     }
 
     [Serializable]
-    public class FontOrder //sheeesh hard to read, but i want it faster than long if
+    public class FontSettingsPair //sheeesh hard to read, but i want it faster than long if
     {
         public TMP_FontAsset MainFont;
         [ListDrawerSettings(ShowIndexLabels = true)]

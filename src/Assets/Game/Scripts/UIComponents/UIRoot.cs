@@ -2,14 +2,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
-using Game.Settings;
 using System;
 using Assets.Scripts.HelperStructs;
 using TMPro;
 using DG.Tweening;
-using FastLinq;
 using UnityEngine.EventSystems;
-using Assets.Game.Scripts.UIComponents;
 
 public class UIRoot : MonoBehaviour
 {
@@ -168,7 +165,7 @@ public class UIRoot : MonoBehaviour
             _wasPaused = world.Time.IsPaused;
         }
 
-        if (GameActionSettings.HideHUDAction.action.triggered)
+        if (Game.Settings.GameActionSettings.HideHUDAction.action.triggered)
         {
             HideHUD(world, !UIHidden);
         }        
@@ -210,11 +207,11 @@ public class UIRoot : MonoBehaviour
             TutorialDisplay.Show(world, false);
         }       
 
-        if (!RingMenu.IsShown() && GameActionSettings.OpenRingMenu.action.triggered)
+        if (!RingMenu.IsShown() && Game.Settings.GameActionSettings.OpenRingMenu.action.triggered)
         {
             RingMenu.Show(world, true);
         }
-        else if (RingMenu.IsShown() && GameActionSettings.OpenRingMenu.action.triggered)
+        else if (RingMenu.IsShown() && Game.Settings.GameActionSettings.OpenRingMenu.action.triggered)
         {
             RingMenu.Show(world, false);
         }
@@ -225,7 +222,7 @@ public class UIRoot : MonoBehaviour
 
         if (world.Input.CanShowPauseMenu || UISystem.GetCurrentInputDeviceType() == InputDeviceType.Gamepad)
         {
-            if (GameActionSettings.SelectSettingsAction.action.triggered)
+            if (Game.Settings.GameActionSettings.SelectSettingsAction.action.triggered)
             {
                 if (RingMenu.IsShown())
                 {
@@ -255,9 +252,9 @@ public class UIRoot : MonoBehaviour
         }
         else
         {
-            SetStategyUiAlpha(CameraSettings.StrategyUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
-            SetAnimalUIAlpha(CameraSettings.StrategyUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
-            SetWorldMapUIAlpha(CameraSettings.WorldMapUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
+            SetStategyUiAlpha(Game.Settings.CameraSettings.StrategyUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
+            SetAnimalUIAlpha(Game.Settings.CameraSettings.StrategyUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
+            SetWorldMapUIAlpha(Game.Settings.CameraSettings.WorldMapUITransparencyCurve.Evaluate(world.CameraMovement.Zoom));
         }
 
         LogPanel.gameObject.SetActive(!hide);
@@ -308,9 +305,9 @@ public class UIRoot : MonoBehaviour
             _toolTipTime += world.Time.UnscaledDeltaTime;
             if (_toolTipTime > 0.1f)
             {
-                if (_toolTipTime > CursorSettings.ToolTipShowDelay && ToolTipCanvas.alpha <= 0)
+                if (_toolTipTime > Game.Settings.CursorSettings.ToolTipShowDelay && ToolTipCanvas.alpha <= 0)
                 {
-                    ToolTipCanvas.DOFade(1, CursorSettings.ToolTipFadeTime);
+                    ToolTipCanvas.DOFade(1, Game.Settings.CursorSettings.ToolTipFadeTime);
                 }
                 ToolTipRoot.gameObject.SetActive(true);
                 _previousToolTipText = _newToolTipText;
@@ -367,22 +364,22 @@ public class UIRoot : MonoBehaviour
                 Vector2 offsetPivot;
                 if (bottomSide && leftSide)
                 {
-                    offsetPivot = CursorSettings.BottomLeftOffset * 2;
+                    offsetPivot = Game.Settings.CursorSettings.BottomLeftOffset * 2;
                     ToolTipRoot.pivot = new Vector2(0, 0);
                 }
                 else if (bottomSide)
                 {
-                    offsetPivot = CursorSettings.BottomRightOffset * 2;
+                    offsetPivot = Game.Settings.CursorSettings.BottomRightOffset * 2;
                     ToolTipRoot.pivot = new Vector2(1, 0);
                 }
                 else if (leftSide)
                 {
-                    offsetPivot = CursorSettings.TopLeftOffset * 2;
+                    offsetPivot = Game.Settings.CursorSettings.TopLeftOffset * 2;
                     ToolTipRoot.pivot = new Vector2(0, 1);
                 }
                 else
                 {
-                    offsetPivot = CursorSettings.TopRightOffset * 2;
+                    offsetPivot = Game.Settings.CursorSettings.TopRightOffset * 2;
                     ToolTipRoot.pivot = new Vector2(1, 1);
                     
                 }

@@ -1,5 +1,4 @@
 using Assets.Scripts.Objects.Units;
-using Game.Systems.GlobalEvent.Settings;
 using I2.Loc;
 using Sirenix.OdinInspector;
 using TMPro;

@@ -1,14 +1,13 @@
 using System;
 using System.Collections;
-using Game.Systems.GlobalEvent.Data;
 using Assets.Scripts.Atlas.Models.Data;
 using Assets.Scripts.HelperStructs;
-using Game.Systems.GlobalEvent;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = System.Random;
+using Assets.Scripts.Gameplay.Plants;
 
 public class ScavengingDecisionDisplay : PopUpComponent
 {

@@ -1,6 +1,7 @@
 using Assets.Scripts.HelperStructs;
 using System.IO;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Scanner;
 
 [System.Serializable]
 public struct FieldOccupantCreation

@@ -1,5 +1,4 @@
 using System.IO;
-using Assets.Scripts.Game.SaveLoad.World.Data;
 using MSLib.Linq;
 
 public class Tutorial

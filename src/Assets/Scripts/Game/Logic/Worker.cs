@@ -2,6 +2,7 @@ using Assets.Scripts.HelperStructs;
 using Utilities;
 using System.IO;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Systems.Battle;
 
 public class Worker
 {

@@ -6,6 +6,7 @@ namespace Assets.Scripts.Gameplay.Events
         Low,
         Medium,
         High,
-        VeryHigh
+        VeryHigh,
+        Count
     }
 }

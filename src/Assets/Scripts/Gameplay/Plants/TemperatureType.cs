@@ -6,6 +6,7 @@ namespace Assets.Scripts.Gameplay.Plants
         Cold,
         Normal,
         Hot,
-        Torrid
+        Torrid,
+        Count
     }
 }

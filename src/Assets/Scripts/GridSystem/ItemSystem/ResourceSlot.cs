@@ -2,6 +2,7 @@ using MSLib;
 using System;
 using System.IO;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Scanner;
 
 [System.Serializable]
 public struct ResourceSlot
@@ -113,7 +114,7 @@ public struct ResourceSlot
     {
         get
         {
-            if (Priority >= Priority.Vitals && Output 
+            if (Priority >= Priority.High && Output 
                                                  && !Input)
             {
                 return FreeResourceAmount;

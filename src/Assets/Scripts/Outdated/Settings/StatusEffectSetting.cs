@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
 
 public class StatusEffectSetting : ScriptableObjectGUID
 {

@@ -2,6 +2,9 @@ using System;
 using MSLib.Linq;
 using UnityEngine;
 using Utilities;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
 [CreateAssetMenu(menuName = "ScriptableObjects/EnvironmentSettings")]
 public class EnvironmentSettings : ScriptableObject

@@ -6,6 +6,8 @@ using Libraries.Animal;
 using Libraries.Animal.Behaviour;
 using ScriptableObjectDropdown;
 using UnityEngine;
+using Assets.Scripts.Gameplay.GlobalEvents;
+using Assets.Scripts.Gameplay.Notification;
 
 [Serializable]
 [CreateAssetMenu(menuName = "ScriptableObjects/Events/Global event")]

@@ -6,6 +6,9 @@ using Assets.Scripts.HelperStructs;
 
 using UnityEngine;
 using UnityEngine.Serialization;
+using Assets.Scripts.Gameplay.Events;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
 [Serializable]
 public class BiomeSetting : ScriptableObjectGUID

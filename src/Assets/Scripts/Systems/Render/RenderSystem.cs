@@ -8,6 +8,7 @@ using MSLib.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Utilities;
+using Assets.Scripts.Settings;
 
 public static class RenderSystem
 {
@@ -471,7 +472,7 @@ public static class RenderSystem
 
     private static int _occupantBatchCount;
 
-    private static void RenderOccupants(World world)
+    private static unsafe void RenderOccupants(World world)
     {
         if (!Game.Settings.MultiThreadedRendering)
         {
@@ -550,7 +551,7 @@ public static class RenderSystem
         bool backToFront = true;
         float alpha = 1f;
         float cameraRotation = world.CameraMovement.CurrentRotation.eulerAngles.x;
-        if (world.CameraMovement.CameraMode == CameraMode.Top && RealY + 5.5f > altitude &&
+        if (world.CameraMovement.CameraMode == CameraMode.Strategy && RealY + 5.5f > altitude &&
             cameraRotation < 30)
         {
             float fade = Mathf.Clamp01(Mathf.InverseLerp(RealY + 2.5f, RealY + 5.5f, altitude));
@@ -621,7 +622,7 @@ public static class RenderSystem
                 if (settings.Building.ConstructionSettings != null)
                 {
                     if (occupant->State == FieldOccupantState.Construction ||
-                        occupant->State == FieldOccupantState.None ||
+                        occupant->State == FieldOccupantState.MaterialGather ||
                         occupant->State == FieldOccupantState.CleanConstructionSite ||
                         occupant->State == FieldOccupantState.Damaged)
                     {
@@ -1023,7 +1024,7 @@ public static class RenderSystem
                         {
                             {
                                 SpriteData image = settings.SelectionImage;
-                                if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                                if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                                 {
                                     image = settings.SelectionImageNoAA;
                                 }
@@ -1162,7 +1163,7 @@ public static class RenderSystem
                                     : settings.DestructionToolActiveColor;
                                 if (!world.Input.NegationActive)
                                 {
-                                    if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                                    if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                                     {
                                         sprite = settings.PlotImageNoAA;
                                     }
@@ -1303,7 +1304,7 @@ public static class RenderSystem
                     {
                         var color = settings.HarvestingToolHarvestColor;
                         var sprite = settings.HarvestingToolHarvestImage;
-                        if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                        if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                         {
                             sprite = settings.HarvestingToolHarvestImageNoAA;
                         }
@@ -1334,7 +1335,7 @@ public static class RenderSystem
                                 ? settings.HarvestingToolRemoveHarvestColor
                                 : settings.HarvestingToolHarvestColor;
                             sprite = settings.HarvestingToolHarvestImage;
-                            if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                            if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                             {
                                 sprite = settings.HarvestingToolHarvestImageNoAA;
                             }
@@ -1364,7 +1365,7 @@ public static class RenderSystem
                     ? settings.HarvestingToolRemoveHarvestColor
                     : settings.HarvestingToolHarvestColor;
                 var sprite02 = settings.HarvestingToolHarvestImage;
-                if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                 {
                     sprite02 = settings.HarvestingToolHarvestImageNoAA;
                 }
@@ -1422,7 +1423,7 @@ public static class RenderSystem
                         if (!input.NegationActive && occupant.Cold->Priority == 0)
                         {
                             var priorityImage = settings.PriorityFieldImage;
-                            if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                            if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                             {
                                 priorityImage = settings.PriorityFieldImageNoAA;
                             }
@@ -1539,7 +1540,7 @@ public static class RenderSystem
                     if (world.Field(position)->PlotID == selectedOccupant.ID)
                     {
                         var image = config.PlotImage;
-                        if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+                        if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
                         {
                             image = config.PlotImageNoAA;
                         }
@@ -1597,7 +1598,7 @@ public static class RenderSystem
                                     out var occupant))
                             {
                                 isOccupied = occupant.Type == OccupantType.Building ||
-                                             occupant.HasFunction(PlantFunction.Tree);
+                                             occupant.Settings.Plant.HasFunction(PlantFilterType.Tree);
                             }
 
                             RenderAddPlotSelectionSprite(world, position, possible && isWithinPlot, isPlot,
@@ -1626,7 +1627,7 @@ public static class RenderSystem
                                 out var occupant))
                         {
                             isOccupied = occupant.Type == OccupantType.Building ||
-                                         occupant.HasFunction(PlantFunction.Tree);
+                                         occupant.Settings.Plant.HasFunction(PlantFilterType.Tree);
                         }
 
                         RenderAddPlotSelectionSprite(world, position, possible && isWithinPlot, isPlot, isOccupied);
@@ -1671,7 +1672,7 @@ public static class RenderSystem
             }
             else if (occupant.Building.HasCustomizablePlot
                      && WorldUtil.GetFieldOccupant(world, world.Field(pos)->OccupantID, out var occup)
-                     && (occup.Type == OccupantType.Building || occup.HasFunction(PlantFunction.Tree)))
+                     && (occup.Type == OccupantType.Building || occup.Settings.Plant.HasFunction(PlantFilterType.Tree)))
             {
                 color = settings.PlotOccupiedColor;
             }
@@ -1702,7 +1703,7 @@ public static class RenderSystem
     {
         var config = Game.Settings.InteractionModeSettings;
         SpriteData image = config.PlotSelectionImage;
-        if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+        if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
         {
             image = config.PlotSelectionImageNoAA;
         }
@@ -1736,7 +1737,7 @@ public static class RenderSystem
     {
         var config = Game.Settings.InteractionModeSettings;
         SpriteData image = config.PlotSelectionImage;
-        if (GameSettings.Instance.AntiAliasingMode == AntiAliasingMode.None)
+        if (GameSettings.Instance.AntiAliasingMode == EAntiAliasingMode.Off)
         {
             image = config.PlotSelectionImageNoAA;
         }

@@ -5,6 +5,7 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Plants;
 
 public class ResearchWindow : PopUpComponent
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Plants;
 
 public class RingMenuDisplay : PopUpComponent
 {

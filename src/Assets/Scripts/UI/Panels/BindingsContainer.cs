@@ -1,5 +1,4 @@
 using Assets.Scripts.UI.Components.SettingsDisplay;
-using Game.Settings;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
@@ -40,7 +39,7 @@ public class BindingsContainer : MonoBehaviour
             return;
         }
 
-        var rightClick = GameActionSettings.RightClickAction.action.triggered;
+        var rightClick = Game.Settings.GameActionSettings.RightClickAction.action.triggered;
 
         if (OverrideButtonPrimary.IsHover() & rightClick)
         {

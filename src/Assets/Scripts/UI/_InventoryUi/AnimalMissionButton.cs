@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
 using I2.Loc;
+using Assets.Scripts.Settings;
 
 public class AnimalMissionButton : AnimalInteractionButton
 {
@@ -246,7 +247,7 @@ public class AnimalMissionButton : AnimalInteractionButton
             else
             {
                 bool dynamicSize = !_occupantSettings.Building.Mission.ShowInStrategyView;
-                FieldOccupant[] constricting = buildings.Where(b => b.State == FieldOccupantState.Construction || b.State == FieldOccupantState.NotConstructed || b.State == FieldOccupantState.CleanConstructionSite || b.State == FieldOccupantState.CleanConstructionSite).ToArray();
+                FieldOccupant[] constricting = buildings.Where(b => b.State == FieldOccupantState.Construction || b.State == FieldOccupantState.MaterialGather || b.State == FieldOccupantState.CleanConstructionSite || b.State == FieldOccupantState.CleanConstructionSite).ToArray();
                 if (constricting.Any())
                 {
                     AddTextLineWithBuildingToString(ref missionWarning, constricting.Count(),

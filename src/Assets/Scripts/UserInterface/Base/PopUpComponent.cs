@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Assets.Scripts.Gameplay.Plants;
 
 public abstract class PopUpComponent : CloseableUIComponent
 {

@@ -1,3 +1,4 @@
+using Assets.Scripts.Gameplay.Plants;
 public class TutorialDisplay : PopUpComponent
 {
     public ExposedButton ContinueButton;
@@ -9,7 +10,7 @@ public class TutorialDisplay : PopUpComponent
 
     public override void Init(World world)
     {
-        InitPopUp(input: PopUpWindowOption.AutoPause | PopUpWindowOption.AllClosed |
+        InitPopUp(null, PopUpWindowOption.AutoPause | PopUpWindowOption.AllClosed |
                           PopUpWindowOption.Unclosable | PopUpWindowOption.LockAllKeys);
         base.Init(world);
         ContinueButton.SetActive(true);

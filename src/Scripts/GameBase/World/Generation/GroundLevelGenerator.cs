@@ -114,7 +114,7 @@ public class GroundLevelGenerator : ScriptableObject
         
         yield return true;
 
-        if (Settings.MapFillType == GroundLevelGeneratorSettings.FillTypes.List)
+        if (Settings.MapFillType == GroundLevelGeneratorSettings.FillType.Organic)
         {
             yield return Game.SceneReferences.StartCoroutine(FillMapListRandomAccess(startSeedlings));
         }

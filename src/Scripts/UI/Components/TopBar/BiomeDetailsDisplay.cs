@@ -3,6 +3,7 @@ using Tooltips;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Events;
 
 public class BiomeDetailsDisplay : CloseableUIComponent
 {

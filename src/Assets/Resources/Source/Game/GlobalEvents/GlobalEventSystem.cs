@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Random = System.Random;
+using Assets.Scripts.Gameplay.Scanner;
 
 public static class GlobalEventSystem
 {
@@ -432,7 +433,7 @@ public static class GlobalEventSystem
 									} else
 									{
 										if (WorldUtil.IsGridRegionFree(world, spawn.SpawnPosition, spawn.Settings.Size, spawn.Settings.Region))
-											WorldUtil.CreateFieldOccupant(world, spawn.Settings, spawn.SpawnPosition, FieldOccupantState.UncompletedPoison, false, spawn.Seed);
+											WorldUtil.CreateFieldOccupant(world, spawn.Settings, spawn.SpawnPosition, FieldOccupantState.Complete, false, spawn.Seed);
 									}
 								}
 
@@ -479,7 +480,7 @@ public static class GlobalEventSystem
 									FieldOccupantSystem.InfectOccupant(occupant, world, FieldOccupantID.None);
 								} else
 								{
-									WorldUtil.CreateFieldOccupant(world, spawn.Settings, position, FieldOccupantState.UncompletedPoison, true, 0);
+									WorldUtil.CreateFieldOccupant(world, spawn.Settings, position, FieldOccupantState.Complete, true, 0);
 								}
 								toBeRemoved.Add(spawn);
 							}

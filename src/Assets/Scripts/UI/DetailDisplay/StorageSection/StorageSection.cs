@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Utilities;
+using Assets.Scripts.Gameplay.Scanner;
 
 public class StorageSection : DetailDisplaySectionOccupant
 {
@@ -21,7 +22,7 @@ public class StorageSection : DetailDisplaySectionOccupant
 		Array.Sort(array, (ResourceSetting i, ResourceSetting o) => i.SortOrder.CompareTo(o.SortOrder));
 		for (int i = 0; i < array.Length; i++)
 		{
-			if (world.ResourceSlot(array[i].ResourceID, occupant.Position)->Priority != ResourcePriority.Unset)
+			if (world.ResourceSlot(array[i].ResourceID, occupant.Position)->Priority != Priority.Disabled)
 			{
 				StorageResourceBox storageResourceBox = Instantiate(StorageResourcePrefab, Grid);
 				storageResourceBox.Init(world, array[i].ResourceID, occupant.Position);

@@ -1,5 +1,6 @@
 using I2.Loc;
 using Utilities;
+using Assets.Scripts.Settings;
 
 public class WorkProgressSection : DetailDisplaySectionOccupant
 {

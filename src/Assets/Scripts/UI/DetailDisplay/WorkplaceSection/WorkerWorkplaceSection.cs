@@ -2,6 +2,7 @@ using MSLib.Linq;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 public class WorkerWorkplaceSection : DetailDisplaySectionWorker
 {

@@ -2,6 +2,7 @@ using Assets.Scripts.Systems.InteractionStates;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
+using Assets.Scripts.Settings;
 
 public class CollectionFilter : CloseableUIComponent
 {
@@ -20,8 +21,8 @@ public class CollectionFilter : CloseableUIComponent
 
     public static unsafe bool HarverstFullyGrownPlant(FieldOccupant occupant)
     {
-        if (!occupant.HasFunction(PlantFunction.Lifecycle)) return true;
-        return occupant.HasFunction(PlantFunction.Lifecycle) && (occupant.Settings.Plant.LifeCycle.HasGrowth || occupant.Settings.Plant.LifeCycle.HasLifespan) && occupant.Hot->Scale >= 1 ;
+        if (!occupant.HasFunction(PlantFunction.LifeCycle)) return true;
+        return occupant.HasFunction(PlantFunction.LifeCycle) && (occupant.Settings.Plant.LifeCycle.HasGrowth || occupant.Settings.Plant.LifeCycle.HasLifespan) && occupant.Hot->Scale >= 1 ;
     }
 
     public static bool HarverstCropPlant(FieldOccupant occupant)

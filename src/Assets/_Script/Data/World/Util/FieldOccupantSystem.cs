@@ -6,6 +6,10 @@ using MSLib.Linq;
 using UnityEngine;
 using Lean.Pool;
 using Random = UnityEngine.Random;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Gameplay.Scanner;
+using Assets.Scripts.Gameplay.Systems.Battle;
+using Assets.Scripts.Settings;
 
 public static partial class FieldOccupantSystem
 {
@@ -320,7 +324,7 @@ public static partial class FieldOccupantSystem
 
     #region Infection
 
-    public static unsafe void InfectOccupant(this FieldOccupant occupant, World world, FieldOccupantID infectorId)
+    public static unsafe void InfectOccupant(this FieldOccupant occupant, World world, FieldOccupantID infectorId = default)
     {
         if (occupant.Type != OccupantType.Plant && occupant.Type != OccupantType.Building)
         {
@@ -702,7 +706,7 @@ public static partial class FieldOccupantSystem
                     }
                     else
                     {
-                        s->ChangeProperties(world, SlotType.Output, Priority.Low);
+                        s->ChangeProperties(world, SlotType.Output, Priority.No);
                     }
                 });
                 break;
@@ -1202,7 +1206,7 @@ public static partial class FieldOccupantSystem
         if (occupant.HasLimitedCharges())
         {
             var workerRecharge = occupant.Settings.Building.WorkerRecharge;
-            if (workerRecharge.Type == WorkerRechargeType.Resource)
+            if (workerRecharge.Type == ResourceType.Resource)
             {
                 SetTmpSlot(workerRecharge.Resource, SlotType.Input);
             }
@@ -2064,7 +2068,7 @@ public static partial class FieldOccupantSystem
             UpdatePlantInfection(world, occupant);
         }
 
-        if (occupant.HasFunction(PlantFunction.Mining))
+        if (occupant.HasFunction(PlantFunction.MiningSpot))
         {
             UpdatePlantMining(world, occupant);
         }
@@ -2130,7 +2134,7 @@ public static partial class FieldOccupantSystem
                     float reproductionTime = GetPlantReproductionTime(world, occupant, out int peerAmount);
                     occupant.AddAutomatedWork(WorkType.Reproduction, reproductionTime);
                 }
-                else if (occupant.HasFunction(PlantFunction.Mining))
+                else if (occupant.HasFunction(PlantFunction.MiningSpot))
                 {
                     var miningSettings = occupant.Settings.Plant.Mining;
                     ResourceSystem.AddResourceSlot(world, occupant.Position, miningSettings.MiningResource.ResourceID,
@@ -2283,7 +2287,7 @@ public static partial class FieldOccupantSystem
         }
     }
 
-    public static unsafe void StopCollecting(World world, FieldOccupant occupant, bool cancelWorkerTask)
+    public static unsafe void StopCollecting(World world, FieldOccupant occupant, bool cancelWorkerTask = false)
     {
         if (!occupant.HasFunction(PlantFunction.Collectable))
         {
@@ -2756,7 +2760,7 @@ public static partial class FieldOccupantSystem
 
     public static unsafe void UpdatePlantMining(World world, FieldOccupant occupant)
     {
-        if ((occupant.Type != OccupantType.Plant) || !occupant.HasFunction(PlantFunction.Mining))
+        if ((occupant.Type != OccupantType.Plant) || !occupant.HasFunction(PlantFunction.MiningSpot))
         {
             return;
         }
@@ -2819,7 +2823,7 @@ public static partial class FieldOccupantSystem
     {
         if (state == FieldOccupantState.Complete)
         {
-            var resourceSlot = ResourceSystem.AddResourceSlot(world, occupant.Position,
+            ResourceSystem.AddResourceSlot(world, occupant.Position,
                 occupant.Cold->StackedResource, SlotType.Output, occupant.Cold->ResourceStackPriority,
                 occupant.Cold->InitialResourceStackAmount, occupant.Cold->InitialResourceStackAmount);
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using I2.Loc;
 using Unity.Mathematics;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 public class ProductionSection : DetailDisplaySectionOccupant
 {

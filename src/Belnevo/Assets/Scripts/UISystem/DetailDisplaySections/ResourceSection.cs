@@ -1,5 +1,6 @@
 using I2.Loc;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 public class ResourceSection : DetailDisplaySectionOccupant
 {
@@ -9,7 +10,7 @@ public class ResourceSection : DetailDisplaySectionOccupant
     public override void Init(World world, FieldOccupant occupant)
     {
         base.Init(world, occupant);
-        bool instant = occupant.HasFunction(PlantFunction.Collection);
+        bool instant = occupant.HasFunction(PlantFunction.Collectable);
         ResourceGrid.InitFromOccupant(world, occupant, instant);
     }
 
@@ -35,7 +36,7 @@ public class ResourceSection : DetailDisplaySectionOccupant
             }
         }
         
-        if (occupant.Settings.Plant.HasFunction(PlantFunction.EnergyCollection))
+        if (occupant.Settings.Plant.HasFunction(PlantFunction.MiningSpot))
         {
             return true;
         }
@@ -46,7 +47,7 @@ public class ResourceSection : DetailDisplaySectionOccupant
             if (occupant.State == FieldOccupantState.Complete ||
                 occupant.State == FieldOccupantState.Deconstruction)
             {
-                if (occupant.HasFunction(PlantFunction.Collection))
+                if (occupant.HasFunction(PlantFunction.Collectable))
                 {
                     if (occupant.Settings.Plant.Collectable.Resources.Length > 0)
                     {

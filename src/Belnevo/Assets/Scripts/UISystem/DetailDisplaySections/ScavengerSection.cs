@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 /// <summary>
 /// Controls the scavengers map interactions

@@ -4,6 +4,7 @@ using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
+using Assets.Scripts.Settings;
 
 public partial class StatusSection : DetailDisplaySectionOccupant
 {
@@ -74,7 +75,7 @@ public partial class StatusSection : DetailDisplaySectionOccupant
     public override bool ShouldBeVisible(World world, FieldOccupant occupant)
     {
         if (occupant.Settings.Type != OccupantType.Building
-            && (occupant.Settings.Type != OccupantType.Plant || !occupant.Settings.Plant.HasFunction(PlantFunction.Collection))
+            && (occupant.Settings.Type != OccupantType.Plant || !occupant.Settings.Plant.HasFunction(PlantFunction.Collectable))
             && occupant.Settings.Type != OccupantType.ResourceStack)
         {
             return false;
@@ -202,7 +203,7 @@ public partial class StatusSection : DetailDisplaySectionOccupant
             _isPlant && occupant.Cold->MarkedForCollection
             || _isBuilding &&
             (occupant.State == FieldOccupantState.Deconstruction || occupant.State == FieldOccupantState.Construction
-                                                                 || occupant.State == FieldOccupantState.TransportToConstructionSite || occupant.State == FieldOccupantState.CleanConstructionSite));
+                                                                 || occupant.State == FieldOccupantState.MaterialGather || occupant.State == FieldOccupantState.CleanConstructionSite));
 
         RebuildButton.SetActive(_isBuilding && occupant.State == FieldOccupantState.Damaged);
 

@@ -2,6 +2,7 @@ using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Assets.Scripts.Gameplay.Plants;
 
 /// <summary>
 ///     The input pop up.

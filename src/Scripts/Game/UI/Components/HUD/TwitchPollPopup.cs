@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Plants;
 
 /// <summary>
 ///     The twitch poll pop up.

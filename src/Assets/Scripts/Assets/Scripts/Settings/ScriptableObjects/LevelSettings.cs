@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using System.Linq;
+using Assets.Scripts.Gameplay.Occupants.Resources;
+using Assets.Scripts.Gameplay.Plants;
 
 public class LevelSettings : ScriptableObject
 {

@@ -4,6 +4,7 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Utilities;
+using Assets.Scripts.Settings.GraphicsSettings;
 
 public class OccupantSettings : ScriptableObjectGUID
 {

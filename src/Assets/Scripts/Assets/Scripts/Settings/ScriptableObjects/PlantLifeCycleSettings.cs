@@ -2,6 +2,8 @@ using System;
 using UnityEngine;
 using Utilities;
 using Random = UnityEngine.Random;
+using Assets.Scripts.Gameplay.Plants;
+using Assets.Scripts.Settings;
 
 [System.Serializable]
 public struct PlantLifeCycleSettings

@@ -1,6 +1,7 @@
 using System.Linq;
 using Sirenix.OdinInspector;
 using UnityEngine;
+using Assets.Scripts.Settings;
 
 [System.Serializable]
 public struct PlantReproducibleSettings

@@ -1,6 +1,7 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Utilities;
+using Assets.Scripts.Settings;
 
 [System.Serializable]
 public struct PlantSettings

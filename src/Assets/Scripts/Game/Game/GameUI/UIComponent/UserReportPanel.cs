@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts.Gameplay.Plants;
 
 /// <summary>
 /// UI element for user reports.

@@ -238,7 +238,7 @@ namespace Assets.Scripts.Systems.InteractionStates
 
         protected abstract bool GetGeneralToolCondition(FieldOccupant occupant);
 
-        public bool IsWithinFilter(FieldOccupant occupant, bool negative, bool singleOccupant)
+        public bool IsWithinFilter(FieldOccupant occupant, bool negative, bool singleOccupant = false)
         {
             if (singleOccupant)
             {
@@ -420,7 +420,7 @@ namespace Assets.Scripts.Systems.InteractionStates
                                     {
                                         continue;
                                     }
-                                    if (otherOccupant.HasFunction(PlantFunction.Collectible))
+                                    if (otherOccupant.HasFunction(PlantFunction.Collectable))
                                     {
                                         bool doCollection = true;
                                         // if the plantation is already telling the staff to not take the Plant and the plantation only fits that plant, then we have to pull

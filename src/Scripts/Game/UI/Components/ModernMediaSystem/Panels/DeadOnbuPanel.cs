@@ -1,6 +1,7 @@
 using MSLib.Linq;
 using Assets.Scripts.Objects;
 using UnityEngine;
+using Assets.Scripts.Gameplay.Plants;
 
 public class DeadOnbuPanel : PopUpComponent
 {

@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine.SceneManagement;
+using Assets.Scripts.Gameplay.Plants;
 
 /// <summary>
 ///     The game over screen.

@@ -8,6 +8,7 @@ using I2.Loc;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using Assets.Scripts.Gameplay.Plants;
 
 /// <summary>
 /// Container of the pause menu in the userinterface.
