@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+// One warning icon of the status section: shows an occupant's error message, explained in its tooltip.
+public class StatusIcon : MonoBehaviour
+{
+    public Image Icon;
+    public UITooltip Tooltip;
+
+    public void Init(ErrorMessage message)
+    {
+        Tooltip.SetTooltip(Game.Settings.IconSettings.ErrorIcons[(int)message].Tooltip.ToString());
+        gameObject.SetActive(true);
+    }
+}

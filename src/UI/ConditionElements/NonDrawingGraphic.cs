@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+// An invisible graphic: a raycast target (e.g. for tooltips) that draws nothing.
+public class NonDrawingGraphic : Graphic
+{
+}
