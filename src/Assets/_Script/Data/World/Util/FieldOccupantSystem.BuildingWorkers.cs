@@ -1,0 +1,22 @@
+// A building's employees: forgets the ones that died or are gone, and dismisses the last hired while it employs more
+// than it wants (TargetWorkerCount lowered by the player, or set to 0 by deconstruction). Hiring is JobSystem's.
+public static partial class FieldOccupantSystem
+{
+    public static unsafe void UpdateBuildingWorkers(World world, FieldOccupant occupant)
+    {
+        for (int i = occupant.WorkerCount - 1; i >= 0; i--)
+        {
+            ushort id = occupant.Workers[i];
+            if (!world.Workers.TryGetValue(id, out Worker worker) || worker.IsDead)
+            {
+                occupant.RemoveWorker(new WorkerID(id));
+            }
+        }
+
+        while (occupant.WorkerCount > occupant.TargetWorkerCount)
+        {
+            Worker worker = world.Workers[occupant.Workers[occupant.WorkerCount - 1]];
+            EndEmployment(world, occupant, worker);
+        }
+    }
+}
