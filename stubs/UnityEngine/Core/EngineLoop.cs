@@ -21,6 +21,11 @@ namespace UnityEngine
         private static long _serial;
         private static bool _registryDirty;
 
+        static EngineLoop()
+        {
+            SceneManager.SceneBuilt += (scene, objects) => SceneFiller.Fill(objects);
+        }
+
         // When true, exceptions thrown by game messages and coroutines propagate instead of being logged (for tests).
         public static bool ThrowExceptions { get; set; }
 
@@ -176,6 +181,17 @@ namespace UnityEngine
 
         internal static void Resume()
         {
+            if (_suspendDepth == 1)
+            {
+                try
+                {
+                    SceneFiller.Fill(_suspendedObjects);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
             if (--_suspendDepth > 0)
             {
                 return;

@@ -152,14 +152,15 @@ namespace UnityEngine
                 texture.name = name;
                 return type == typeof(Sprite) ? Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : texture;
             }
-            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly)
             {
                 Debug.LogWarning($"[DataAssets] no {type.Name} asset named '{name}'; using a blank one.");
             }
             return Blank(type, name);
         }
 
-        // A blank placeholder; prefabs (GameObject or component) live under an inactive root that survives scene loads.
+        // A blank placeholder; prefabs (GameObject or component, with a RectTransform as UI prefabs have) live under an
+        // inactive root that survives scene loads.
         private static Object Blank(Type type, string name)
         {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -170,7 +171,7 @@ namespace UnityEngine
                     _prefabRoot.SetActive(false);
                     _prefabRoot._dontDestroyOnLoad = true;
                 }
-                GameObject prefab = new GameObject(name);
+                GameObject prefab = new GameObject(name, typeof(RectTransform));
                 prefab.transform.SetParent(_prefabRoot.transform, false);
                 if (type == typeof(GameObject))
                 {
