@@ -62,6 +62,7 @@ namespace UnityEngine
             Lean.Pool.LeanPool.Tick(Time.deltaTime);
             Proyecto26.RestClient.Tick();
             RunCoroutines(false);
+            Animator.Tick(Time.deltaTime);
             foreach (MonoBehaviour b in behaviours)
             {
                 if (b._started && b._enableCalled && !b._destroyed)
