@@ -20,6 +20,8 @@ public static class Scenes
         // Navigators show an action's icon only where the scene gives them one.
         SceneFiller.KeepNull(typeof(TNavigator<>), "LeftActionImage");
         SceneFiller.KeepNull(typeof(TNavigator<>), "RightActionImage");
+        SceneFiller.StartInactive(typeof(PopUpComponent));
+        SceneFiller.StartInactive(typeof(ErrorPopUp));
     }
 
     private static void BuildStartscreen()
@@ -38,8 +40,21 @@ public static class Scenes
         GameObject canvas = Canvas("UIRoot");
         SceneReferences refs = new GameObject("SceneReferences").AddComponent<SceneReferences>();
         AddGame(canvas, refs, false);
-        new GameObject("GameSettings").AddComponent<GameSettings>();
         refs.UIRoot = canvas.AddComponent<UIRoot>();
+        // What the filler cannot guess (GameSettings comes along from the start screen, DontDestroyOnLoad):
+        BuildingDisplay buildings = Child(canvas, "BuildingDisplay").AddComponent<BuildingDisplay>();
+        buildings.CategoryButtonContainer = (RectTransform)Child(buildings.gameObject, "CategoryButtonContainer").transform;
+        for (BuildingCategory category = BuildingCategory.Village; category < BuildingCategory.LASTENTRY; category++)
+        {
+            Child(buildings.CategoryButtonContainer.gameObject, category + "Button").AddComponent<BuildingCategoryButton>().Category = category;
+        }
+        WorldMapLocationDisplay worldMap = Child(canvas, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
+        worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
+        worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
+        GameObject glossary = Child(canvas, "Glossary");
+        glossary.SetActive(false);
+        glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
         refs.Console = new GameObject("QuantumConsole").AddComponent<QuantumConsole>();
         refs.MusicPlayer = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
         refs.Camera = MainCamera();
@@ -63,6 +78,13 @@ public static class Scenes
             SceneFiller.KeepNull(game, "sceneReferences");
         }
         go.AddComponent<PlayerInput>().actions = DataAssets.Single<InputActionAsset>();
+    }
+
+    private static DirectionCommandButton DirectionButton(GameObject parent, string name, string command)
+    {
+        DirectionCommandButton button = Child(parent, name).AddComponent<DirectionCommandButton>();
+        button.Command = DataAssets.Get<AnimalCommandWithoutHorn>(command);
+        return button;
     }
 
     private static GameObject Canvas(string name)

@@ -11,6 +11,9 @@ namespace TMPro
 
         [SerializeField] private string m_Text = "";
 
+        // Unity's default (onFocusSelectAll): focusing the field selects its whole text, so typing replaces it.
+        private bool m_AllSelected;
+
         /// <summary>Host entry: the input field that has keyboard focus, or null.</summary>
         public static TMP_InputField Focused
         {
@@ -32,6 +35,7 @@ namespace TMPro
         {
             if (IsActive() && IsInteractable())
             {
+                m_AllSelected |= s_Focused != this;
                 s_Focused = this;
             }
         }
@@ -46,6 +50,15 @@ namespace TMPro
 
             foreach (char c in input)
             {
+                if (m_AllSelected)
+                {
+                    m_Text = "";
+                    m_AllSelected = false;
+                    if (c == '\b')
+                    {
+                        continue;
+                    }
+                }
                 if (c == '\b')
                 {
                     if (m_Text.Length > 0)

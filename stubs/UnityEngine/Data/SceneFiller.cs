@@ -34,6 +34,14 @@ namespace UnityEngine
             _keepNullFields.Add((type, field));
         }
 
+        private static readonly HashSet<Type> _startInactive = new HashSet<Type>();
+
+        // Objects the scene keeps inactive until the game shows them (popups): new children carrying this type start inactive.
+        public static void StartInactive(Type type)
+        {
+            _startInactive.Add(type);
+        }
+
         public static void Fill(IEnumerable<GameObject> objects)
         {
             foreach (GameObject go in objects.ToArray())
@@ -124,6 +132,7 @@ namespace UnityEngine
             GameObject child = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             child.transform.SetParent(owner.transform, false);
             _made.AddOrUpdate(child, null);
+            child.SetActive(componentType == null || !_startInactive.Any(t => t.IsAssignableFrom(componentType)));
             Component component = componentType == null ? child.transform : child.GetComponent(componentType) ?? child.AddComponent(componentType);
             FillObject(child);
             return component;

@@ -58,7 +58,7 @@ public class WorldMapThread
 
     private static void ThreadLoop()
     {
-        while (true)
+        while (Thread.CurrentThread == _thread)
         {
 
             try
@@ -86,7 +86,6 @@ public class WorldMapThread
     {
         if (_thread != null)
         {
-            _thread.Abort();
             _thread = null;
         }
     }

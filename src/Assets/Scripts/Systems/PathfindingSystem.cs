@@ -39,7 +39,6 @@ public static unsafe class PathfindingSystem
         
         if (_pathfindingThread != null)
         {
-            _pathfindingThread.Abort();
             _pathfindingThread = null;
         }
         
@@ -51,14 +50,13 @@ public static unsafe class PathfindingSystem
     {
         if (_pathfindingThread != null)
         {
-            _pathfindingThread.Abort();
             _pathfindingThread = null;
         }
     }
 
     private static void PathfindingThreadLoop()
     {
-        while (true)
+        while (Thread.CurrentThread == _pathfindingThread)
         {
             try
             {

@@ -1,0 +1,181 @@
+// The typed lines of the start (GUIDE.md "The start"): each runs one command, then a frame (tests feed the same lines).
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Commands
+{
+    // Registers the scenes and shows the start screen (its first frame).
+    public static void Start()
+    {
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.Startscreen);
+        EngineLoop.RunFrame();
+    }
+
+    public static void Run(string line)
+    {
+        int space = line.IndexOf(' ');
+        string command = space < 0 ? line : line.Substring(0, space);
+        string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (command)
+        {
+            case "frames":
+                EngineLoop.RunFrames(int.Parse(rest));
+                return;
+            case "press":
+                Press(rest);
+                break;
+            case "type":
+                if (TMP_InputField.Focused == null)
+                {
+                    Console.WriteLine("(no input field has focus)");
+                }
+                TMP_InputField.Focused?.SimulateType(rest);
+                break;
+            case "key":
+                Report(InputHost.PressKey(rest), "no key " + rest);
+                break;
+            case "action":
+                Report(InputHost.TriggerAction(rest), "no action " + rest);
+                break;
+            case "point":
+            case "click":
+                Vector2 point = ScreenPoint(rest);
+                if (command == "point")
+                {
+                    InputHost.MoveMouse(point);
+                }
+                else
+                {
+                    InputHost.ClickMouse(point);
+                }
+                break;
+            case "console":
+                if (Game.SceneReferences == null || Game.SceneReferences.Console == null)
+                {
+                    Console.WriteLine("(no console in this scene)");
+                    break;
+                }
+                Game.SceneReferences.Console.InvokeCommand(rest);
+                break;
+            case "screen":
+                Console.Write(RenderScreen());
+                break;
+            default:
+                Console.WriteLine("(unknown command; known: frames, press, type, key, action, point, click, console, screen)");
+                return;
+        }
+        EngineLoop.RunFrame();
+    }
+
+    private static void Report(bool ok, string failure)
+    {
+        if (!ok)
+        {
+            Console.WriteLine("(" + failure + ")");
+        }
+    }
+
+    // A click on the active, interactable selectable named NAME (or whose hierarchy path ends with NAME).
+    private static void Press(string name)
+    {
+        Selectable target = UnityEngine.Object.FindObjectsOfType<Selectable>()
+            .FirstOrDefault(s => s.isActiveAndEnabled && s.IsInteractable() && (s.name == name || Path(s.transform).EndsWith("/" + name)));
+        if (target == null)
+        {
+            Console.WriteLine("(nothing to press named " + name + ")");
+            return;
+        }
+        target.SimulateClick();
+    }
+
+    // The screen point where the main camera sees world position (X, 0, Y).
+    private static Vector2 ScreenPoint(string args)
+    {
+        string[] parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        Vector3 world = new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), 0f, float.Parse(parts[1], CultureInfo.InvariantCulture));
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        return new Vector2(screen.x, screen.y);
+    }
+
+    private static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+
+    // The visible objects' texts and controls, indented by hierarchy (objects without either are left out).
+    public static string RenderScreen()
+    {
+        StringBuilder text = new StringBuilder();
+        foreach (GameObject root in SceneRoots())
+        {
+            Render(root.transform, 0, text);
+        }
+        return text.ToString();
+    }
+
+    private static GameObject[] SceneRoots() =>
+        UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
+
+    private static bool Render(Transform t, int depth, StringBuilder text)
+    {
+        CanvasGroup group = t.GetComponent<CanvasGroup>();
+        if (!t.gameObject.activeInHierarchy || t.localScale == Vector3.zero || (group != null && group.alpha == 0f))
+        {
+            return false;
+        }
+        string state = State(t.gameObject);
+        StringBuilder children = new StringBuilder();
+        bool any = false;
+        foreach (Transform child in t)
+        {
+            any |= Render(child, depth + 1, children);
+        }
+        if (state.Length == 0 && !any)
+        {
+            return false;
+        }
+        text.Append(new string(' ', depth * 2)).Append(t.name).Append(state).Append('\n').Append(children);
+        return true;
+    }
+
+    private static string State(GameObject go)
+    {
+        StringBuilder state = new StringBuilder();
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            if (c is Behaviour b && !b.isActiveAndEnabled)
+            {
+                continue;
+            }
+            switch (c)
+            {
+                case TMP_Text tmp when !string.IsNullOrEmpty(tmp.text):
+                    state.Append(" \"").Append(tmp.text.Replace("\n", "\\n")).Append('"');
+                    break;
+                case Text label when !string.IsNullOrEmpty(label.text):
+                    state.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+                    break;
+                case TMP_InputField input:
+                    state.Append(" [input \"").Append(input.text).Append('"').Append(input.isFocused ? ", focused" : "").Append(Interactable(input)).Append(']');
+                    break;
+                case Toggle toggle:
+                    state.Append(" [toggle ").Append(toggle.isOn ? "on" : "off").Append(Interactable(toggle)).Append(']');
+                    break;
+                case Slider slider:
+                    state.Append(" [slider ").Append(slider.value.ToString(CultureInfo.InvariantCulture)).Append(Interactable(slider)).Append(']');
+                    break;
+                case Selectable selectable when selectable.GetType() != typeof(Selectable) && !(selectable is Scrollbar):
+                    state.Append(" [").Append(selectable.GetType().Name).Append(Interactable(selectable)).Append(']');
+                    break;
+            }
+        }
+        return state.ToString();
+    }
+
+    private static string Interactable(Selectable s) => s.IsInteractable() ? "" : ", disabled";
+}
