@@ -7,7 +7,7 @@ public class SettingsTests
     [Fact]
     public void GameSettingsWriteSettingsIniAndReadItBack()
     {
-        GameHost.Load(Scenes.Startscreen);
+        GameHost.StartScreen();
         string file = Path.Combine(GameHost.DataFolder, "Settings.ini");
         Assert.True(File.Exists(file));
 
