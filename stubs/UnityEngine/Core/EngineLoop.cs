@@ -99,6 +99,7 @@ namespace UnityEngine
             Time.Reset();
             Application.Reset();
             SceneManager.Reset();
+            DataAssets.Reset();
         }
 
         // ---- registry ----

@@ -159,6 +159,12 @@ namespace UnityEngine
             return Blank(type, name);
         }
 
+        // Forgets the loaded assets (their prefabs went with the engine's objects), so they load afresh.
+        internal static void Reset()
+        {
+            _cache.Clear();
+        }
+
         // A blank placeholder; prefabs (GameObject or component, with a RectTransform as UI prefabs have) live under an
         // inactive root that survives scene loads.
         private static Object Blank(Type type, string name)
