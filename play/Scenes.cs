@@ -1,12 +1,16 @@
 // The two scenes' root objects (Unity keeps them in scene files); the scene filler wires the rest (GUIDE.md "Scenes").
+using System.Collections.Generic;
 using System.Reflection;
 using Assets.Scripts.Components.StartScreen;
+using Assets.Scripts.UI.Components.SettingsDisplay;
+using Assets.Scripts.UI.Components.SettingsDisplay.Twitch;
 using QFSW.QC;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.Video;
 
 public static class Scenes
 {
@@ -22,6 +26,10 @@ public static class Scenes
         SceneFiller.KeepNull(typeof(TNavigator<>), "RightActionImage");
         SceneFiller.StartInactive(typeof(PopUpComponent));
         SceneFiller.StartInactive(typeof(ErrorPopUp));
+        SceneFiller.StartInactive(typeof(BindingPromptPanel));
+        SceneFiller.StartInactive(typeof(DemoWelcomeScreen));
+        SceneFiller.StartInactive(typeof(InputDialog));
+        SceneFiller.StartInactive(typeof(ConfirmationDialog));
     }
 
     private static void BuildStartscreen()
@@ -29,7 +37,19 @@ public static class Scenes
         GameObject canvas = Canvas("Canvas");
         AddGame(canvas, null, true);
         new GameObject("GameSettings").AddComponent<GameSettings>();
-        canvas.AddComponent<StartScreenUi>();
+        StartScreenUi ui = canvas.AddComponent<StartScreenUi>();
+        // The NDA overlays hold their confirm buttons.
+        ui.NdaScreen = Child(canvas, "NdaScreen");
+        ui.ConfirmNdaButton = Child(ui.NdaScreen, "ConfirmNdaButton").AddComponent<ExposedButton>();
+        ui.StreamerNdaScreen = Child(canvas, "StreamerNdaScreen");
+        ui.ConfirmStreamerNdaButton = Child(ui.StreamerNdaScreen, "ConfirmStreamerNdaButton").AddComponent<ExposedButton>();
+        // The credits read the backer lists the scene names.
+        ui.CreditsPanel = Child(canvas, "CreditsPanel").AddComponent<BackersPanel>();
+        ui.CreditsPanel.Texts = new List<TextAsset> { DataAssets.Get<TextAsset>("credits"), DataAssets.Get<TextAsset>("beta_tester") };
+        // The intro video for this platform (a 3-second placeholder clip).
+        VideoPanel intro = Child(canvas, "VideoCanvas").AddComponent<VideoPanel>();
+        intro.Clips = new[] { new Video(new VideoClip { name = "Intro", length = 3 }, new[] { Application.platform }) };
+        SettingsPanel(canvas);
         new GameObject("EventSystem").AddComponent<EventSystem>();
         new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
         MainCamera();
@@ -41,13 +61,31 @@ public static class Scenes
         SceneReferences refs = new GameObject("SceneReferences").AddComponent<SceneReferences>();
         AddGame(canvas, refs, false);
         refs.UIRoot = canvas.AddComponent<UIRoot>();
+        // The pause menu (shown by the game) holds the in-game settings panel.
+        GameObject pause = Child(canvas, "PauseMenu");
+        pause.SetActive(false);
+        pause.AddComponent<PauseMenu>();
+        SettingsPanel(pause);
         // What the filler cannot guess (GameSettings comes along from the start screen, DontDestroyOnLoad):
         BuildingDisplay buildings = Child(canvas, "BuildingDisplay").AddComponent<BuildingDisplay>();
         buildings.CategoryButtonContainer = (RectTransform)Child(buildings.gameObject, "CategoryButtonContainer").transform;
+        List<Selectable> categories = new List<Selectable>();
         for (BuildingCategory category = BuildingCategory.Village; category < BuildingCategory.LASTENTRY; category++)
         {
-            Child(buildings.CategoryButtonContainer.gameObject, category + "Button").AddComponent<BuildingCategoryButton>().Category = category;
+            BuildingCategoryButton categoryButton = Child(buildings.CategoryButtonContainer.gameObject, category + "Button").AddComponent<BuildingCategoryButton>();
+            categoryButton.Category = category;
+            categoryButton.Button = Child(categoryButton.gameObject, "Button").AddComponent<ExposedButton>();
+            categories.Add(categoryButton.Button);
         }
+        // The category navigator steps through the category buttons (the building navigator is filled by BuildingDisplay).
+        buildings.CategoryNavigator = Child(buildings.gameObject, "CategoryNavigator").AddComponent<ExposedButtonListNavigator>();
+        buildings.CategoryNavigator.Children = categories;
+        // The ring menu reads the stick (or arrow keys) and leaves on Reset; it starts hidden, as popups do.
+        GameObject ringMenu = Child(canvas, "RingMenu");
+        ringMenu.SetActive(false);
+        RingMenuDisplay ring = ringMenu.AddComponent<RingMenuDisplay>();
+        ring.NavigationAction = DataAssets.Get<InputActionReference>("UI/Navigate");
+        ring.ResetAction = DataAssets.Get<InputActionReference>("General/Reset");
         WorldMapLocationDisplay worldMap = Child(canvas, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
@@ -55,6 +93,14 @@ public static class Scenes
         glossary.SetActive(false);
         glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
+        // The loading screen holds the tips panel (terms Tips/...); the FPS window waits for the dev console.
+        GameObject loading = Child(canvas, "LoadingScreenCanvas");
+        refs.UIRoot.LoadingScreenCanvas = loading.AddComponent<CanvasGroup>();
+        LoadScreen tips = Child(loading, "LoadScreen").AddComponent<LoadScreen>();
+        tips.ShowTips = true;
+        tips.TipIdentifier = "Tips";
+        tips.MinimumTimeForTipVisibility = 5;
+        Child(canvas, "FpsDebugInfo").AddComponent<FpsDebugInfo>();
         refs.Console = new GameObject("QuantumConsole").AddComponent<QuantumConsole>();
         refs.MusicPlayer = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
         refs.Camera = MainCamera();
@@ -78,6 +124,27 @@ public static class Scenes
             SceneFiller.KeepNull(game, "sceneReferences");
         }
         go.AddComponent<PlayerInput>().actions = DataAssets.Single<InputActionAsset>();
+    }
+
+    // The settings panel (start screen and pause menu) with its tabs' sub-panels, which a list in the scene names.
+    private static void SettingsPanel(GameObject canvas)
+    {
+        SettingsPanel panel = Child(canvas, "SettingsPanel").AddComponent<SettingsPanel>();
+        panel.SubSettingPanels = new List<SubSettingsPanel>
+        {
+            SubPanel<GeneralSettingsPanel>(panel, ESettingsCategory.General),
+            SubPanel<GraphicSettingsPanel>(panel, ESettingsCategory.Graphics),
+            SubPanel<ControlSettingsPanel>(panel, ESettingsCategory.Controls),
+            SubPanel<AudioSettingsPanel>(panel, ESettingsCategory.Audio),
+            SubPanel<TwitchSettingsPanel>(panel, ESettingsCategory.Twitch)
+        };
+    }
+
+    private static SubSettingsPanel SubPanel<T>(SettingsPanel panel, ESettingsCategory category) where T : SubSettingsPanel
+    {
+        T sub = Child(panel.gameObject, typeof(T).Name).AddComponent<T>();
+        sub.SettingsCategory = category;
+        return sub;
     }
 
     private static DirectionCommandButton DirectionButton(GameObject parent, string name, string command)

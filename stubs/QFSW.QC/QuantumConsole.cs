@@ -107,8 +107,14 @@ namespace QFSW.QC
                 return _commands;
             }
             _commands = new List<KeyValuePair<string, MethodInfo>>();
+            string ownName = typeof(CommandAttribute).Assembly.GetName().Name;
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // Only assemblies that can carry [Command]: this one and those referencing it.
+                if (assembly.GetName().Name != ownName && !assembly.GetReferencedAssemblies().Any(a => a.Name == ownName))
+                {
+                    continue;
+                }
                 Type[] types;
                 try
                 {

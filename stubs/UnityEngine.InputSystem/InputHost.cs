@@ -9,6 +9,47 @@ namespace UnityEngine.InputSystem
 {
     public static class InputHost
     {
+        private static Gamepad _gamepad;
+
+        // The device whose input came last; PlayerInput's control scheme follows it (its auto-switch).
+        public static InputDevice LastUsedDevice { get; private set; }
+
+        // Plugs in the gamepad (InputDeviceChange.Added the first time, Reconnected after a disconnect).
+        public static Gamepad ConnectGamepad()
+        {
+            bool added = _gamepad == null;
+            Gamepad.current = _gamepad ??= new Gamepad();
+            InputSystem.NotifyDeviceChange(_gamepad, added ? InputDeviceChange.Added : InputDeviceChange.Reconnected);
+            return _gamepad;
+        }
+
+        public static void DisconnectGamepad()
+        {
+            Gamepad.current = null;
+            if (LastUsedDevice == _gamepad)
+            {
+                LastUsedDevice = null;
+            }
+            InputSystem.NotifyDeviceChange(_gamepad, InputDeviceChange.Disconnected);
+        }
+
+        // A gamepad button pressed for one frame (e.g. "buttonSouth").
+        public static bool PressGamepadButton(string buttonName)
+        {
+            ButtonControl control = Gamepad.current?[buttonName] as ButtonControl;
+            control?.Press(true);
+            LastUsedDevice = control != null ? Gamepad.current : LastUsedDevice;
+            return control != null;
+        }
+
+        // A fresh engine has only its keyboard and mouse.
+        public static void Reset()
+        {
+            _gamepad = null;
+            Gamepad.current = null;
+            LastUsedDevice = null;
+        }
+
         public static bool TriggerAction(string mapSlashAction)
         {
             return TriggerAction(mapSlashAction, new Vector2(1f, 0f));
@@ -33,6 +74,7 @@ namespace UnityEngine.InputSystem
             {
                 Keyboard.current.anyKey.Press(true);
             }
+            LastUsedDevice = control.device;
             return true;
         }
 
@@ -67,6 +109,7 @@ namespace UnityEngine.InputSystem
             Mouse mouse = Mouse.current;
             mouse.delta.Set(screenPoint - mouse.position.ReadValue());
             mouse.position.Set(screenPoint);
+            LastUsedDevice = mouse;
         }
 
         public static void ClickMouse(Vector2 screenPoint, int button = 0)

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using Assets.Scripts.UI.Components.SettingsDisplay;
+using UnityEngine.SceneManagement;
 using UnityEngine;
 using Xunit;
 
@@ -21,5 +24,79 @@ public class SettingsTests
         Assert.Equal(0.25f, GameSettings.Instance.MusicVolume);
         Assert.True(GameSettings.Instance.TwitchViewerNames);
         Assert.False(Game.Data.FirstTimePlaying);
+    }
+
+    private static string Ini() => File.ReadAllText(Path.Combine(GameHost.DataFolder, "Settings.ini"));
+
+    [Fact]
+    public void ApplyingTheGeneralTabWritesTheScrollDirection()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "press ApplyButton");
+
+        Assert.Equal(EScrollDirection.Inverted, GameSettings.Instance.ScrollDir);
+        Assert.Contains("ScrollDir=1", Ini().Replace(" ", ""));
+        Assert.DoesNotContain("GeneralSettingsPanel", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void AnAudioSliderAppliesItsVolumeAndBackWithoutApplyingReverts()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press AudioButton");
+        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.3f;
+        GameHost.Run("frames 1", "press ApplyButton");
+        Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
+        Assert.Contains("MusicVolume=0.3", Ini().Replace(" ", ""));
+
+        GameHost.Run("press SettingsButton", "press AudioButton");
+        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.8f;
+        GameHost.Run("frames 1", "press SettingsPanel/BackButton", "press SettingsPanel/ConfirmationDialog/NoButton");
+        Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
+    }
+
+    [Fact]
+    public void ApplyingTheGraphicsTabResizesTheWindowAndWritesItsSettings()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press GraphicsButton", "press ResolutionChooser/LeftButton",
+            "press FullscreenChooser/RightButton", "press ShadowChooser/RightButton", "press ApplyButton");
+
+        Assert.Equal(1600, Screen.width);
+        Assert.Equal(900, Screen.height);
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
+        string ini = Ini().Replace(" ", "");
+        Assert.Contains("ScreenWidth=1600", ini);
+        Assert.Contains("Shadows=False", ini);
+    }
+
+    [Fact]
+    public void TheTwitchTabTurnsOffViewerNamesAndCannotConnectOffline()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press TwitchButton", "press ViewerNamesEnabled/RightButton", "press ConnectToTwitchButton", "frames 2");
+        Assert.Contains("Not connected", Commands.RenderScreen());
+        GameHost.Run("press ApplyButton");
+
+        Assert.False(GameSettings.Instance.TwitchViewerNames);
+        Assert.False(TwitchManager.Instance.IsAuthenticated());
+        Assert.Contains("TwitchViewerNames=False", Ini().Replace(" ", ""));
+    }
+
+    [Fact]
+    public void ARebindingIsSavedAndLoadedAtTheNextStart()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary", "key k", "frames 1", "press ApplyButton");
+        Keybind reset = GameSettings.Instance.Keybinds.KeyBinds.First();
+        Assert.EndsWith("k", reset.PrimaryBindingPath);
+
+        EngineLoop.Reset();
+        EngineLoop.ThrowExceptions = true;
+        Commands.Start();
+        EngineLoop.RunFrames(2);
+
+        Assert.EndsWith("k", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == reset.Name).PrimaryBindingPath);
     }
 }

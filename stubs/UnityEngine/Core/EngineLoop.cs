@@ -45,7 +45,7 @@ namespace UnityEngine
             MonoBehaviour[] behaviours = _behaviours.ToArray();
             foreach (MonoBehaviour b in behaviours)
             {
-                if (!b._started && b._enableCalled && !b._destroyed)
+                if (!b._started && b._enableCalled && !b._destroyed && !IsDestroyDue(b))
                 {
                     b._started = true;
                     Send(b, "Start");
@@ -100,6 +100,7 @@ namespace UnityEngine
             Application.Reset();
             SceneManager.Reset();
             DataAssets.Reset();
+            UnityEngine.InputSystem.InputHost.Reset();
         }
 
         // ---- registry ----
@@ -484,6 +485,30 @@ namespace UnityEngine
                 return;
             }
             _pendingDestroys.Add((obj, Time.time + delay));
+        }
+
+        // Unity gives no Start to a behaviour whose object was destroyed before it started (e.g. in its Awake).
+        private static bool IsDestroyDue(MonoBehaviour b)
+        {
+            foreach ((Object obj, float time) in _pendingDestroys)
+            {
+                if (time > Time.time)
+                {
+                    continue;
+                }
+                if (ReferenceEquals(obj, b))
+                {
+                    return true;
+                }
+                for (Transform t = b.gameObject._transform; !(t is null); t = t._parent)
+                {
+                    if (ReferenceEquals(obj, t.gameObject))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         private static void ProcessDestroys()

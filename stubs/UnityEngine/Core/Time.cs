@@ -41,17 +41,14 @@ namespace UnityEngine
             _levelLoadTime = time;
         }
 
+        // The clocks keep running: in one process they never go back, and the game's statics keep times read from them.
         internal static void Reset()
         {
             _timeScale = 1f;
             deltaTime = FrameStep;
             unscaledDeltaTime = FrameStep;
-            time = 0f;
-            unscaledTime = 0f;
-            realtimeSinceStartup = 0f;
-            frameCount = 0;
             fixedDeltaTime = 0.02f;
-            _levelLoadTime = 0f;
+            _levelLoadTime = time;
         }
     }
 }

@@ -183,7 +183,20 @@ namespace UnityEngine
                 {
                     return prefab;
                 }
-                return type.IsAbstract ? null : prefab.GetComponent(type) ?? prefab.AddComponent(type);
+                if (type.IsAbstract)
+                {
+                    return null;
+                }
+                Component component = prefab.GetComponent(type) ?? prefab.AddComponent(type);
+                // The prefab's serialized values, where the data gives them (<ComponentType>/<Name>.json)
+                if (JsonFiles().TryGetValue(name, out string path) && Path.GetFileName(Path.GetDirectoryName(path)) == type.Name)
+                {
+                    using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
+                    {
+                        Populate(component, document.RootElement);
+                    }
+                }
+                return component;
             }
             if (type.IsAbstract)
             {
@@ -200,7 +213,7 @@ namespace UnityEngine
         // Sets the fields named in the JSON object (public or [SerializeField], base classes included).
         public static void Populate(object target, JsonElement json)
         {
-            foreach (JsonProperty property in json.EnumerateObject())
+            foreach (JsonProperty property in json.EnumerateObject().Where(p => p.Name != "$type"))
             {
                 FieldInfo field = null;
                 for (Type t = target.GetType(); t != null && field == null; t = t.BaseType)
@@ -264,6 +277,13 @@ namespace UnityEngine
             }
             if (value.ValueKind == JsonValueKind.Object)
             {
+                // A [SerializeReference] value (interface or abstract field type) names its class under "$type".
+                if (value.TryGetProperty("$type", out JsonElement concrete))
+                {
+                    string typeName = concrete.GetString();
+                    type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).First(t => t.Name == typeName && type.IsAssignableFrom(t));
+                    existing = null;
+                }
                 object instance = existing ?? EngineLoop.CreateInstanceOf(type);
                 SerializationDefaults.Fill(instance);
                 Populate(instance, value);

@@ -71,10 +71,25 @@ namespace UnityEngine
                                 field.SetValue(c, value);
                             }
                         }
+                        else if (field.FieldType.IsArray && typeof(Component).IsAssignableFrom(field.FieldType.GetElementType())
+                                 && field.GetValue(c) is Array { Length: 0 } && EnumArrayType(field) is Type enumType)
+                        {
+                            // An [EnumArray(typeof(E))] list of components: the scene holds one per member of E.
+                            string[] names = Enum.GetNames(enumType);
+                            Array elements = Array.CreateInstance(field.FieldType.GetElementType(), names.Length);
+                            for (int i = 0; i < names.Length; i++)
+                            {
+                                elements.SetValue(NewChild(c, names[i], Concrete(field.FieldType.GetElementType()), c.transform is RectTransform), i);
+                            }
+                            field.SetValue(c, elements);
+                        }
                     }
                 }
             }
         }
+
+        private static Type EnumArrayType(FieldInfo field) =>
+            field.CustomAttributes.FirstOrDefault(a => a.AttributeType.Name == "EnumArrayAttribute")?.ConstructorArguments[0].Value as Type;
 
         private static Object Resolve(Component owner, string name, Type type)
         {

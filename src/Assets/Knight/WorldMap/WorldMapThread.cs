@@ -68,7 +68,7 @@ public class WorldMapThread
                 {
     
                     work.ThreadAction();
-                    UpdateQueue.Enqueue(work);
+                    if (Thread.CurrentThread == _thread) UpdateQueue.Enqueue(work); // a released thread was aborted
                 }
             }
             catch (Exception e)

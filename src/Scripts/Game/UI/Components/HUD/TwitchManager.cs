@@ -15,7 +15,9 @@ public class TwitchManager
 
     private const int MaxChatMessages = 100;
 
-    public static TwitchManager Instance { get; } = new TwitchManager();
+    private static TwitchManager _instance;
+
+    public static TwitchManager Instance => _instance ?? (_instance = new TwitchManager());
 
     private readonly object _lock = new object();
     private readonly TwitchChatClient _chat = new TwitchChatClient();

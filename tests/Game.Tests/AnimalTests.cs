@@ -1,0 +1,105 @@
+using System.Linq;
+using UnityEngine;
+using Assets.Scripts.Settings;
+using Xunit;
+
+public class AnimalTests
+{
+    // A finished building of the given kind placed as the build tool places it (free building on)
+    private static FieldOccupant Place(World world, string name, int x, int y)
+    {
+        GameHost.Run("console FreeBuilding");
+        OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, new GridPosition(x, y)));
+        EngineLoop.RunFrames(2);
+        return world.GetBuildings(o => o.Settings == settings && o.Position.Equals(new GridPosition(x, y))).Single();
+    }
+
+    [Fact]
+    public void TheOnbuLivesOnItsStatsAndDiesWithoutHealth()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        float energy = world.Animal.Stats[AnimalSystem.Energy];
+        float heartbeat = world.Animal.Stats[AnimalSystem.Heartbeat];
+        GameHost.Run("press MaxSpeedButton", "frames 600");
+
+        Assert.NotEqual(energy, world.Animal.Stats[AnimalSystem.Energy]);
+        Assert.NotEqual(heartbeat, world.Animal.Stats[AnimalSystem.Heartbeat]);
+        Assert.NotEqual(AnimalMovementState.None, world.Animal.MovementState);
+
+        GameHost.Run("console SetAnimalStat Health 0", "frames 2");
+        Assert.True(world.IsGameOver);
+    }
+
+    [Fact]
+    public void AHornCommandFromTheAnimalViewIsAcceptedOrRefused()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        Place(world, "HornTower", 30, 38);
+        GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", "press HornWalk/Button", "frames 2");
+
+        Assert.Equal(CameraMode.Animal, world.CameraMovement.CameraMode);
+        Assert.True(world.Animal.LastCommandAcceptedTime > 0 || world.Animal.LastCommandRejectedTime > 0);
+        Assert.True(world.Animal.LastAcceptedCommand == AnimalMovementState.Walking || world.Animal.LastCommandRejectedReason != null
+                    || world.Animal.MovementState == AnimalMovementState.Walking);
+    }
+
+    [Fact]
+    public unsafe void AnAnimalMissionSendsTheDoctorsWithTheirBalloonToTheOnbusHead()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant doctor = Place(world, "AnimalDoctor", 30, 38);
+        GameHost.Run("press MaxSpeedButton");
+        for (int i = 0; i < 3000 && !FieldOccupantSystem.IsReadyForAnimalMission(world, doctor); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", "press HealOnbu/Button", "frames 2");
+        Assert.Equal(WorkType.AnimalMission, doctor.Cold->Work.Type);
+        var balloon = Assert.IsType<OnbuDoctorBalloon>(world.Animal.AnimalWorldInteractions.Single());
+
+        for (int i = 0; i < 6000 && !balloon.Started; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("frames 200");
+        Assert.True(balloon.gameObject.activeSelf);
+        Assert.Equal(balloon.BodypartPositions[(int) OnbuBodypartLocation.Head], balloon.Balloon.position);
+    }
+
+    [Fact]
+    public void ADoctorBalloonIsSavedAndLoadedWithTheWorld()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant doctor = Place(world, "AnimalDoctor", 30, 38);
+        AnimalSystem.SendDoctorBalloon(world, OnbuBodypartLocation.Tail, 40f, doctor);
+        var doctorId = doctor.ID.ID;
+        // Saving waits while the world map rebuilds (SaveGamePanel disables its button meanwhile).
+        for (int i = 0; i < 600 && world.WorldMap.IsRebuilding; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+
+        SaveSystem.Save(Game.CurrentSaveFile);
+        Game.SceneReferences.StartCoroutine(SaveSystem.Load(Game.CurrentSaveFile));
+        for (int i = 0; i < 600 && (Game.Data.World == world || !Game.Data.FinishedLoading); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+
+        Assert.NotSame(world, Game.Data.World);
+        var balloon = Assert.IsType<OnbuDoctorBalloon>(Game.Data.World.Animal.AnimalWorldInteractions.Single());
+        Assert.Equal((OnbuBodypartLocation.Tail, 40f, doctorId, false), (balloon.BodypartLocation, balloon.Duration, balloon.OccupantId.ID, balloon.Started));
+    }
+
+    [Fact]
+    public void AQuakeCollapsesFinishedBuildingsOnTheOnbu()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant[] houses = { Place(world, "House", 30, 30), Place(world, "House", 34, 30), Place(world, "House", 30, 26), Place(world, "House", 34, 26) };
+        GameHost.Run("console TriggerQuake 200", "frames 10");
+
+        Assert.True(world.Animal.LastQuakeTime > 0);
+        Assert.Contains(houses, h => h.State == FieldOccupantState.Construction);
+    }
+}

@@ -1,0 +1,193 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The building and interaction modes (jobs.md §6, BI1-BI12), run through the game as play/ runs it.
+public unsafe class BuildingTests
+{
+    [Fact]
+    public void BuildingMenuPicksAHouseAndAClickPlacesItsConstructionSite()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        OccupantSettings house = DataAssets.Get<OccupantSettings>("House");
+        GridPosition cell = FreeCell(world, house.Size);
+
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("House");
+        Assert.Equal(InteractionMode.PlaceBuilding, world.StateManager.GetCurrentMode());
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+
+        Assert.True(world.GetFieldOccupant(new GridPosition(cell.X + 1, cell.Y + 1), out FieldOccupant site));
+        Assert.Equal(house, site.Settings);
+        Assert.Equal(cell, site.Position);
+        Assert.Equal(FieldOccupantState.MaterialGather, site.State);
+        Assert.Equal(InteractionMode.Standard, world.StateManager.GetCurrentMode());
+    }
+
+    [Fact]
+    public void PlacingOnAnOccupiedCellIsRefusedAndTheToolStaysActive()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant storehouse = Find(world, o => o.Settings.name == "Storehouse");
+        int count = world.FieldOccupants.Count;
+
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("House");
+        GameHost.Run($"click {storehouse.Position.X} {storehouse.Position.Y}", "frames 1");
+
+        Assert.Equal(count, world.FieldOccupants.Count);
+        Assert.True(world.GetFieldOccupant(storehouse.Position, out FieldOccupant there));
+        Assert.Equal(storehouse.ID, there.ID);
+        Assert.Equal(InteractionMode.PlaceBuilding, world.StateManager.GetCurrentMode());
+    }
+
+    [Fact]
+    public void ARoadDraggedFromAToBCoversTheLShapedCells()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GridPosition a = FreeCell(world, new GridPosition(4, 2));
+        GridPosition b = new GridPosition(a.X + 3, a.Y + 1);
+
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("Road");
+        Assert.Equal(InteractionMode.PlaceRoad, world.StateManager.GetCurrentMode());
+        GameHost.Run($"click {a.X} {a.Y}", "frames 1", $"point {b.X} {b.Y}", $"click {b.X} {b.Y}", "frames 1");
+
+        GridPosition[] road = { a, new GridPosition(a.X + 1, a.Y), new GridPosition(a.X + 2, a.Y), new GridPosition(a.X + 3, a.Y), b };
+        Assert.All(road, cell => Assert.Equal("Road", OccupantAt(world, cell)));
+        Assert.Null(OccupantAt(world, new GridPosition(a.X, a.Y + 1)));
+        Assert.Null(OccupantAt(world, new GridPosition(a.X + 2, a.Y + 1)));
+    }
+
+    [Fact]
+    public void DestroyToolDeconstructsACompleteBuilding()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("console FreeBuilding true");
+        GridPosition cell = FreeCell(world, new GridPosition(2, 2));
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("House");
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant house));
+        Assert.Equal(FieldOccupantState.Complete, house.State);
+
+        GameHost.Run("press DestroyToolButton");
+        Assert.Equal(InteractionMode.DestructionTool, world.StateManager.GetCurrentMode());
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+
+        Assert.True(world.GetFieldOccupant(cell, out house));
+        Assert.Equal(FieldOccupantState.Deconstruction, house.State);
+    }
+
+    [Fact]
+    public void HarvestToolMarksAGrownPlantForCollection()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GridPosition cell = FreeCell(world, new GridPosition(1, 1));
+        GameHost.Run("console SpawnOccupant BerryBush", $"click {cell.X} {cell.Y}", "frames 1");
+        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant bush));
+        Assert.True(WorldUtil.CanBeHarvested(bush));
+
+        GameHost.Run("press HarvestToolButton");
+        Assert.Equal(InteractionMode.CollectionTool, world.StateManager.GetCurrentMode());
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+
+        Assert.True(world.GetFieldOccupant(cell, out bush));
+        Assert.True(bush.Cold->MarkedForCollection);
+    }
+
+    [Fact]
+    public void NegatedHarvestToolUnmarksAMarkedPlant()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GridPosition cell = FreeCell(world, new GridPosition(1, 1));
+        GameHost.Run("console SpawnOccupant BerryBush", $"click {cell.X} {cell.Y}", "frames 1");
+        GameHost.Run("press HarvestToolButton", $"click {cell.X} {cell.Y}", "frames 1");
+
+        GameHost.Run("action StrategyView/NegateTool");
+        Assert.True(world.Input.NegationActive);
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+
+        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant bush));
+        Assert.False(bush.Cold->MarkedForCollection);
+    }
+
+    [Fact]
+    public void PriorityToolSetsTheChosenPriorityOfABuilding()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant house = Find(world, o => o.Settings.name == "House");
+
+        GameHost.Run("press PriorityToolButton", "press PrioHigh");
+        Assert.Equal(InteractionMode.Priority, world.StateManager.GetCurrentMode());
+        GameHost.Run($"click {house.Position.X} {house.Position.Y}", "frames 1");
+
+        Assert.True(world.GetFieldOccupant(house.ID, out house));
+        Assert.Equal(3, house.Cold->Priority);
+    }
+
+    [Fact]
+    public void RingMenuOpensAndItsSlotPicksTheDestroyTool()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("action General/OpenRingMenu");
+        Assert.True(Game.SceneReferences.UIRoot.RingMenu.IsShown());
+        GameHost.Run("press RingBottomLeft");
+
+        Assert.False(Game.SceneReferences.UIRoot.RingMenu.IsShown());
+        Assert.Equal(InteractionMode.DestructionTool, world.StateManager.GetCurrentMode());
+    }
+
+    [Fact]
+    public void ResetLeavesTheToolForTheStandardMode()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("press HarvestToolButton");
+        Assert.Equal(InteractionMode.CollectionTool, world.StateManager.GetCurrentMode());
+
+        GameHost.Run("action General/Reset");
+
+        Assert.Equal(InteractionMode.Standard, world.StateManager.GetCurrentMode());
+        Assert.Equal(InteractionMode.Standard, world.Input.State);
+    }
+
+    // The generated map differs each game: the first free, buildable spot of the size in the camera's view.
+    private static GridPosition FreeCell(World world, GridPosition size)
+    {
+        for (int y = 28; y < 36; y++)
+        for (int x = 16; x < 44; x++)
+        {
+            if (world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x, y), size, AnimalRegionType.FullAnimal))
+            {
+                return new GridPosition(x, y);
+            }
+        }
+        throw new Exception("no free cell");
+    }
+
+    private static FieldOccupant Find(World world, Func<FieldOccupant, bool> match)
+    {
+        var iterator = world.FieldOccupants.GetIterator(o => true);
+        while (iterator.Next())
+        {
+            if (match(iterator.Current))
+            {
+                return iterator.Current;
+            }
+        }
+        throw new Exception("no such occupant");
+    }
+
+    private static string OccupantAt(World world, GridPosition cell) =>
+        world.GetFieldOccupant(cell, out FieldOccupant occupant) ? occupant.Settings.name : null;
+
+    // A click on the build button of the named building in the open building menu, as `press` clicks.
+    private static void PressBuilding(string name)
+    {
+        BuildingButton button = UnityEngine.Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingName.text == name);
+        button.BuildButton.SimulateClick();
+        EngineLoop.RunFrame();
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using TwitchChat;
+using UnityEngine;
+using Xunit;
+
+public class OnlineTests
+{
+    // A chat server on this machine: welcomes the streamer, then sends the given chat lines.
+    private static TcpListener ChatServer(params string[] chat)
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() =>
+        {
+            using TcpClient client = listener.AcceptTcpClient();
+            StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            writer.WriteLine(":tmi.local 001 streamer :Welcome");
+            foreach (string line in chat)
+            {
+                writer.WriteLine(line);
+            }
+            Thread.Sleep(3000);
+        }) { IsBackground = true }.Start();
+        Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        return listener;
+    }
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        for (int i = 0; i < 200 && !condition(); i++)
+        {
+            Thread.Sleep(10);
+        }
+    }
+
+    [Fact]
+    public void ConnectButtonInTheTwitchSettingsConnectsAndShowsTheStreamer()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press SettingsButton", "press TwitchButton");
+        Assert.Contains("ConnectionStatus \"Not connected\"", Commands.RenderScreen());
+        TcpListener server = ChatServer();
+        try
+        {
+            GameHost.Run("press ConnectToTwitchButton");
+            WaitFor(() => TwitchManager.Instance.IsAuthenticated());
+            GameHost.Run("frames 1");
+
+            Assert.True(TwitchManager.Instance.IsConnected());
+            Assert.Contains("ConnectionStatus \"Connected as streamer\"", Commands.RenderScreen());
+        }
+        finally
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
+        }
+    }
+
+    [Fact]
+    public void TwitchConnectionIsRefusedWithoutAChatServer()
+    {
+        GameHost.StartScreen();
+        Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
+
+        TwitchManager.Instance.InitiateTwitchAuth();
+
+        Assert.False(TwitchManager.Instance.IsConnected());
+    }
+
+    [Fact]
+    public void ChatPollCountsOneVotePerViewerAndPicksTheWinner()
+    {
+        GameHost.NewGame();
+        GameHost.Run("console StartPoll Where North South");
+        Assert.Contains("Where", Commands.RenderScreen());
+
+        TwitchChatClient chat = TwitchChatClient.Current;
+        chat.Receive("ann", "2");
+        chat.Receive("bob", "south");
+        chat.Receive("ann", "1");
+        chat.Receive("cid", "1");
+        GameHost.Run("frames 2");
+
+        Assert.Equal(3, TwitchManager.Instance.GetTotalVotes());
+        Assert.Equal(2, TwitchManager.Instance.GetVotes("South"));
+        Assert.Equal(1, TwitchManager.Instance.GetVotes("North"));
+        GameHost.Run("frames 1900");
+        Assert.Equal(0, TwitchManager.Instance.GetTotalVotes());
+    }
+
+    [Fact]
+    public void NewVillagersAreNamedAfterChatters()
+    {
+        World world = GameHost.NewGame();
+        TcpListener server = ChatServer(":zed!zed@tmi PRIVMSG #streamer :hello onbu");
+        try
+        {
+            GameSettings.Instance.TwitchViewerNames = true;
+            TwitchManager.Instance.InitiateTwitchAuth();
+            WaitFor(() => TwitchManager.Instance.GetLastChatMessages(1).Any(m => m.Nickname == "zed"));
+
+            GameHost.Run("console SpawnWorkers 1", "frames 2");
+
+            Assert.Contains(world.Workers.Values, w => w.Name == "zed");
+        }
+        finally
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
+            GameSettings.Instance.TwitchViewerNames = false;
+        }
+    }
+
+    [Fact]
+    public void FollowButtonOpensTheDeveloperPage()
+    {
+        GameHost.StartScreen();
+        Steamworks.SteamOverlay.Requests.Clear();
+
+        GameHost.Run("press FollowButton");
+
+        Assert.Single(Steamworks.SteamOverlay.Requests, url => url.Contains("developer"));
+    }
+
+    [Fact]
+    public void FeedbackThatCannotBeSentIsStoredLocally()
+    {
+        GameHost.NewGame();
+        GameHost.Run("frames 30", "action UI/SelectSettings", "press FeedbackButton", "frames 5");
+        GameHost.Run("press SummaryInputField", "type Onbu walks backwards", "press DescriptionInputField", "type It turned around after the sneeze.");
+
+        GameHost.Run("press SendButton", "frames 30");
+
+        string folder = Directory.GetDirectories(GameHost.DataFolder, "feedback-*").Single();
+        Assert.Contains("It turned around after the sneeze.", File.ReadAllText(Path.Combine(folder, "report.txt")));
+        Assert.StartsWith("Onbu walks backwards\nFeedback (EF)", File.ReadAllText(Path.Combine(folder, "reportMeta.txt")));
+    }
+}

@@ -1,0 +1,52 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public unsafe class ResearchTests
+{
+    private static ResearchSetting Research(string name) => Game.Settings.ResearchSettings.First(r => r.name == name);
+
+    [Fact]
+    public void TheTechTreeButtonOpensTheResearchTree()
+    {
+        GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("press TechTreeButton", "frames 2");
+
+        string screen = Commands.RenderScreen();
+        Assert.Contains("ResearchWindow", screen);
+        Assert.Contains("ResearchTitle \"Masonry\"", screen);
+        Assert.Contains("Label \"Resources\"", screen);
+    }
+
+    [Fact]
+    public void ClickingAResearchStartsItAndClickingItAgainCancelsIt()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("press TechTreeButton", "frames 2");
+
+        GameHost.Run("press ResearchPrefab(Clone)/Button", "frames 2");
+        Assert.Equal(Research("Research_Masonry"), world.Research.CurrentResearch);
+        Assert.True(world.Research.CurrentResearchStarted);
+
+        GameHost.Run("press ResearchPrefab(Clone)/Button", "press YesButton", "frames 2");
+        Assert.Null(world.Research.CurrentResearch);
+    }
+
+    [Fact]
+    public void ResearchersInALibraryCompleteTheResearchAndTheNextIsSuggested()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID library = Village.Build(world, "Library", 40, 40);
+        GameHost.Run("press TechTreeButton", "frames 2", "press ResearchPrefab(Clone)/Button", "press BackButton", "press MaxSpeedButton");
+
+        Village.RunUntil(() => world.Research.IsUnlocked(Research("Research_Masonry")), 6000);
+
+        Assert.Equal(1, Village.Get(world, library).WorkerCount);
+        Assert.Null(world.Research.CurrentResearch);
+        string screen = Commands.RenderScreen();
+        Assert.Contains("Research finished: Masonry", screen);
+        GameHost.Run("frames 600");
+        Assert.Contains("ResearchPopup", Commands.RenderScreen());
+    }
+}

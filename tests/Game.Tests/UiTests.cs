@@ -1,0 +1,155 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Assets.Scripts.UI.Components.StartScreen;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class UiTests
+{
+    [Fact]
+    public void PauseMenuPausesAndResumeClosesIt()
+    {
+        World world = GameHost.NewGame();
+        GameHost.Run("frames 30");
+
+        GameHost.Run("action UI/SelectSettings");
+        Assert.Contains("ResumeButton", Commands.RenderScreen());
+        Assert.True(world.Time.IsPaused);
+
+        GameHost.Run("press ResumeButton", "frames 2");
+        Assert.DoesNotContain("ResumeButton", Commands.RenderScreen());
+        Assert.False(world.Time.IsPaused);
+    }
+
+    [Fact]
+    public void ExitToMainMenuAutosavesAndShowsTheStartScreen()
+    {
+        GameHost.NewGame("Exiters");
+
+        GameHost.Run("action UI/SelectSettings", "press ExitToMainMenuButton", "frames 5");
+
+        Assert.Equal(Scenes.Startscreen, SceneManager.ActiveSceneName);
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(GameHost.DataFolder, "Saves"), "*.onbu", SearchOption.AllDirectories));
+        Assert.Contains("StartGameButton", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void HideHudActionHidesAndShowsTheHud()
+    {
+        GameHost.NewGame();
+
+        GameHost.Run("action General/HideHUD");
+        Assert.True(Game.SceneReferences.UIRoot.UIHidden);
+        Assert.DoesNotContain("DateLabel", Commands.RenderScreen());
+
+        GameHost.Run("action General/HideHUD");
+        Assert.Contains("DateLabel", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void TopBarShowsTheDayAndItsButtonsSetTheSpeed()
+    {
+        World world = GameHost.NewGame();
+        Assert.Contains("DateLabel \"Day 0", Commands.RenderScreen());
+
+        GameHost.Run("press PauseButton");
+        Assert.True(world.Time.IsPaused);
+
+        GameHost.Run("press FasterButton");
+        Assert.False(world.Time.IsPaused);
+        Assert.Equal(1, world.Time.SelectedTimeScale);
+
+        GameHost.Run("press FasterButton");
+        Assert.Equal(2, world.Time.SelectedTimeScale);
+    }
+
+    [Fact]
+    public void TutorialGlossaryButtonOpensTheGlossaryAtTheTutorialsEntry()
+    {
+        GameHost.NewGame();
+        GameHost.Run("frames 60");
+        TutorialUi knowledge = Object.FindObjectsOfType<TutorialUi>().Single(t => t.Title.text == "Knowledge");
+
+        knowledge.GlossaryButton.SimulateClick();
+        GameHost.Run("frames 2");
+
+        Assert.True(Game.SceneReferences.UIRoot.Glossary.IsShown());
+        Assert.Contains("TitleLabel \"Villagers\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public unsafe void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
+    {
+        World world = GameHost.NewGame();
+        var storehouses = world.FieldOccupants.GetIterator(o => o.Settings.name == "Storehouse");
+        Assert.True(storehouses.Next());
+
+        world.Input.SelectedEntity = storehouses.Current.ID;
+        GameHost.Run("frames 2");
+        Assert.Contains("OccupantTitle\n      Name \"Storehouse\"", Commands.RenderScreen().Replace("\r", ""));
+
+        Worker villager = world.Workers.Values.First();
+        world.Input.SelectedEntity = (EntityID)villager.ID;
+        GameHost.Run("frames 2");
+        string screen = Commands.RenderScreen();
+        Assert.Contains("WorkerTitle", screen);
+        Assert.Contains("Name \"" + villager.Name + "\"", screen);
+        Assert.DoesNotContain("OccupantTitle", screen);
+        Assert.DoesNotContain("{[", screen);
+
+        world.Input.SelectedEntity = EntityID.None;
+        GameHost.Run("frames 2");
+        Assert.DoesNotContain("DetailDisplay", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void LoadingScreenShowsATipUntilTheWorldHasLoaded()
+    {
+        GameHost.StartScreen();
+        GameHost.Run("press StartGameButton", "press NameInputField", "type Tippers", "press ModeButtonPrefab(Clone)/Button", "press StartButton");
+        for (int i = 0; i < 600 && !Commands.RenderScreen().Contains("TipLabel"); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+
+        string tips = string.Join("|", LocalizationManager.GetTermsList("Tips").Select(t => Regex.Escape(LocalizationManager.GetTermTranslation(t))));
+        Assert.Matches("TipLabel \"(" + tips + ")\"", Commands.RenderScreen());
+        for (int i = 0; i < 600 && !Game.Data.FinishedLoading; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.DoesNotContain("TipLabel", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void ASaveThatCannotBeReadShowsAnErrorWhoseCloseReturnsToTheStartScreen()
+    {
+        GameHost.StartScreen();
+        using (var writer = new BinaryWriter(new DeflateStream(File.Create(Path.Combine(SaveSystem.SaveFileFolderPath, "Broken.onbu")), CompressionMode.Compress)))
+        {
+            writer.Write(SaveSystem.VERSION);
+            writer.Write("Broken");
+            writer.Write(false);
+            new DifficultySettings().Save(writer);
+            writer.Write(Game.Settings.DifficultyModeSettings[0].PersistentGUID);
+            writer.Write(new byte[] { 1, 2, 3 });
+        }
+        SceneManager.LoadScene(Scenes.Startscreen);
+        GameHost.Run("frames 2", "press LoadGameButton");
+        Object.FindObjectsOfType<SavefileListItem>().Single().Button.SimulateClick();
+        GameHost.Run("frames 1", "press LoadButton");
+        for (int i = 0; i < 600 && !Commands.RenderScreen().Contains("ErrorPopup"); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.Contains("Title \"The save could not be loaded.\"", Commands.RenderScreen());
+
+        GameHost.Run("press ErrorPopup/CloseButton", "frames 3");
+
+        Assert.Equal(Scenes.Startscreen, SceneManager.ActiveSceneName);
+    }
+}

@@ -1,0 +1,195 @@
+using Assets.Scripts.Gameplay.Systems.Battle;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The steps the worker, resource and research tests share.
+public static unsafe class Village
+{
+    // Placed as the console's SpawnOccupant and a click place it, on the first free spot from (x, y) on (the world is
+    // random); FreeBuilding finishes it at once.
+    public static FieldOccupantID Build(World world, string name, int x, int y)
+    {
+        OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
+        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), new GridPosition(settings.Size.X + 2, settings.Size.Y + 2), settings.Region))
+        {
+            x = x < 50 ? x + 1 : 36;
+            y = x == 36 ? y + 1 : y;
+        }
+        GameHost.Run("console FreeBuilding", "console SpawnOccupant " + name, $"click {x} {y}", "frames 2");
+        Assert.True(world.GetFieldOccupant(new GridPosition(x, y), out FieldOccupant building));
+        Assert.Equal(name, building.Settings.name);
+        return building.ID;
+    }
+
+    public static FieldOccupant Get(World world, FieldOccupantID id)
+    {
+        Assert.True(world.GetFieldOccupant(id, out FieldOccupant occupant));
+        return occupant;
+    }
+
+    // Selected as BuildingDisplayButton and the glossary links select (picking by the mouse is not in the first commit).
+    public static void Select(World world, EntityID id)
+    {
+        world.Input.SelectedEntity = id;
+        GameHost.Run("frames 2");
+    }
+
+    // The error messages UpdateErrorMessages gathered for the occupant, most important first.
+    public static ErrorMessage[] Errors(World world, FieldOccupantID id)
+    {
+        FieldOccupant occupant = Get(world, id);
+        return Enumerable.Range(0, occupant.Cold->ErrorCount).Select(i => (ErrorMessage)occupant.Cold->ErrorMessages[i]).ToArray();
+    }
+
+    public static void RunUntil(System.Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(done());
+    }
+
+    // A sawmill whose worker has arrived and started the employment.
+    public static FieldOccupantID StaffedSawmill(World world, out Worker worker)
+    {
+        FieldOccupantID sawmill = Build(world, "Sawmill", 40, 40);
+        RunUntil(() => world.Workers.Values.Any(w => w.Employer == sawmill), 3000);
+        worker = world.Workers.Values.Single(w => w.Employer == sawmill);
+        return sawmill;
+    }
+}
+
+public unsafe class WorkerTests
+{
+    [Fact]
+    public void IdleVillagersAreHandedTheEmploymentOfANewWorkshop()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 60);
+
+        Worker hired = world.Workers.Values.Single(w => w.CurrentTaskType == JobType.Employment);
+        Assert.Equal(new[] { SubTaskType.Move, SubTaskType.StartEmployment }, hired.Task.Select(t => t.Type));
+        Assert.True(Village.Get(world, sawmill).HasWorker(hired.ID));
+        Assert.Equal(1, Village.Get(world, sawmill).WorkerCount);
+    }
+
+    [Fact]
+    public void AHiredVillagerWalksToTheWorkshopAndStartsWork()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 60);
+        Worker hired = world.Workers.Values.Single(w => w.CurrentTaskType == JobType.Employment);
+        Vector2 door = Village.Get(world, sawmill).Position.ToVector2;
+        float distance = Vector2.Distance(hired.Position, door);
+
+        Village.RunUntil(() => hired.Employer == sawmill, 3000);
+
+        Assert.True(Vector2.Distance(hired.Position, door) < Mathf.Min(distance, 3f), hired.Position + " " + door);
+        Assert.True(Village.Get(world, sawmill).AreAllWorkersEmployed(world));
+    }
+
+    [Fact]
+    public void AVillagerWhoDiesLeavesTheirWorkplace()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        Village.Select(world, (EntityID)worker.ID);
+
+        GameHost.Run("console DestroyEntities", "console DestroySelectedEntity", "frames 2");
+
+        Assert.True(worker.IsDead);
+        Assert.False(Village.Get(world, sawmill).HasWorker(worker.ID));
+        Assert.Contains("died", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void PlusAndMinusSetHowManyVillagersAWorkshopEmploys()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        Village.Select(world, (EntityID)sawmill);
+
+        GameHost.Run("press PlusButton");
+        Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount == 2, 60);
+        Assert.Equal(2, Village.Get(world, sawmill).TargetWorkerCount);
+        Assert.False(Commands.RenderScreen().Contains("PlusButton [ExposedButton]\n"));
+
+        GameHost.Run("press MinusButton", "press MinusButton", "frames 5");
+        Assert.Equal(0, Village.Get(world, sawmill).WorkerCount);
+        Assert.DoesNotContain(world.Workers.Values, w => w.CurrentTaskType == JobType.Employment);
+    }
+
+    [Fact]
+    public void AWorkshopWithoutWorkersRaisesNoWorkerShownInItsStatus()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        Village.Select(world, (EntityID)sawmill);
+        Assert.DoesNotContain(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
+
+        GameHost.Run("press MinusButton", "frames 5");
+
+        Assert.Contains(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
+        StatusIcon[] icons = Game.SceneReferences.UIRoot.DetailDisplay.Status.StatusIconsList.GetComponentsInChildren<StatusIcon>();
+        Assert.Equal(Village.Errors(world, sawmill).Length, icons.Length);
+        Assert.Contains(icons, i => i.Tooltip.CustomText == Game.Settings.IconSettings.ErrorIcons[(int)ErrorMessage.NoWorker].Tooltip.ToString());
+    }
+
+    [Fact]
+    public void RenamingAVillagerFromTheirDetailsChangesTheirName()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        Village.Select(world, (EntityID)sawmill);
+        GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
+        Assert.Equal((EntityID)worker.ID, world.Input.SelectedEntity);
+
+        GameHost.Run("press ChangeNameButton", "type Ada Lovelace", "press YesButton", "frames 2");
+
+        Assert.Equal("Ada Lovelace", worker.Name);
+        Assert.Contains("\"Ada Lovelace\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void FollowingAVillagerKeepsTheCameraOnThem()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        Village.Select(world, (EntityID)worker.ID);
+
+        GameHost.Run("press FollowWorkerButton", "frames 120");
+
+        Assert.Equal((EntityID)worker.ID, world.CameraMovement.ForcedMovingID);
+        Transform camera = Camera.main.transform;
+        Vector3 seen = camera.position + camera.forward * (camera.position.y / -camera.forward.y);
+        Assert.True(Vector2.Distance(new Vector2(seen.x, seen.z), worker.Position) < 2, seen + " " + worker.Position);
+    }
+
+    [Fact]
+    public void VillagersInLowPoisonAreSlowlyPoisonedButLiveThroughTheirFirstDay()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("console SetPoison Low", "console UnlockTimeScale", "action General/MaxSpeed");
+
+        Village.RunUntil(() => world.Time.Days >= 1, 600);
+
+        Assert.Equal(Game.Settings.Level.StartWorkerCount, world.Workers.Values.Count(w => !w.IsDead));
+        Assert.All(world.Workers.Values, w => Assert.InRange(w.PoisonLevel, 0.05f, 0.99f));
+    }
+
+    [Fact]
+    public void SpawnedVillagersGetNamesFromTheNameLists()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("console SpawnWorkers 3");
+
+        Assert.Equal(8, world.Workers.Count);
+        Assert.All(world.Workers.Values, w => Assert.Contains(w.Name, NameSystem.FemaleNames.Concat(NameSystem.MaleNames)));
+    }
+}
