@@ -93,6 +93,14 @@ public static class Scenes
         glossary.SetActive(false);
         glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
+        // Each ending of the Dead-Onbu epilogue unlocks the monument research.
+        GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
+        deadOnbu.SetActive(false);
+        DeadOnbuPanel epilogue = deadOnbu.AddComponent<DeadOnbuPanel>();
+        ResearchSetting monument = DataAssets.Get<ResearchSetting>("Research_Monument");
+        epilogue.CooperationEnding.MonumentResearchSetting = monument;
+        epilogue.OnbuEnding.MonumentResearchSetting = monument;
+        epilogue.PeopleEnding.MonumentResearchSetting = monument;
         // The loading screen holds the tips panel (terms Tips/...); the FPS window waits for the dev console.
         GameObject loading = Child(canvas, "LoadingScreenCanvas");
         refs.UIRoot.LoadingScreenCanvas = loading.AddComponent<CanvasGroup>();

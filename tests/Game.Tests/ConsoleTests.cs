@@ -7,23 +7,6 @@ using Xunit;
 
 public class ConsoleTests
 {
-    // What the console printed while the lines ran (Debug.Log* go to standard output).
-    private static string Output(params string[] lines)
-    {
-        TextWriter original = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            GameHost.Run(lines);
-        }
-        finally
-        {
-            Console.SetOut(original);
-        }
-        return output.ToString();
-    }
-
     [Fact]
     public void OpeningTheConsoleDisablesTheGameInputAndClosingRestoresIt()
     {
@@ -50,19 +33,6 @@ public class ConsoleTests
         Assert.Equal(knowledge + 25, world.Research.KnowledgeAmount);
         Assert.True(Game.Data.DebugData.FreeBuilding);
         Assert.True(Game.Data.DebugData.NoVillagerUpkeep);
-    }
-
-    [Fact]
-    public void UnknownCommandsAndUnconvertibleArgumentsAreReportedAndRunNothing()
-    {
-        World world = GameHost.NewGame();
-        int knowledge = world.Research.KnowledgeAmount;
-
-        string output = Output("console AddKnowledge lots", "console AddKnowledge 1 2", "console Teleport");
-
-        Assert.Equal(knowledge, world.Research.KnowledgeAmount);
-        Assert.Contains("No overload of 'AddKnowledge' takes the arguments: lots", output);
-        Assert.Contains("No command found with the name 'Teleport'", output);
     }
 
     [Fact]

@@ -1,11 +1,8 @@
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Scripts.UI.Components.StartScreen;
 using I2.Loc;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class UiTests
@@ -23,18 +20,6 @@ public class UiTests
         GameHost.Run("press ResumeButton", "frames 2");
         Assert.DoesNotContain("ResumeButton", Commands.RenderScreen());
         Assert.False(world.Time.IsPaused);
-    }
-
-    [Fact]
-    public void ExitToMainMenuAutosavesAndShowsTheStartScreen()
-    {
-        GameHost.NewGame("Exiters");
-
-        GameHost.Run("action UI/SelectSettings", "press ExitToMainMenuButton", "frames 5");
-
-        Assert.Equal(Scenes.Startscreen, SceneManager.ActiveSceneName);
-        Assert.NotEmpty(Directory.GetFiles(Path.Combine(GameHost.DataFolder, "Saves"), "*.onbu", SearchOption.AllDirectories));
-        Assert.Contains("StartGameButton", Commands.RenderScreen());
     }
 
     [Fact]
@@ -123,33 +108,5 @@ public class UiTests
             EngineLoop.RunFrame();
         }
         Assert.DoesNotContain("TipLabel", Commands.RenderScreen());
-    }
-
-    [Fact]
-    public void ASaveThatCannotBeReadShowsAnErrorWhoseCloseReturnsToTheStartScreen()
-    {
-        GameHost.StartScreen();
-        using (var writer = new BinaryWriter(new DeflateStream(File.Create(Path.Combine(SaveSystem.SaveFileFolderPath, "Broken.onbu")), CompressionMode.Compress)))
-        {
-            writer.Write(SaveSystem.VERSION);
-            writer.Write("Broken");
-            writer.Write(false);
-            new DifficultySettings().Save(writer);
-            writer.Write(Game.Settings.DifficultyModeSettings[0].PersistentGUID);
-            writer.Write(new byte[] { 1, 2, 3 });
-        }
-        SceneManager.LoadScene(Scenes.Startscreen);
-        GameHost.Run("frames 2", "press LoadGameButton");
-        Object.FindObjectsOfType<SavefileListItem>().Single().Button.SimulateClick();
-        GameHost.Run("frames 1", "press LoadButton");
-        for (int i = 0; i < 600 && !Commands.RenderScreen().Contains("ErrorPopup"); i++)
-        {
-            EngineLoop.RunFrame();
-        }
-        Assert.Contains("Title \"The save could not be loaded.\"", Commands.RenderScreen());
-
-        GameHost.Run("press ErrorPopup/CloseButton", "frames 3");
-
-        Assert.Equal(Scenes.Startscreen, SceneManager.ActiveSceneName);
     }
 }

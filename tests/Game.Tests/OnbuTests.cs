@@ -1,0 +1,74 @@
+using System.Linq;
+using UnityEngine;
+using Assets.Scripts.Systems;
+using Xunit;
+
+public class OnbuTests
+{
+    // A finished building of the given kind placed as the build tool places it (free building on)
+    private static FieldOccupant Place(World world, string name, int x, int y)
+    {
+        GameHost.Run("console FreeBuilding");
+        OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, new GridPosition(x, y)));
+        EngineLoop.RunFrames(2);
+        return world.GetBuildings(o => o.Settings == settings && o.Position.Equals(new GridPosition(x, y))).Single();
+    }
+
+    [Fact]
+    public void TheHudShowsTheOnbusStatsAndAHornTowerOpensTheAnimalView()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("console SetAnimalStat Health 0.2", "frames 2");
+        AnimalStatusDisplay display = Game.SceneReferences.UIRoot.AnimalStatusDisplay;
+        Assert.Equal(world.Animal.Stats[AnimalSystem.Health], display.Health.Fill.fillAmount, 3);
+        Assert.Equal(display.Health.Setting.Colors[display.Health.Setting.Values.IndexOf(25)], display.Health.Fill.color);
+
+        FieldOccupant tower = Place(world, "HornTower", 30, 38);
+        world.Input.SelectedEntity = tower.ID;
+        GameHost.Run("frames 2", "press ShowAnimalButton/ShowAnimalInteractions", "frames 120");
+        Assert.Equal(CameraMode.Animal, world.CameraMovement.CameraMode);
+        Assert.Contains("HornWalk", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void WalkingOverTheWorldMapTilesBringsTheOnbuIntoANewBiome()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        BiomeSetting start = world.BiomeTrack.CurrentBiome;
+        BiomeTileBehaviour[] track = world.BiomeTrack.Track.Select(t => t.BiomeTileGameObject).ToArray();
+        GameHost.Run("console ToggleVillagerUpkeep", "console ToggleAnimalUpkeep", "console UnlockTimeScale", "action General/MaxSpeed");
+        // The map is generated at random: the Onbu walks tile after tile until one lies in another biome
+        for (int i = 0; i < 20000 && world.BiomeTrack.CurrentBiome == start; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("frames 2");
+
+        BiomeSetting biome = world.BiomeTrack.CurrentBiome;
+        Assert.NotEqual(start, biome);
+        Assert.Equal(Game.Settings.BiomeSettings[world.WorldMap.CurrentTile.BiomeId], biome);
+        Assert.Equal(start, world.BiomeTrack.LastBiome);
+        Assert.DoesNotContain(world.BiomeTrack.Track[2].BiomeTileGameObject, track);
+        Assert.Contains("Onbu enters a new biome: " + biome.Name.ToStringNoRTL(), Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void TheDeadOnbuEventShowsTheEpilogueWhoseEndingUnlocksTheMonument()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GlobalEventSetting deadOnbu = Game.Settings.EventSettings.Single(e => e.name == "DeadOnbu");
+        ResearchSetting monument = Game.Settings.ResearchSettings.Single(r => r.name == "Research_Monument");
+        Assert.False(world.Research.ResearchUnlockStatus[monument.ID]);
+
+        GlobalEventSystem.ScheduleEvent(world, deadOnbu);
+        GameHost.Run("frames 10");
+        Assert.True(Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown());
+        Assert.True(world.Time.IsPaused);
+
+        GameHost.Run("press DeadOnbuPanel/ContinueButton", "frames 60");
+        Assert.True(world.Research.ResearchUnlockStatus[monument.ID]);
+        Assert.False(Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown());
+        Assert.False(world.Time.IsPaused);
+    }
+}

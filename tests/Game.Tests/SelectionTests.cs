@@ -1,0 +1,84 @@
+using System;
+using Xunit;
+
+// The selected occupant's detail display: its status buttons and the sections that configure a building.
+public unsafe class SelectionTests
+{
+    [Fact]
+    public void StatusButtonsDisableADeconstructAndCancelTheDeconstruction()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        Village.Select(world, (EntityID)kitchen);
+
+        GameHost.Run("press DisableButton", "frames 1");
+        Assert.True(Village.Get(world, kitchen).Disabled);
+        GameHost.Run("press DisableButton", "frames 1");
+        Assert.False(Village.Get(world, kitchen).Disabled);
+
+        GameHost.Run("press DeconstructButton", "frames 1");
+        Assert.Equal(FieldOccupantState.Deconstruction, Village.Get(world, kitchen).State);
+        GameHost.Run("press Status/CancelButton", "frames 1");
+        Assert.Equal(FieldOccupantState.Complete, Village.Get(world, kitchen).State);
+    }
+
+    [Fact]
+    public void StatusButtonsMarkAPlantForCollectionWithAPriorityAndUnmarkIt()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree" && WorldUtil.CanBeHarvested(o));
+        Village.Select(world, (EntityID)tree.ID);
+
+        GameHost.Run("press CollectButton", "frames 1");
+        Assert.True(Village.Get(world, tree.ID).Cold->MarkedForCollection);
+        GameHost.Run("press PriorityHighButton", "frames 1");
+        Assert.Equal(3, Village.Get(world, tree.ID).Cold->Priority);
+
+        GameHost.Run("press Status/CancelButton", "frames 1");
+        Assert.False(Village.Get(world, tree.ID).Cold->MarkedForCollection);
+    }
+
+    [Fact]
+    public void TheProductChooserSwitchesAWorkshopToItsNextRecipe()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        Village.Select(world, (EntityID)kitchen);
+
+        GameHost.Run("press ProductChooser/RightButton", "frames 1");
+
+        Assert.Equal(1, Village.Get(world, kitchen).Cold->Production_ProductionIndex);
+        string screen = Commands.RenderScreen().Replace("\r", "");
+        Assert.Contains("ValueLabel \"Hearty meal\"", screen);
+        Assert.Contains("NameLabel \"Wood\"", screen);
+    }
+
+    [Fact]
+    public void AFarmCanStopHarvestingButNotBothHarvestingAndPlanting()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID farm = Village.Build(world, "Farm", 40, 40);
+        Village.Select(world, (EntityID)farm);
+
+        GameHost.Run("press AllowHarvestButton", "frames 1");
+        Assert.False(Village.Get(world, farm).Cold->CollectionEnabled);
+        Assert.True(Village.Get(world, farm).Cold->PlantationEnabled);
+
+        GameHost.Run("press AllowPlantButton", "frames 1");
+        Assert.False(Village.Get(world, farm).Cold->PlantationEnabled);
+        Assert.True(Village.Get(world, farm).Cold->CollectionEnabled);
+    }
+
+    private static FieldOccupant Find(World world, Func<FieldOccupant, bool> match)
+    {
+        var iterator = world.FieldOccupants.GetIterator(o => true);
+        while (iterator.Next())
+        {
+            if (match(iterator.Current))
+            {
+                return iterator.Current;
+            }
+        }
+        throw new Exception("no such occupant");
+    }
+}
