@@ -6,7 +6,7 @@ using Xunit;
 public class AnimalTests
 {
     // A finished building of the given kind placed as the build tool places it (free building on)
-    private static FieldOccupant Place(World world, string name, int x, int y)
+    internal static FieldOccupant Place(World world, string name, int x, int y)
     {
         GameHost.Run("console FreeBuilding");
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);

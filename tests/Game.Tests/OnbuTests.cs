@@ -5,16 +5,6 @@ using Xunit;
 
 public class OnbuTests
 {
-    // A finished building of the given kind placed as the build tool places it (free building on)
-    private static FieldOccupant Place(World world, string name, int x, int y)
-    {
-        GameHost.Run("console FreeBuilding");
-        OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
-        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, new GridPosition(x, y)));
-        EngineLoop.RunFrames(2);
-        return world.GetBuildings(o => o.Settings == settings && o.Position.Equals(new GridPosition(x, y))).Single();
-    }
-
     [Fact]
     public void TheHudShowsTheOnbusStatsAndAHornTowerOpensTheAnimalView()
     {
@@ -24,7 +14,7 @@ public class OnbuTests
         Assert.Equal(world.Animal.Stats[AnimalSystem.Health], display.Health.Fill.fillAmount, 3);
         Assert.Equal(display.Health.Setting.Colors[display.Health.Setting.Values.IndexOf(25)], display.Health.Fill.color);
 
-        FieldOccupant tower = Place(world, "HornTower", 30, 38);
+        FieldOccupant tower = AnimalTests.Place(world, "HornTower", 30, 38);
         world.Input.SelectedEntity = tower.ID;
         GameHost.Run("frames 2", "press ShowAnimalButton/ShowAnimalInteractions", "frames 120");
         Assert.Equal(CameraMode.Animal, world.CameraMovement.CameraMode);
