@@ -167,7 +167,7 @@ public unsafe class BuildingTests
         throw new Exception("no free cell");
     }
 
-    private static FieldOccupant Find(World world, Func<FieldOccupant, bool> match)
+    internal static FieldOccupant Find(World world, Func<FieldOccupant, bool> match)
     {
         var iterator = world.FieldOccupants.GetIterator(o => true);
         while (iterator.Next())

@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 // The selected occupant's detail display: its status buttons and the sections that configure a building.
@@ -26,7 +25,7 @@ public unsafe class SelectionTests
     public void StatusButtonsMarkAPlantForCollectionWithAPriorityAndUnmarkIt()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree" && WorldUtil.CanBeHarvested(o));
+        FieldOccupant tree = BuildingTests.Find(world, o => o.Settings.name == "Tree" && WorldUtil.CanBeHarvested(o));
         Village.Select(world, (EntityID)tree.ID);
 
         GameHost.Run("press CollectButton", "frames 1");
@@ -67,18 +66,5 @@ public unsafe class SelectionTests
         GameHost.Run("press AllowPlantButton", "frames 1");
         Assert.False(Village.Get(world, farm).Cold->PlantationEnabled);
         Assert.True(Village.Get(world, farm).Cold->CollectionEnabled);
-    }
-
-    private static FieldOccupant Find(World world, Func<FieldOccupant, bool> match)
-    {
-        var iterator = world.FieldOccupants.GetIterator(o => true);
-        while (iterator.Next())
-        {
-            if (match(iterator.Current))
-            {
-                return iterator.Current;
-            }
-        }
-        throw new Exception("no such occupant");
     }
 }
