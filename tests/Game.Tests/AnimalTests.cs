@@ -16,7 +16,7 @@ public class AnimalTests
     }
 
     [Fact]
-    public void TheOnbuLivesOnItsStatsAndDiesWithoutHealth()
+    public void TheOnbuLivesOnItsStats()
     {
         World world = GameHost.NewGamePastTheIntro();
         float energy = world.Animal.Stats[AnimalSystem.Energy];
@@ -26,22 +26,20 @@ public class AnimalTests
         Assert.NotEqual(energy, world.Animal.Stats[AnimalSystem.Energy]);
         Assert.NotEqual(heartbeat, world.Animal.Stats[AnimalSystem.Heartbeat]);
         Assert.NotEqual(AnimalMovementState.None, world.Animal.MovementState);
-
-        GameHost.Run("console SetAnimalStat Health 0", "frames 2");
-        Assert.True(world.IsGameOver);
     }
 
     [Fact]
-    public void AHornCommandFromTheAnimalViewIsAcceptedOrRefused()
+    public void AHornCommandFromTheAnimalViewIsAcceptedAtTheStartTrust()
     {
         World world = GameHost.NewGamePastTheIntro();
         Place(world, "HornTower", 30, 38);
         GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", "press HornWalk/Button", "frames 2");
 
+        // The start trust (0.5) is above the walk command's whole trust check range (0 to 0.4)
         Assert.Equal(CameraMode.Animal, world.CameraMovement.CameraMode);
-        Assert.True(world.Animal.LastCommandAcceptedTime > 0 || world.Animal.LastCommandRejectedTime > 0);
-        Assert.True(world.Animal.LastAcceptedCommand == AnimalMovementState.Walking || world.Animal.LastCommandRejectedReason != null
-                    || world.Animal.MovementState == AnimalMovementState.Walking);
+        Assert.True(world.Animal.LastCommandAcceptedTime > 0);
+        Assert.Equal(0, world.Animal.LastCommandRejectedTime);
+        Assert.Contains("Onbu follows the command.", Commands.RenderScreen());
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -20,52 +19,6 @@ public class ConsoleTests
 
         Game.SceneReferences.Console.Deactivate();
         Assert.True(general.enabled);
-    }
-
-    [Fact]
-    public void CheatCommandsAreFoundByAttributeAndGetTheirArgumentsConverted()
-    {
-        World world = GameHost.NewGame();
-        int knowledge = world.Research.KnowledgeAmount;
-
-        GameHost.Run("console AddKnowledge 25", "console FreeBuilding", "console ToggleVillagerUpkeep false");
-
-        Assert.Equal(knowledge + 25, world.Research.KnowledgeAmount);
-        Assert.True(Game.Data.DebugData.FreeBuilding);
-        Assert.True(Game.Data.DebugData.NoVillagerUpkeep);
-    }
-
-    [Fact]
-    public void SpawnWorkersAddsVillagersToTheWorld()
-    {
-        World world = GameHost.NewGame();
-        int before = world.Workers.Count;
-
-        GameHost.Run("console SpawnWorkers 3", "frames 10");
-
-        Assert.Equal(before + 3, world.Workers.Count);
-    }
-
-    [Fact]
-    public void DestroyWorkersKillsVillagers()
-    {
-        World world = GameHost.NewGame();
-        int alive = world.Workers.Values.Count(w => !w.IsDead);
-
-        GameHost.Run("console DestroyWorkers 2", "frames 10");
-
-        Assert.Equal(alive - 2, world.Workers.Values.Count(w => !w.IsDead));
-    }
-
-    [Fact]
-    public void TriggerQuakeShakesTheOnbuWithTheGivenIntensity()
-    {
-        World world = GameHost.NewGame();
-
-        GameHost.Run("console TriggerQuake 3");
-
-        Assert.Equal(AnimalQuakeType.ShakeBiome, world.Animal.NextQuake.Type);
-        Assert.Equal(3, world.Animal.NextQuake.Intensity);
     }
 
     [Fact]

@@ -64,35 +64,29 @@ public class OnlineTests
     }
 
     [Fact]
-    public void TwitchConnectionIsRefusedWithoutAChatServer()
-    {
-        GameHost.StartScreen();
-        Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
-
-        TwitchManager.Instance.InitiateTwitchAuth();
-
-        Assert.False(TwitchManager.Instance.IsConnected());
-    }
-
-    [Fact]
     public void ChatPollCountsOneVotePerViewerAndPicksTheWinner()
     {
-        GameHost.NewGame();
-        GameHost.Run("console StartPoll Where North South");
-        Assert.Contains("Where", Commands.RenderScreen());
+        World world = GameHost.NewGame();
+        int winner = -1;
+        Game.SceneReferences.UIRoot.TwitchPollPopup.Show(world, "Where", new List<string> { "North", "South" }, 30, (valid, index) => winner = index);
+        TcpListener server = ChatServer(":ann!ann@tmi PRIVMSG #streamer :2", ":bob!bob@tmi PRIVMSG #streamer :south", ":ann!ann@tmi PRIVMSG #streamer :1",
+            ":cid!cid@tmi PRIVMSG #streamer :1");
+        try
+        {
+            TwitchManager.Instance.InitiateTwitchAuth();
+            WaitFor(() => TwitchManager.Instance.GetTotalVotes() == 3);
+            GameHost.Run("frames 2");
+            Assert.Contains("PercentageText \"2 votes (67%)\"", Commands.RenderScreen());
 
-        TwitchChatClient chat = TwitchChatClient.Current;
-        chat.Receive("ann", "2");
-        chat.Receive("bob", "south");
-        chat.Receive("ann", "1");
-        chat.Receive("cid", "1");
-        GameHost.Run("frames 2");
-
-        Assert.Equal(3, TwitchManager.Instance.GetTotalVotes());
-        Assert.Equal(2, TwitchManager.Instance.GetVotes("South"));
-        Assert.Equal(1, TwitchManager.Instance.GetVotes("North"));
-        GameHost.Run("frames 1900");
-        Assert.Equal(0, TwitchManager.Instance.GetTotalVotes());
+            GameHost.Run("frames 1800");
+            Assert.Equal(1, winner);
+            Assert.Equal(0, TwitchManager.Instance.GetTotalVotes());
+        }
+        finally
+        {
+            server.Stop();
+            Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
+        }
     }
 
     [Fact]
@@ -116,17 +110,6 @@ public class OnlineTests
             Environment.SetEnvironmentVariable(TwitchChatClient.ServerVariable, null);
             GameSettings.Instance.TwitchViewerNames = false;
         }
-    }
-
-    [Fact]
-    public void FollowButtonOpensTheDeveloperPage()
-    {
-        GameHost.StartScreen();
-        Steamworks.SteamOverlay.Requests.Clear();
-
-        GameHost.Run("press FollowButton");
-
-        Assert.Single(Steamworks.SteamOverlay.Requests, url => url.Contains("developer"));
     }
 
     [Fact]

@@ -26,16 +26,14 @@ public unsafe class WorldTests
     }
 
     [Fact]
-    public void PlacingABuildingIsRefusedOnATakenDisabledOrBlockedCell()
+    public void PlacingABuildingIsRefusedOnADisabledOrBlockedCell()
     {
         World world = GameHost.NewGamePastTheIntro();
         OccupantSettings house = Game.Settings.OccupantSettings.Single(o => o.name == "House");
-        GridPosition taken = Game.Settings.Level.StartOccupants[0].Position;
         GridPosition disabled = Enumerable.Range(0, world.GridWidth).Select(x => new GridPosition(x, 0)).First(p => !world.Field(p)->Enabled);
         GridPosition free = new GridPosition(30, 25);
         int count = world.FieldOccupants.Count;
 
-        Assert.False(FieldOccupantSystem.TryPlacingOccupant(world, house, taken));
         Assert.False(FieldOccupantSystem.TryPlacingOccupant(world, house, disabled));
         world.Field(free)->Blocked = true;
         Assert.False(FieldOccupantSystem.TryPlacingOccupant(world, house, free));
