@@ -5,7 +5,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Text.Json;
-using System.Threading.Tasks;
 using RSG;
 using UnityEngine;
 
@@ -15,7 +14,6 @@ namespace Proyecto26
     {
         public string Uri { get; set; }
         public bool EnableDebug { get; set; }
-        public int? Timeout { get; set; }
     }
 
     public class RequestException : Exception
@@ -49,10 +47,7 @@ namespace Proyecto26
         {
             try
             {
-                Task<string> request = Http.GetStringAsync(options.Uri);
-                string body = options.Timeout.HasValue
-                    ? await request.WaitAsync(TimeSpan.FromSeconds(options.Timeout.Value)).ConfigureAwait(false)
-                    : await request.ConfigureAwait(false);
+                string body = await Http.GetStringAsync(options.Uri).ConfigureAwait(false);
                 if (options.EnableDebug)
                 {
                     Finished.Enqueue(() => Debug.Log("RestClient GET " + options.Uri + ": " + body));

@@ -13,9 +13,6 @@ namespace TwitchChat
     {
         public const string ServerVariable = "TWITCH_CHAT_SERVER";
 
-        // The most recently created client, so that a test or local tool can hand it chat lines.
-        public static TwitchChatClient Current { get; private set; }
-
         // The server's welcome (IRC 001): the account name it authenticated.
         public event Action<string> Authenticated;
 
@@ -26,11 +23,6 @@ namespace TwitchChat
 
         private TcpClient _client;
         private StreamWriter _writer;
-
-        public TwitchChatClient()
-        {
-            Current = this;
-        }
 
         public bool Connect()
         {
@@ -77,8 +69,8 @@ namespace TwitchChat
             _writer = null;
         }
 
-        // Hands one IRC line from the server (or a test) to the client: welcome, PING and PRIVMSG are understood.
-        public void ReceiveLine(string line)
+        // Hands one IRC line from the server to the client: welcome, PING and PRIVMSG are understood.
+        private void ReceiveLine(string line)
         {
             if (line.StartsWith("@"))
             {
@@ -110,7 +102,7 @@ namespace TwitchChat
             }
         }
 
-        public void Receive(string nickname, string message)
+        private void Receive(string nickname, string message)
         {
             MessageReceived?.Invoke(nickname, message);
         }

@@ -2,9 +2,6 @@
 // .inputactions JSON (maps -> actions -> bindings, control schemes), and binding overrides saved/loaded as JSON.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text;
-using System.Text.Encodings.Web;
 using System.Text.Json;
 using UnityEngine.InputSystem.Utilities;
 
@@ -63,68 +60,6 @@ namespace UnityEngine.InputSystem
             }
             Loaded.Add(asset);
             return asset;
-        }
-
-        public string ToJson()
-        {
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-                {
-                    writer.WriteStartObject();
-                    writer.WriteString("name", name);
-                    writer.WriteStartArray("maps");
-                    foreach (InputActionMap map in _maps)
-                    {
-                        writer.WriteStartObject();
-                        writer.WriteString("name", map.name);
-                        writer.WriteString("id", map.id);
-                        writer.WriteStartArray("actions");
-                        foreach (InputAction action in map.Actions)
-                        {
-                            writer.WriteStartObject();
-                            writer.WriteString("name", action.name);
-                            writer.WriteString("type", action.type.ToString());
-                            writer.WriteString("id", action.id);
-                            writer.WriteString("expectedControlType", action.expectedControlType);
-                            writer.WriteEndObject();
-                        }
-                        writer.WriteEndArray();
-                        writer.WriteStartArray("bindings");
-                        foreach (InputAction action in map.Actions)
-                        {
-                            foreach (InputBinding binding in action.Bindings)
-                            {
-                                writer.WriteStartObject();
-                                writer.WriteString("name", binding.name);
-                                writer.WriteString("id", binding.id);
-                                writer.WriteString("path", binding.path);
-                                writer.WriteString("interactions", binding.interactions);
-                                writer.WriteString("processors", binding.processors);
-                                writer.WriteString("groups", binding.groups);
-                                writer.WriteString("action", binding.action);
-                                writer.WriteBoolean("isComposite", binding.isComposite);
-                                writer.WriteBoolean("isPartOfComposite", binding.isPartOfComposite);
-                                writer.WriteEndObject();
-                            }
-                        }
-                        writer.WriteEndArray();
-                        writer.WriteEndObject();
-                    }
-                    writer.WriteEndArray();
-                    writer.WriteStartArray("controlSchemes");
-                    foreach (string scheme in _controlSchemes)
-                    {
-                        writer.WriteStartObject();
-                        writer.WriteString("name", scheme);
-                        writer.WriteString("bindingGroup", scheme);
-                        writer.WriteEndObject();
-                    }
-                    writer.WriteEndArray();
-                    writer.WriteEndObject();
-                }
-                return Encoding.UTF8.GetString(stream.ToArray());
-            }
         }
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)

@@ -1,13 +1,9 @@
-// Stand-in for UnityEngine.Audio.AudioMixer (Unity engine): mixes nothing; keeps its exposed values and snapshots.
-using System.Collections.Generic;
-
+// Stand-in for UnityEngine.Audio.AudioMixer (Unity engine): mixes nothing; keeps its snapshots.
 namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
         public AudioMixerSnapshot[] snapshots = new AudioMixerSnapshot[0];
-
-        private readonly Dictionary<string, float> _values = new Dictionary<string, float>();
 
         // The snapshot last transitioned to.
         public AudioMixerSnapshot CurrentSnapshot { get; internal set; }
@@ -27,13 +23,7 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value)
         {
-            _values[name] = value;
             return true;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            return _values.TryGetValue(name, out value);
         }
     }
 }

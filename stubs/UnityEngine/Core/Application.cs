@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public static string version => "0.1.0";
 
-        public static string productName => "Onbu";
-
         public static bool isPlaying => true;
 
         public static bool isEditor => false;

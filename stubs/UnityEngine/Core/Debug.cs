@@ -5,13 +5,9 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-
         public static void Log(object message) => Write("", message);
 
         public static void Log(object message, Object context) => Write("", message);
-
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
 
         public static void LogWarning(object message) => Write("Warning: ", message);
 

@@ -15,16 +15,12 @@ namespace UnityEngine
 
         public static float deltaTime { get; private set; } = FrameStep;
         public static float unscaledDeltaTime { get; private set; } = FrameStep;
-        public static float smoothDeltaTime => deltaTime;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float timeSinceLevelLoad => time - _levelLoadTime;
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-
-        private static float _levelLoadTime;
 
         internal static void Advance()
         {
@@ -36,11 +32,6 @@ namespace UnityEngine
             realtimeSinceStartup += FrameStep;
         }
 
-        internal static void LevelLoaded()
-        {
-            _levelLoadTime = time;
-        }
-
         // The clocks keep running: in one process they never go back, and the game's statics keep times read from them.
         internal static void Reset()
         {
@@ -48,7 +39,6 @@ namespace UnityEngine
             deltaTime = FrameStep;
             unscaledDeltaTime = FrameStep;
             fixedDeltaTime = 0.02f;
-            _levelLoadTime = time;
         }
     }
 }

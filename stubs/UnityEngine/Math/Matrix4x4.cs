@@ -65,7 +65,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
         public void SetColumn(int index, Vector4 column)
         {
@@ -73,14 +72,6 @@ namespace UnityEngine
             this[1, index] = column.y;
             this[2, index] = column.z;
             this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
         }
 
         public Vector3 lossyScale =>
@@ -123,22 +114,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        t[r, c] = this[c, r];
-                    }
-                }
-                return t;
-            }
-        }
-
         public Matrix4x4 inverse => Inverse(this);
 
         public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -176,15 +151,6 @@ namespace UnityEngine
                 result[i / 4, i % 4] = inv[i] / det;
             }
             return result;
-        }
-
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = vector.x;
-            m.m13 = vector.y;
-            m.m23 = vector.z;
-            return m;
         }
 
         public static Matrix4x4 Scale(Vector3 vector)
@@ -232,18 +198,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
         public Vector3 MultiplyPoint(Vector3 p)
         {
             float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
@@ -259,12 +213,6 @@ namespace UnityEngine
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
-
-        public Vector3 MultiplyVector(Vector3 v) =>
-            new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {

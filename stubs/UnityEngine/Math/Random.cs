@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random (Unity engine): seedable global random numbers.
+// Stand-in for UnityEngine.Random (Unity engine): global random numbers.
 using System;
 
 namespace UnityEngine
@@ -6,11 +6,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random _random = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            _random = new System.Random(seed);
-        }
 
         public static float value => (float)_random.NextDouble();
 
@@ -29,20 +24,6 @@ namespace UnityEngine
                 double angle = _random.NextDouble() * Math.PI * 2.0;
                 double radius = Math.Sqrt(_random.NextDouble());
                 return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do
-                {
-                    v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                }
-                while (v.sqrMagnitude > 1f);
-                return v;
             }
         }
     }

@@ -65,7 +65,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             ActiveSceneName = sceneName;
-            Time.LevelLoaded();
             EngineLoop.Suspend();
             try
             {

@@ -42,16 +42,8 @@ namespace UnityEngine.Video
             }
         }
 
-        private float _directAudioVolume = 1f;
-
-        public float GetDirectAudioVolume(ushort trackIndex)
-        {
-            return _directAudioVolume;
-        }
-
         public void SetDirectAudioVolume(ushort trackIndex, float volume)
         {
-            _directAudioVolume = volume;
         }
 
         // Without a clip there is nothing to prepare: the player reports an error.
