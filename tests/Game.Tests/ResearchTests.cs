@@ -29,7 +29,9 @@ public unsafe class ResearchTests
         Assert.Equal(Research("Research_Masonry"), world.Research.CurrentResearch);
         Assert.True(world.Research.CurrentResearchStarted);
 
-        GameHost.Run("press ResearchPrefab(Clone)/Button", "press YesButton", "frames 2");
+        GameHost.Run("press ResearchPrefab(Clone)/Button");
+        Assert.Contains("Are you sure you want to cancel Masonry?", Commands.RenderScreen());
+        GameHost.Run("press YesButton", "frames 2");
         Assert.Null(world.Research.CurrentResearch);
     }
 
@@ -48,5 +50,8 @@ public unsafe class ResearchTests
         Assert.Contains("Research finished: Masonry", screen);
         GameHost.Run("frames 600");
         Assert.Contains("ResearchPopup", Commands.RenderScreen());
+        Assert.Contains("Estimate: ", Commands.RenderScreen());
+        GameHost.Run("press OpenTechTreeButton", "frames 2");
+        Assert.Contains("1 researchers, speed ", Commands.RenderScreen());
     }
 }

@@ -29,14 +29,17 @@ public class SettingsTests
     private static string Ini() => File.ReadAllText(Path.Combine(GameHost.DataFolder, "Settings.ini"));
 
     [Fact]
-    public void ApplyingTheGeneralTabWritesTheScrollDirection()
+    public void ApplyingTheGeneralTabWritesTheScrollDirectionAndLanguage()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "press ApplyButton");
+        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "press LanguageChooser/RightButton", "press ApplyButton");
 
         Assert.Equal(EScrollDirection.Inverted, GameSettings.Instance.ScrollDir);
         Assert.Contains("ScrollDir=1", Ini().Replace(" ", ""));
+        Assert.Contains("LanguageCode=de", Ini().Replace(" ", ""));
         Assert.DoesNotContain("GeneralSettingsPanel", Commands.RenderScreen());
+        GameHost.Run("press SettingsButton");
+        Assert.Contains("TypeLabel \"Scrollrichtung\"", Commands.RenderScreen());
     }
 
     [Fact]
@@ -60,7 +63,10 @@ public class SettingsTests
     {
         GameHost.StartScreen();
         GameHost.Run("press SettingsButton", "press GraphicsButton", "press ResolutionChooser/LeftButton",
-            "press FullscreenChooser/RightButton", "press ShadowChooser/RightButton", "press ApplyButton");
+            "press FullscreenChooser/RightButton", "press ShadowChooser/RightButton");
+        Assert.Contains("ValueLabel \"Windowed\"", Commands.RenderScreen());
+        Assert.Contains("ValueLabel \"Normal\"\n        TypeLabel \"Anti aliasing\"", Commands.RenderScreen().Replace("\r", ""));
+        GameHost.Run("press ApplyButton");
 
         Assert.Equal(1600, Screen.width);
         Assert.Equal(900, Screen.height);
