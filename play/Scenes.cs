@@ -66,8 +66,19 @@ public static class Scenes
         pause.SetActive(false);
         pause.AddComponent<PauseMenu>();
         SettingsPanel(pause);
+        // The strategy, animal and world-map UIs are sub-canvases that the camera's zoom fades (and HideHUD hides) through
+        // their groups; the tooltip fades in through its own.
+        UIRoot root = refs.UIRoot;
+        GameObject strategyUi = UiGroup(canvas, "StrategyUi", out root.StrategyUiCanvasGroup, out root.StrategyUiRaycaster);
+        GameObject animalUi = UiGroup(canvas, "AnimalUi", out root.AnimalUiCanvasGroup, out root.AnimalUiRaycaster);
+        GameObject worldMapUi = UiGroup(canvas, "WorldMapUi", out root.WorldMapUiCanvasGroup, out root.WorldMapUiRaycaster);
+        Child(animalUi, "AnimalInteractionDisplay").AddComponent<AnimalInteractionDisplay>();
+        Child(worldMapUi, "WorldMapScavengingPartyDisplay").AddComponent<WorldMapScavengingPartyDisplay>();
+        root.ToolTipCanvas = Child(canvas, "ToolTipCanvas").AddComponent<CanvasGroup>();
+        root.ToolTipRoot = (RectTransform)Child(root.ToolTipCanvas.gameObject, "ToolTipRoot").transform;
+        root.PauseBorder = Child(canvas, "PauseBorder").AddComponent<CanvasGroup>();
         // What the filler cannot guess (GameSettings comes along from the start screen, DontDestroyOnLoad):
-        BuildingDisplay buildings = Child(canvas, "BuildingDisplay").AddComponent<BuildingDisplay>();
+        BuildingDisplay buildings = Child(strategyUi, "BuildingDisplay").AddComponent<BuildingDisplay>();
         buildings.CategoryButtonContainer = (RectTransform)Child(buildings.gameObject, "CategoryButtonContainer").transform;
         List<Selectable> categories = new List<Selectable>();
         for (BuildingCategory category = BuildingCategory.Village; category < BuildingCategory.LASTENTRY; category++)
@@ -80,18 +91,29 @@ public static class Scenes
         // The category navigator steps through the category buttons (the building navigator is filled by BuildingDisplay).
         buildings.CategoryNavigator = Child(buildings.gameObject, "CategoryNavigator").AddComponent<ExposedButtonListNavigator>();
         buildings.CategoryNavigator.Children = categories;
-        // The ring menu reads the stick (or arrow keys) and leaves on Reset; it starts hidden, as popups do.
+        // The ring menu reads the stick (or arrow keys) and leaves on Cancel, in the UI map that stays enabled while it is
+        // open as a popup; it starts hidden, as popups do.
         GameObject ringMenu = Child(canvas, "RingMenu");
         ringMenu.SetActive(false);
         RingMenuDisplay ring = ringMenu.AddComponent<RingMenuDisplay>();
         ring.NavigationAction = DataAssets.Get<InputActionReference>("UI/Navigate");
-        ring.ResetAction = DataAssets.Get<InputActionReference>("General/Reset");
-        WorldMapLocationDisplay worldMap = Child(canvas, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
+        ring.ResetAction = DataAssets.Get<InputActionReference>("UI/Cancel");
+        WorldMapLocationDisplay worldMap = Child(worldMapUi, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
         GameObject glossary = Child(canvas, "Glossary");
         glossary.SetActive(false);
         glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        // The Onbu's status rings each warn with the notification their stat implies (Trust warns of nothing).
+        AnimalStatusDisplay status = Child(canvas, "AnimalStatusDisplay").AddComponent<AnimalStatusDisplay>();
+        status.Health = StatusRing(status, "Health", "NotificationOnbuReactionLowHealth");
+        status.Poison = StatusRing(status, "Poison", "NotificationOnbuReactionPoisoned");
+        status.Energy = StatusRing(status, "Energy", "NotificationOnbuReactionSleepy");
+        status.Hunger = StatusRing(status, "Hunger", "NotificationOnbuReactionHungry");
+        // The tutorial's intro slides, shown before the tutorial starts.
+        GameObject tutorial = Child(canvas, "TutorialDisplay");
+        tutorial.SetActive(false);
+        tutorial.AddComponent<TutorialDisplay>().StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
         // Each ending of the Dead-Onbu epilogue unlocks the monument research.
         GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
@@ -153,6 +175,22 @@ public static class Scenes
         T sub = Child(panel.gameObject, typeof(T).Name).AddComponent<T>();
         sub.SettingsCategory = category;
         return sub;
+    }
+
+    private static AnimalStatusRing StatusRing(AnimalStatusDisplay display, string name, string notification)
+    {
+        AnimalStatusRing ring = Child(display.gameObject, name).AddComponent<AnimalStatusRing>();
+        ring.Notification = DataAssets.Get<NotificationSetting>(notification);
+        return ring;
+    }
+
+    private static GameObject UiGroup(GameObject canvas, string name, out CanvasGroup group, out GraphicRaycaster raycaster)
+    {
+        GameObject ui = Child(canvas, name);
+        ui.AddComponent<Canvas>();
+        raycaster = ui.AddComponent<GraphicRaycaster>();
+        group = ui.AddComponent<CanvasGroup>();
+        return ui;
     }
 
     private static DirectionCommandButton DirectionButton(GameObject parent, string name, string command)

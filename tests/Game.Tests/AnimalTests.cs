@@ -42,6 +42,12 @@ public class AnimalTests
         Assert.True(world.Animal.LastCommandAcceptedTime > 0 || world.Animal.LastCommandRejectedTime > 0);
         Assert.True(world.Animal.LastAcceptedCommand == AnimalMovementState.Walking || world.Animal.LastCommandRejectedReason != null
                     || world.Animal.MovementState == AnimalMovementState.Walking);
+        // The decision shows on the button, and every horn command waits out its cooldown
+        HornCommandButton walk = Object.FindObjectsOfType<HornCommandButton>().Single(b => b.name == "HornWalk");
+        Assert.True(walk.AcceptedImage.gameObject.activeSelf || walk.RejectedImage.gameObject.activeSelf);
+        double accepted = world.Animal.LastCommandAcceptedTime, rejected = world.Animal.LastCommandRejectedTime;
+        GameHost.Run("press HornRest/Button", "frames 2");
+        Assert.Equal((accepted, rejected), (world.Animal.LastCommandAcceptedTime, world.Animal.LastCommandRejectedTime));
     }
 
     [Fact]

@@ -132,8 +132,13 @@ public unsafe class BuildingTests
     {
         World world = GameHost.NewGamePastTheIntro();
 
-        GameHost.Run("action General/OpenRingMenu");
+        // Its key opens it and, while it is open (a popup: General actions off), closes it again
+        GameHost.Run("key c");
         Assert.True(Game.SceneReferences.UIRoot.RingMenu.IsShown());
+        GameHost.Run("key c");
+        Assert.False(Game.SceneReferences.UIRoot.RingMenu.IsShown());
+
+        GameHost.Run("key c", "frames 15");
         GameHost.Run("press RingBottomLeft");
 
         Assert.False(Game.SceneReferences.UIRoot.RingMenu.IsShown());

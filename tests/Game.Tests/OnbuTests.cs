@@ -13,6 +13,7 @@ public class OnbuTests
         AnimalStatusDisplay display = Game.SceneReferences.UIRoot.AnimalStatusDisplay;
         Assert.Equal(world.Animal.Stats[AnimalSystem.Health], display.Health.Fill.fillAmount, 3);
         Assert.Equal(display.Health.Setting.Colors[display.Health.Setting.Values.IndexOf(25)], display.Health.Fill.color);
+        Assert.True(world.Animal.NotificationDyingSent);
 
         FieldOccupant tower = AnimalTests.Place(world, "HornTower", 30, 38);
         world.Input.SelectedEntity = tower.ID;

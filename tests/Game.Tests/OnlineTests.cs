@@ -132,8 +132,9 @@ public class OnlineTests
     [Fact]
     public void FeedbackThatCannotBeSentIsStoredLocally()
     {
-        GameHost.NewGame();
+        GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 30", "action UI/SelectSettings", "press FeedbackButton", "frames 5");
+        Assert.Contains("ValueLabel \"Feedback\"", Commands.RenderScreen());
         GameHost.Run("press SummaryInputField", "type Onbu walks backwards", "press DescriptionInputField", "type It turned around after the sneeze.");
 
         GameHost.Run("press SendButton", "frames 30");

@@ -13,7 +13,7 @@ public class StartTests
     [Fact]
     public void NewGameFromTheStartScreenRunsAWorldWhoseVillagersWork()
     {
-        World world = GameHost.NewGame("Pioneers");
+        World world = GameHost.NewGamePastTheIntro("Pioneers");
         Assert.Equal("Pioneers", Game.CurrentSaveFile.Name);
         var before = world.Workers.Values.ToDictionary(w => w, w => w.Position);
 

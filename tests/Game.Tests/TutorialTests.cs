@@ -8,7 +8,6 @@ public class TutorialTests
     public void TutorialSlidesAreShownUntilThePlayerTakesTheTutorial()
     {
         World world = GameHost.NewGame();
-        Game.SceneReferences.UIRoot.TutorialDisplay.StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
         GameHost.Run("frames 1");
         Assert.True(world.DifficultyMode.HasTutorial);
         Assert.Contains("Welcome aboard!", Commands.RenderScreen());
@@ -27,7 +26,7 @@ public class TutorialTests
     [Fact]
     public void PausingTheGameClearsThePauseTutorial()
     {
-        World world = GameHost.NewGame();
+        World world = GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 60");
         Assert.Contains("Pause the game", Commands.RenderScreen());
         TutorialSetting pause = Game.Settings.TutorialSettings.First(t => t.name == "TutorialPause");
@@ -56,7 +55,7 @@ public class TutorialTests
     [Fact]
     public void ShowTutorialCommandShowsATutorialAtOnce()
     {
-        GameHost.NewGame();
+        GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 2");
 
         GameHost.Run("console ShowTutorial TutorialKnowledge");

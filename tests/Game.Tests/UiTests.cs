@@ -10,7 +10,7 @@ public class UiTests
     [Fact]
     public void PauseMenuPausesAndResumeClosesIt()
     {
-        World world = GameHost.NewGame();
+        World world = GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 30");
 
         GameHost.Run("action UI/SelectSettings");
@@ -25,14 +25,18 @@ public class UiTests
     [Fact]
     public void HideHudActionHidesAndShowsTheHud()
     {
-        GameHost.NewGame();
+        GameHost.NewGamePastTheIntro();
 
         GameHost.Run("action General/HideHUD");
         Assert.True(Game.SceneReferences.UIRoot.UIHidden);
         Assert.DoesNotContain("DateLabel", Commands.RenderScreen());
+        Assert.DoesNotContain("MainButton", Commands.RenderScreen());
+        GameHost.Run("press MainButton");
+        Assert.False(Game.SceneReferences.UIRoot.BuildingDisplay.IsShown());
 
         GameHost.Run("action General/HideHUD");
         Assert.Contains("DateLabel", Commands.RenderScreen());
+        Assert.Contains("MainButton", Commands.RenderScreen());
     }
 
     [Fact]
@@ -55,7 +59,7 @@ public class UiTests
     [Fact]
     public void TutorialGlossaryButtonOpensTheGlossaryAtTheTutorialsEntry()
     {
-        GameHost.NewGame();
+        GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 60");
         TutorialUi knowledge = Object.FindObjectsOfType<TutorialUi>().Single(t => t.Title.text == "Knowledge");
 
@@ -64,6 +68,7 @@ public class UiTests
 
         Assert.True(Game.SceneReferences.UIRoot.Glossary.IsShown());
         Assert.Contains("TitleLabel \"Villagers\"", Commands.RenderScreen());
+        Assert.Contains("TitleLabel \"Building category: Village\"", Commands.RenderScreen());
     }
 
     [Fact]
