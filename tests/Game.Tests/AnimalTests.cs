@@ -40,6 +40,12 @@ public class AnimalTests
         Assert.True(world.Animal.LastCommandAcceptedTime > 0);
         Assert.Equal(0, world.Animal.LastCommandRejectedTime);
         Assert.Contains("Onbu follows the command.", Commands.RenderScreen());
+        // The decision shows on the button, and every horn command waits out its cooldown
+        HornCommandButton walk = Object.FindObjectsOfType<HornCommandButton>().Single(b => b.name == "HornWalk");
+        Assert.True(walk.AcceptedImage.gameObject.activeSelf);
+        double accepted = world.Animal.LastCommandAcceptedTime;
+        GameHost.Run("press HornRest/Button", "frames 2");
+        Assert.Equal((accepted, 0d), (world.Animal.LastCommandAcceptedTime, world.Animal.LastCommandRejectedTime));
     }
 
     [Fact]
