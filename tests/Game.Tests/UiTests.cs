@@ -67,6 +67,22 @@ public class UiTests
     }
 
     [Fact]
+    public void APopupsOwnKeyOpensAndClosesIt()
+    {
+        GameHost.NewGamePastTheIntro();
+        UIRoot ui = Game.SceneReferences.UIRoot;
+
+        GameHost.Run("key r");
+        Assert.True(ui.ResearchWindow.IsShown());
+        GameHost.Run("key r");
+        Assert.False(ui.ResearchWindow.IsShown());
+
+        GameHost.Run("frames 12", "key g", "key f8", "frames 2");
+        Assert.True(ui.Glossary.IsShown());
+        Assert.True(ui.UserReportPanel.IsShown());
+    }
+
+    [Fact]
     public unsafe void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
     {
         World world = GameHost.NewGame();

@@ -194,6 +194,7 @@ public class UIRoot : MonoBehaviour
         TwitchPollPopup.UpdateUi(world);
         DeadOnbuPanel.UpdateUi(world);
         GameEndPanel.UpdateUi(world);        
+        PopUpComponent.UpdatePopUpKeys(world);
 
         if (world.DifficultyMode.HasTutorial)
         {

@@ -284,6 +284,18 @@ public abstract class PopUpComponent : CloseableUIComponent
         InputActions.ForEach(ia => ia.action.Enable());
     }
 
+    // A popup's own key (InitPopUp's action) shows it, or closes it when it is shown.
+    public static void UpdatePopUpKeys(World world)
+    {
+        foreach (var popUp in PopUps)
+        {
+            if (popUp._action != null && popUp._action.action.triggered)
+            {
+                popUp.Show(world, !popUp.IsShown());
+            }
+        }
+    }
+
     public void OnDestroy()
     {
         PopUps.Remove(this);
