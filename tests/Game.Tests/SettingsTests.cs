@@ -88,15 +88,17 @@ public class SettingsTests
     public void ARebindingIsSavedAndLoadedAtTheNextStart()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary", "key k", "frames 1", "press ApplyButton");
+        // F1 is the strategy view's key: Overwrite moves it to the first action and clears it there
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary", "key f1", "press OverwriteButton", "press ApplyButton");
         Keybind reset = GameSettings.Instance.Keybinds.KeyBinds.First();
-        Assert.EndsWith("k", reset.PrimaryBindingPath);
+        Assert.Equal("/Keyboard/f1", reset.PrimaryBindingPath);
+        Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "StrategyView").PrimaryBindingPath);
 
         EngineLoop.Reset();
         EngineLoop.ThrowExceptions = true;
         Commands.Start();
         EngineLoop.RunFrames(2);
 
-        Assert.EndsWith("k", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == reset.Name).PrimaryBindingPath);
+        Assert.Equal("/Keyboard/f1", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == reset.Name).PrimaryBindingPath);
     }
 }

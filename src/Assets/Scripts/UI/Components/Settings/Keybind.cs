@@ -75,9 +75,10 @@ public class Keybind
         _action.Disable();
     }
 
+    // In a pressed control's form (/Keyboard/f1), the form the binding prompt gives and ControlSettingsPanel compares.
     private string GetPath(int index)
     {
-        return index < 0 ? string.Empty : _action.bindings[index].effectivePath;
+        return index < 0 ? string.Empty : _action.bindings[index].effectivePath.Replace("<", "/").Replace(">", "");
     }
 
     // An empty path is a free binding slot the player may fill.
