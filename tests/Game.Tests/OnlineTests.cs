@@ -133,7 +133,8 @@ public class OnlineTests
     public void FeedbackThatCannotBeSentIsStoredLocally()
     {
         GameHost.NewGame();
-        GameHost.Run("frames 30", "action UI/SelectSettings", "press FeedbackButton", "frames 5");
+        SaveLoadTests.SettleWorldMap();
+        GameHost.Run("action UI/SelectSettings", "press FeedbackButton", "frames 5");
         GameHost.Run("press SummaryInputField", "type Onbu walks backwards", "press DescriptionInputField", "type It turned around after the sneeze.");
 
         GameHost.Run("press SendButton", "frames 30");
@@ -141,5 +142,8 @@ public class OnlineTests
         string folder = Directory.GetDirectories(GameHost.DataFolder, "feedback-*").Single();
         Assert.Contains("It turned around after the sneeze.", File.ReadAllText(Path.Combine(folder, "report.txt")));
         Assert.StartsWith("Onbu walks backwards\nFeedback (EF)", File.ReadAllText(Path.Combine(folder, "reportMeta.txt")));
+        // the attachments: the save, the settings, the key bindings and the log
+        Assert.Superset(new HashSet<string> { "Onbuwalksbackwa.onbu", "Settings.ini", "control.json", "log.txt" },
+            Directory.GetFiles(folder).Select(Path.GetFileName).ToHashSet());
     }
 }

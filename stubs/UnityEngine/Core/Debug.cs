@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Debug (Unity engine): logging to standard output; drawing helpers do nothing.
+// Stand-in for UnityEngine.Debug (Unity engine): logging to standard output and Player.log; drawing helpers do nothing.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -57,9 +58,24 @@ namespace UnityEngine
         {
         }
 
+        private static readonly object LogLock = new object();
+        private static string _logPath;
+
+        // As the player does, each line also goes to Player.log in the persistent data folder, begun anew at each start.
         private static void Write(string prefix, object message)
         {
-            Console.Out.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
+            string line = prefix + (message == null ? "Null" : message.ToString());
+            Console.Out.WriteLine(line);
+            lock (LogLock)
+            {
+                string path = Path.Combine(Application.persistentDataPath, "Player.log");
+                if (path != _logPath)
+                {
+                    File.WriteAllText(path, "");
+                    _logPath = path;
+                }
+                File.AppendAllText(path, line + Environment.NewLine);
+            }
         }
     }
 }

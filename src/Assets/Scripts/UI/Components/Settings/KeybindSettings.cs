@@ -8,7 +8,7 @@ using UnityEngine;
 [Serializable]
 public class KeybindSettings
 {
-    private const string Filename = "Keybinds.txt";
+    private const string Filename = "controls.json";
 
     public List<Keybind> KeyBinds = new List<Keybind>();
 

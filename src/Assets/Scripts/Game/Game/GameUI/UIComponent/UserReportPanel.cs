@@ -295,6 +295,7 @@ public class UserReportPanel : PopUpComponent
         try
         {
             string saveFileName = ParseSummary(SummaryInputField.text);
+            Directory.CreateDirectory(Application.persistentDataPath + "/Temporary");
             SaveSystem.Save(SaveFileInformation.GenerateNew(Application.persistentDataPath + "/Temporary/",
                 saveFileName, false, Game.Data.World.DifficultyMode, Game.Data.World.Difficulty));
             if (File.Exists(Application.persistentDataPath + "/Temporary/" + saveFileName + ".onbu"))
