@@ -41,9 +41,11 @@ public class ConsoleTests
         World world = GameHost.NewGame();
         int before = world.Workers.Count;
 
-        GameHost.Run("console SpawnWorkers 3", "frames 10");
+        GameHost.Run("console SpawnWorkers 3", "console SpawnWorkersFromBiome Desert 1", "frames 10");
 
-        Assert.Equal(before + 3, world.Workers.Count);
+        Assert.Equal(before + 4, world.Workers.Count);
+        // every skin colour of the desert's range has blue 0.5
+        Assert.Equal(0.5, world.Workers.Values.Last().SkinColor.b, 3);
     }
 
     [Fact]

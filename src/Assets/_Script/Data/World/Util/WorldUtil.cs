@@ -282,7 +282,7 @@ public static unsafe class WorldUtil
             Setting = setting,
             Name = NameSystem.GetRandomName(world),
             Position = world.ClampIntoBounds(position),
-            SkinColor = Color.Lerp(new Color(236 / 255f, 193 / 255f, 127 / 255f, 1f), new Color(120 / 255f, 80 / 255f, 50 / 255f, 1f), skinTone ?? UnityEngine.Random.value),
+            SkinColor = (biome != null ? biome.SkinColors : Game.Settings.Level.StartWorkerSkinColors).Evaluate(skinTone ?? UnityEngine.Random.value),
             LastFoodsEaten = new ResourceID[Worker.LastFoodsEatenAmount],
             PoisonResistance = Game.Settings.UpkeepSettings.PoisonResistanceRange.Random(),
             LastUpkeepTime = world.Time.Time,
