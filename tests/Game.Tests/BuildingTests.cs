@@ -154,7 +154,7 @@ public unsafe class BuildingTests
     }
 
     // The generated map differs each game: the first free, buildable spot of the size in the camera's view.
-    private static GridPosition FreeCell(World world, GridPosition size)
+    internal static GridPosition FreeCell(World world, GridPosition size)
     {
         for (int y = 28; y < 36; y++)
         for (int x = 16; x < 44; x++)

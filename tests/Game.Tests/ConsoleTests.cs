@@ -49,6 +49,22 @@ public class ConsoleTests
     }
 
     [Fact]
+    public unsafe void SpawnWorkerOnPositionAndPaintGroundActOnTheClickedCell()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GridPosition cell = BuildingTests.FreeCell(world, new GridPosition(1, 1));
+        int before = world.Workers.Count;
+
+        GameHost.Run("console SpawnWorkerOnPosition 2", $"click {cell.X} {cell.Y}", "frames 1");
+        Assert.Equal(before + 2, world.Workers.Count);
+        Assert.True(Vector2.Distance(cell.ToVector2, world.Workers.Values.Last().Position) < 1);
+
+        byte other = (byte)(1 - world.Field(cell)->Type);
+        GameHost.Run($"console PaintGround {Game.Settings.Fields[other].name} 1", $"click {cell.X} {cell.Y}", "frames 1");
+        Assert.Equal(other, world.Field(cell)->Type);
+    }
+
+    [Fact]
     public void DestroyWorkersKillsVillagers()
     {
         World world = GameHost.NewGame();

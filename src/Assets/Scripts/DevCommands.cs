@@ -319,7 +319,7 @@ public static class DevCommands {
         if (setting != null) {
             var world = Game.Data.World;
             world.Input.Reset();
-            world.Input.State = InteractionMode.Cheat_PaintGround;
+            world.StateManager.ChangeInteractionMode(world, InteractionMode.Cheat_PaintGround);
             world.Input.SelectedFieldType = (byte) System.Array.IndexOf(Game.Settings.Fields, setting);
             world.Input.PaintBrushSize = new GridPosition(brushsize, brushsize);
         }
@@ -529,7 +529,7 @@ public static class DevCommands {
         if (Game.Settings.Workers.First(w => w.MainWorker, out WorkerSetting workerSetting)) {
             World world = Game.Data.World;
             world.Input.Reset();
-            world.Input.State = InteractionMode.Cheat_PlaceWorker;
+            world.StateManager.ChangeInteractionMode(world, InteractionMode.Cheat_PlaceWorker);
             world.Input.WorkerAmountToPlace = amount;
             world.Input.SelectedWorkerToPlace = workerSetting;
         }

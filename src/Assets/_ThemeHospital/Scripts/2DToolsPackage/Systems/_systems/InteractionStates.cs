@@ -31,6 +31,8 @@ namespace Assets.Scripts.Systems.InteractionStates
             _states.Add(InteractionMode.PlaceBuilding, new PlaceBuildingState(generalActions));
             _states.Add(InteractionMode.PlaceRoad, new PlaceRoadState(generalActions));
             _states.Add(InteractionMode.UI, new UiState(generalActions));
+            _states.Add(InteractionMode.Cheat_PlaceWorker, new PlaceWorkerState(generalActions));
+            _states.Add(InteractionMode.Cheat_PaintGround, new PaintGroundState(generalActions));
         }
 
         internal RingmenuActions GetActionSet()
