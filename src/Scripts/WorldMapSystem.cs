@@ -555,7 +555,7 @@ public static class WorldMapSystem
                 worldMap.NextTilePosition = worldMap.NextTile.WorldPosition;
                 
                 float speed = world.Animal.Stats[(int)AnimalSystem.Speed];
-                worldMap.BiomeProgress += world.Time.DeltaTime * (Game.Settings.BiomeTrackSettings.AnimalBaseSpeed / Game.Settings.BiomeTrackSettings.BiomeTileSize) * speed;
+                worldMap.BiomeProgress += Game.Data.DebugData.NoBiomeProgression ? 0f : world.Time.DeltaTime * (Game.Settings.BiomeTrackSettings.AnimalBaseSpeed / Game.Settings.BiomeTrackSettings.BiomeTileSize) * speed;
 
                 if (worldMap.BiomeProgress > 1f)
                 {

@@ -25,14 +25,22 @@ public class ConsoleTests
     [Fact]
     public void CheatCommandsAreFoundByAttributeAndGetTheirArgumentsConverted()
     {
-        World world = GameHost.NewGame();
+        World world = GameHost.NewGamePastTheIntro();
         int knowledge = world.Research.KnowledgeAmount;
 
-        GameHost.Run("console AddKnowledge 25", "console FreeBuilding", "console ToggleVillagerUpkeep false");
+        GameHost.Run("console AddKnowledge 25", "console FreeBuilding", "console ToggleVillagerUpkeep false", "console ToggleBiomeProgression");
+        // the Onbu gets up and walks, but not along the map
+        for (int i = 0; i < 600 && world.Animal.Stats[(int)AnimalSystem.Speed] == 0; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("frames 5");
 
         Assert.Equal(knowledge + 25, world.Research.KnowledgeAmount);
         Assert.True(Game.Data.DebugData.FreeBuilding);
         Assert.True(Game.Data.DebugData.NoVillagerUpkeep);
+        Assert.True(world.Animal.Stats[(int)AnimalSystem.Speed] > 0);
+        Assert.Equal(0f, world.WorldMap.BiomeProgress);
     }
 
     [Fact]
