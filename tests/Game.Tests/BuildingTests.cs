@@ -61,21 +61,30 @@ public unsafe class BuildingTests
     }
 
     [Fact]
-    public void DestroyToolDeconstructsACompleteBuilding()
+    public void DestroyToolDeconstructsACompleteBuildingAndItsConstructionsFilterCancelsASite()
     {
         World world = GameHost.NewGamePastTheIntro();
-        GameHost.Run("console FreeBuilding true");
+        GridPosition siteCell = FreeCell(world, new GridPosition(2, 2));
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("House");
+        GameHost.Run($"click {siteCell.X} {siteCell.Y}", "frames 1", "console FreeBuilding true");
         GridPosition cell = FreeCell(world, new GridPosition(2, 2));
         GameHost.Run("press MainButton", "press VillageButton/Button");
         PressBuilding("House");
         GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        Assert.True(world.GetFieldOccupant(siteCell, out FieldOccupant site));
+        Assert.Equal(FieldOccupantState.MaterialGather, site.State);
         Assert.True(world.GetFieldOccupant(cell, out FieldOccupant house));
         Assert.Equal(FieldOccupantState.Complete, house.State);
 
-        GameHost.Run("press DestroyToolButton");
+        // the Constructions filter leaves the finished house and cancels the site
+        GameHost.Run("press DestroyToolButton", "press Constructions");
         Assert.Equal(InteractionMode.DestructionTool, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1", $"click {siteCell.X} {siteCell.Y}", "frames 1");
+        Assert.Equal(FieldOccupantState.Complete, house.State);
+        Assert.False(world.GetFieldOccupant(siteCell, out site) && site.State == FieldOccupantState.MaterialGather);
 
+        GameHost.Run("press All", $"click {cell.X} {cell.Y}", "frames 1");
         Assert.True(world.GetFieldOccupant(cell, out house));
         Assert.Equal(FieldOccupantState.Deconstruction, house.State);
     }

@@ -770,8 +770,7 @@ public static unsafe class WorldUtil
     public static bool CanBeDeconstructed(FieldOccupant occupant)
     {
         return occupant.Type == OccupantType.Building
-            && (occupant.State == FieldOccupantState.Complete || occupant.State == FieldOccupantState.Damaged
-                || occupant.State == FieldOccupantState.Deconstruction);
+            && occupant.State != FieldOccupantState.Destroyed && occupant.State != FieldOccupantState.Delete;
     }
 
     #endregion
