@@ -84,14 +84,17 @@ public class ConsoleTests
     }
 
     [Fact]
-    public void TriggerQuakeShakesTheOnbuWithTheGivenIntensity()
+    public void OnbuCommandsShakeItAndPlayItsAnimations()
     {
         World world = GameHost.NewGame();
+        Animator animator = Game.SceneReferences.AnimalAnimator;
 
-        GameHost.Run("console TriggerQuake 3");
+        GameHost.Run("console Shake", "console AnimalHappy", "console AnimalWalk", "frames 60");
 
-        Assert.Equal(AnimalQuakeType.ShakeBiome, world.Animal.NextQuake.Type);
-        Assert.Equal(3, world.Animal.NextQuake.Intensity);
+        Assert.Equal(AnimalQuakeType.ShakeLowTrust, world.Animal.NextQuake.Type);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Onbu_ShakeSitting"));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(2).IsName("Onbu_Happy"));
+        Assert.DoesNotContain("does not exist", File.ReadAllText(Path.Combine(GameHost.DataFolder, "Player.log")));
     }
 
     [Fact]

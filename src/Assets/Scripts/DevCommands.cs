@@ -92,7 +92,7 @@ public static class DevCommands {
 
     public static void Shake()
     {
-        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.ShakeBiome);
+        AnimalSystem.InitiateQuake(Game.Data.World, AnimalQuakeType.ShakeLowTrust);
     }
 
     public static void TriggerQuake(int intensity) {

@@ -50,8 +50,13 @@ namespace UnityEngine
             _bools[name] = value;
         }
 
+        // As Unity does, warns when the controller lacks the parameter.
         public void SetFloat(string name, float value)
         {
+            if (runtimeAnimatorController != null && Array.IndexOf(runtimeAnimatorController.parameters, name) < 0)
+            {
+                Debug.LogWarning($"Parameter '{name}' does not exist.");
+            }
             _floats ??= new Dictionary<string, float>();
             _floats[name] = value;
         }

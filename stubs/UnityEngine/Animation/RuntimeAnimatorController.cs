@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.RuntimeAnimatorController (Unity engine): an animator controller asset, loaded from
-// src/Data/RuntimeAnimatorController/ — per layer its default state, states (length, loop, exit state) and trigger transitions.
+// src/Data/RuntimeAnimatorController/ — its parameter names and, per layer, its default state, states (length, loop, exit state) and trigger transitions.
 using System;
 
 namespace UnityEngine
@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         // The "from" of a transition that leaves any state.
         public const string AnyState = "Any State";
+
+        // The names of its parameters (triggers and floats); an Animator warns when a float of another name is set.
+        public string[] parameters;
 
         public Layer[] layers;
 
