@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -19,6 +20,66 @@ public class ConsoleTests
 
         Game.SceneReferences.Console.Deactivate();
         Assert.True(general.enabled);
+    }
+
+    [Fact]
+    public void ToggleBiomeProgressionHoldsTheOnbuAtItsPlaceOnTheMap()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("console ToggleBiomeProgression");
+        // the Onbu gets up and walks, but not along the map
+        for (int i = 0; i < 600 && world.Animal.Stats[(int)AnimalSystem.Speed] == 0; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("frames 5");
+
+        Assert.True(world.Animal.Stats[(int)AnimalSystem.Speed] > 0);
+        Assert.Equal(0f, world.WorldMap.BiomeProgress);
+    }
+
+    [Fact]
+    public void SpawnWorkersFromBiomeGivesThemTheBiomesSkinColours()
+    {
+        World world = GameHost.NewGame();
+        int before = world.Workers.Count;
+
+        GameHost.Run("console SpawnWorkersFromBiome Desert 1", "frames 10");
+
+        Assert.Equal(before + 1, world.Workers.Count);
+        // every skin colour of the desert's range has blue 0.5
+        Assert.Equal(0.5, world.Workers.Values.Last().SkinColor.b, 3);
+    }
+
+    [Fact]
+    public unsafe void SpawnWorkerOnPositionAndPaintGroundActOnTheClickedCell()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GridPosition cell = BuildingTests.FreeCell(world, new GridPosition(1, 1));
+        int before = world.Workers.Count;
+
+        GameHost.Run("console SpawnWorkerOnPosition 2", $"click {cell.X} {cell.Y}", "frames 1");
+        Assert.Equal(before + 2, world.Workers.Count);
+        Assert.True(Vector2.Distance(cell.ToVector2, world.Workers.Values.Last().Position) < 1);
+
+        byte other = (byte)(1 - world.Field(cell)->Type);
+        GameHost.Run($"console PaintGround {Game.Settings.Fields[other].name} 1", $"click {cell.X} {cell.Y}", "frames 1");
+        Assert.Equal(other, world.Field(cell)->Type);
+    }
+
+    [Fact]
+    public void OnbuCommandsShakeItAndPlayItsAnimations()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        Animator animator = Game.SceneReferences.AnimalAnimator;
+
+        GameHost.Run("console Shake", "console AnimalHappy", "console AnimalWalk", "frames 60");
+
+        Assert.Equal(AnimalQuakeType.ShakeLowTrust, world.Animal.NextQuake.Type);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Onbu_ShakeSitting"));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(2).IsName("Onbu_Happy"));
+        Assert.DoesNotContain("does not exist", File.ReadAllText(Path.Combine(GameHost.DataFolder, "Player.log")));
     }
 
     [Fact]
