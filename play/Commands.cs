@@ -42,6 +42,26 @@ public static class Commands
             case "key":
                 Report(InputHost.PressKey(rest), "no key " + rest);
                 break;
+            case "hold":
+            case "release":
+                Report(InputHost.SetKey(rest, command == "hold"), "no key " + rest);
+                break;
+            case "gamepad":
+                if (rest == "off")
+                {
+                    InputHost.DisconnectGamepad();
+                }
+                else
+                {
+                    InputHost.ConnectGamepad();
+                }
+                break;
+            case "stick":
+                Stick(rest);
+                break;
+            case "slide":
+                Slide(rest);
+                break;
             case "action":
                 Report(InputHost.TriggerAction(rest), "no action " + rest);
                 break;
@@ -63,13 +83,13 @@ public static class Commands
                     Console.WriteLine("(no console in this scene)");
                     break;
                 }
-                Game.SceneReferences.Console.InvokeCommand(rest);
+                Game.SceneReferences.Console.Type(rest);
                 break;
             case "screen":
                 Console.Write(RenderScreen());
                 break;
             default:
-                Console.WriteLine("(unknown command; known: frames, press, type, key, action, point, click, console, screen)");
+                Console.WriteLine("(unknown command; known: frames, press, type, key, hold, release, action, point, click, slide, gamepad, stick, console, screen)");
                 return;
         }
         EngineLoop.RunFrame();
@@ -86,14 +106,61 @@ public static class Commands
     // A click on the active, interactable selectable named NAME (or whose hierarchy path ends with NAME).
     private static void Press(string name)
     {
-        Selectable target = UnityEngine.Object.FindObjectsOfType<Selectable>()
-            .FirstOrDefault(s => s.isActiveAndEnabled && s.IsInteractable() && (s.name == name || Path(s.transform).EndsWith("/" + name)));
-        if (target == null)
+        Find<Selectable>(name)?.SimulateClick();
+    }
+
+    // The active, interactable T named NAME (or whose hierarchy path ends with NAME); among several of that name,
+    // NAME#N picks the N-th, NAME "LABEL" the one showing LABEL (in itself, else beside it under its parent).
+    private static T Find<T>(string target) where T : Selectable
+    {
+        string label = null;
+        int quote = target.IndexOf('"');
+        if (quote >= 0)
         {
-            Console.WriteLine("(nothing to press named " + name + ")");
-            return;
+            label = target.Substring(quote).Trim('"');
+            target = target.Substring(0, quote).Trim();
         }
-        target.SimulateClick();
+        int hash = target.LastIndexOf('#');
+        int position = 1;
+        if (hash > 0 && int.TryParse(target.Substring(hash + 1), out position))
+        {
+            target = target.Substring(0, hash);
+        }
+        T[] named = UnityEngine.Object.FindObjectsOfType<T>()
+            .Where(s => s.isActiveAndEnabled && s.IsInteractable() && (s.name == target || Path(s.transform).EndsWith("/" + target))).ToArray();
+        if (label != null)
+        {
+            T[] showing = named.Where(s => Shows(s.transform, label)).ToArray();
+            named = showing.Length > 0 ? showing : named.Where(s => Shows(s.transform.parent, label)).ToArray();
+        }
+        if (named.Length < position || position < 1)
+        {
+            Console.WriteLine("(nothing named " + target + (label != null ? " showing \"" + label + "\"" : "") + (hash > 0 ? " at #" + position : "") + ")");
+            return null;
+        }
+        return named[position - 1];
+    }
+
+    private static bool Shows(Transform t, string label) =>
+        t != null && (t.GetComponentsInChildren<TMP_Text>().Any(x => x.text == label) || t.GetComponentsInChildren<Text>().Any(x => x.text == label));
+
+    // A slider dragged to VALUE: slide NAME VALUE (NAME as for press).
+    private static void Slide(string args)
+    {
+        int space = args.LastIndexOf(' ');
+        Slider slider = Find<Slider>(args.Substring(0, space));
+        if (slider != null)
+        {
+            slider.value = float.Parse(args.Substring(space + 1), CultureInfo.InvariantCulture);
+        }
+    }
+
+    // A gamepad stick held at X Y: stick NAME X Y (leftStick, rightStick or dpad); stick NAME 0 0 lets it go.
+    private static void Stick(string args)
+    {
+        string[] parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        Vector2 value = new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
+        Report(InputHost.MoveStick(parts[0], value), "no gamepad stick " + parts[0]);
     }
 
     // The screen point where the main camera sees world position (X, 0, Y).

@@ -1,6 +1,7 @@
 // Stand-in for QFSW.QC.QuantumConsole (Quantum Console): the dev console. InvokeCommand parses a typed line (command name,
 // then arguments; "quoted strings" allowed), finds the static method registered with [Command], converts the arguments
-// (string, numbers, bool, enums, ...), invokes it and logs the result. No window: Activate/Deactivate only switch IsActive.
+// (string, numbers, bool, enums, ...), invokes it and logs the result. No window: the backquote key (or Activate/Deactivate)
+// only switches IsActive; a line typed by the host runs in the console's Update, as its Enter would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,12 +9,15 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace QFSW.QC
 {
     public class QuantumConsole : MonoBehaviour
     {
         private static List<KeyValuePair<string, MethodInfo>> _commands;
+
+        private readonly List<string> _typed = new List<string>();
 
         public static QuantumConsole Instance { get; private set; }
 
@@ -25,6 +29,26 @@ namespace QFSW.QC
         private void Awake()
         {
             Instance = this;
+        }
+
+        // Host entry: a command line typed into the console; it runs in the console's next Update.
+        public void Type(string commandString)
+        {
+            _typed.Add(commandString);
+        }
+
+        private void Update()
+        {
+            if (Keyboard.current["backquote"].wasPressedThisFrame)
+            {
+                Toggle();
+            }
+            string[] typed = _typed.ToArray();
+            _typed.Clear();
+            foreach (string commandString in typed)
+            {
+                InvokeCommand(commandString);
+            }
         }
 
         public void Activate()

@@ -1,6 +1,9 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current event system and its selected object.
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current event system and its selected object, with the
+// input module's step: UI/Navigate moves the selection along the selected object's navigation, UI/Submit submits it.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -44,6 +47,32 @@ namespace UnityEngine.EventSystems
             m_CurrentSelected = selected;
             ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
             m_Selecting = false;
+        }
+
+        private void Update()
+        {
+            Selectable selected = m_CurrentSelected != null ? m_CurrentSelected.GetComponent<Selectable>() : null;
+            if (selected == null)
+            {
+                return;
+            }
+            InputAction navigate = InputActionAsset.FindLoadedAction("UI/Navigate");
+            InputAction submit = InputActionAsset.FindLoadedAction("UI/Submit");
+            if (navigate != null && navigate.WasPerformedThisFrame())
+            {
+                Vector2 move = navigate.ReadValue<Vector2>();
+                Selectable next = Mathf.Abs(move.x) > Mathf.Abs(move.y)
+                    ? move.x > 0f ? selected.FindSelectableOnRight() : selected.FindSelectableOnLeft()
+                    : move.y > 0f ? selected.FindSelectableOnUp() : selected.FindSelectableOnDown();
+                if (next != null)
+                {
+                    SetSelectedGameObject(next.gameObject);
+                }
+            }
+            else if (submit != null && submit.WasPressedThisFrame())
+            {
+                ExecuteEvents.Execute(m_CurrentSelected, new BaseEventData(this), ExecuteEvents.submitHandler);
+            }
         }
 
         protected override void OnEnable()

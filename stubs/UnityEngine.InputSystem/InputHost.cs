@@ -92,6 +92,7 @@ namespace UnityEngine.InputSystem
                 {
                     Keyboard.current.anyKey.Press(false);
                 }
+                LastUsedDevice = control.device;
             }
             else
             {
@@ -102,6 +103,15 @@ namespace UnityEngine.InputSystem
                 }
             }
             return true;
+        }
+
+        // A gamepad stick ("leftStick", "rightStick", "dpad") held at a value until moved again.
+        public static bool MoveStick(string stickName, Vector2 value)
+        {
+            Vector2Control control = Gamepad.current?[stickName] as Vector2Control;
+            control?.Set(value);
+            LastUsedDevice = control != null ? Gamepad.current : LastUsedDevice;
+            return control != null;
         }
 
         public static void MoveMouse(Vector2 screenPoint)
@@ -157,7 +167,7 @@ namespace UnityEngine.InputSystem
             {
                 control = Input.ControlFor(keyCode);
             }
-            return control;
+            return control ?? Gamepad.current?[keyName] as ButtonControl;
         }
     }
 }

@@ -12,9 +12,7 @@ public class SaveLoadTests
     public static World StandardGame(string name, params string[] difficulty)
     {
         GameHost.StartScreen();
-        GameHost.Run("press StartGameButton", "press NameInputField", "type " + name);
-        Object.FindObjectsOfType<DifficultyModeButton>().First(b => b.NameLabel.text == "Standard").Button.SimulateClick();
-        EngineLoop.RunFrame();
+        GameHost.Run("press StartGameButton", "press NameInputField", "type " + name, "press ModeButtonPrefab(Clone)/Button \"Standard\"");
         GameHost.Run(difficulty);
         GameHost.Run("press StartButton", "key escape");
         for (int i = 0; i < 600 && !(Game.Data.FinishedLoading && Game.Data.World != null); i++)
@@ -91,6 +89,11 @@ public class SaveLoadTests
         Assert.Equal(Path.Combine(SaveSystem.SaveFileFolderPath, "Camp.onbu"), save.FilePath);
         Assert.Equal(SaveSystem.VERSION, save.Version);
         Assert.Equal("Camp", Game.CurrentSaveFile.Name);
+
+        // Picking the entry overwrites it after the confirmation
+        File.SetLastWriteTimeUtc(save.FilePath, new System.DateTime(2000, 1, 1));
+        GameHost.Run("press SaveGameButton", "press SaveButtonPrefab(Clone)/Button \"Camp\"", "press SaveButton", "press SaveGamePanel/ConfirmationDialog/YesButton");
+        Assert.True(File.GetLastWriteTimeUtc(save.FilePath).Year > 2000);
     }
 
     [Fact]
@@ -102,8 +105,7 @@ public class SaveLoadTests
         Assert.NotEmpty(world.Workers);
 
         GameHost.Run("press ExitToMainMenuButton", "frames 3", "press LoadGameButton");
-        Object.FindObjectsOfType<SavefileListItem>().First(i => i.Save.Name == "Camp" && !i.Save.AutoSave).Button.SimulateClick();
-        GameHost.Run("frames 1", "press LoadButton");
+        GameHost.Run("press SaveButtonPrefab(Clone)/Button \"Camp\"", "press LoadButton");
         WaitForWorld();
 
         Assert.NotSame(world, Game.Data.World);

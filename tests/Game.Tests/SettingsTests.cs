@@ -32,9 +32,10 @@ public class SettingsTests
     public void ApplyingTheGeneralTabWritesTheScrollDirection()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "press ApplyButton");
+        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "slide ScrollSensitivitySlider/Slider 0.25", "press ApplyButton");
 
         Assert.Equal(EScrollDirection.Inverted, GameSettings.Instance.ScrollDir);
+        Assert.Equal(0.25f, GameSettings.Instance.ScrollSensitivity);
         Assert.Contains("ScrollDir=1", Ini().Replace(" ", ""));
         Assert.DoesNotContain("GeneralSettingsPanel", Commands.RenderScreen());
     }
@@ -43,15 +44,12 @@ public class SettingsTests
     public void AnAudioSliderAppliesItsVolumeAndBackWithoutApplyingReverts()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press AudioButton");
-        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.3f;
-        GameHost.Run("frames 1", "press ApplyButton");
+        GameHost.Run("press SettingsButton", "press AudioButton", "slide MusicVolumeSlider/Slider 0.3", "press ApplyButton");
         Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
         Assert.Contains("MusicVolume=0.3", Ini().Replace(" ", ""));
 
-        GameHost.Run("press SettingsButton", "press AudioButton");
-        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.8f;
-        GameHost.Run("frames 1", "press SettingsPanel/BackButton", "press SettingsPanel/ConfirmationDialog/NoButton");
+        GameHost.Run("press SettingsButton", "press AudioButton", "slide MusicVolumeSlider/Slider 0.8",
+            "press SettingsPanel/BackButton", "press SettingsPanel/ConfirmationDialog/NoButton");
         Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
     }
 
@@ -88,15 +86,15 @@ public class SettingsTests
     public void ARebindingIsSavedAndLoadedAtTheNextStart()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary", "key k", "frames 1", "press ApplyButton");
-        Keybind reset = GameSettings.Instance.Keybinds.KeyBinds.First();
-        Assert.EndsWith("k", reset.PrimaryBindingPath);
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Pause\"", "key k", "frames 1", "press ApplyButton");
+        Keybind pause = GameSettings.Instance.Keybinds.KeyBinds.Single(k => k.PrimaryBindingPath.EndsWith("k"));
+        Assert.Contains("Pause", pause.Name);
 
         EngineLoop.Reset();
         EngineLoop.ThrowExceptions = true;
         Commands.Start();
         EngineLoop.RunFrames(2);
 
-        Assert.EndsWith("k", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == reset.Name).PrimaryBindingPath);
+        Assert.EndsWith("k", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == pause.Name).PrimaryBindingPath);
     }
 }
