@@ -23,6 +23,14 @@ public unsafe class BuildingTests
         Assert.Equal(cell, site.Position);
         Assert.Equal(FieldOccupantState.MaterialGather, site.State);
         Assert.Equal(InteractionMode.Standard, world.StateManager.GetCurrentMode());
+
+        // Shift held keeps placing
+        GameHost.Run("press MainButton", "press VillageButton/Button");
+        PressBuilding("House");
+        cell = FreeCell(world, house.Size);
+        GameHost.Run("hold leftShift", $"click {cell.X} {cell.Y}", "frames 1", "release leftShift");
+        Assert.True(world.GetFieldOccupant(cell, out site));
+        Assert.Equal(InteractionMode.PlaceBuilding, world.StateManager.GetCurrentMode());
     }
 
     [Fact]
@@ -52,7 +60,7 @@ public unsafe class BuildingTests
         GameHost.Run("press MainButton", "press VillageButton/Button");
         PressBuilding("Road");
         Assert.Equal(InteractionMode.PlaceRoad, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {a.X} {a.Y}", "frames 1", $"point {b.X} {b.Y}", $"click {b.X} {b.Y}", "frames 1");
+        Drag(a, b);
 
         GridPosition[] road = { a, new GridPosition(a.X + 1, a.Y), new GridPosition(a.X + 2, a.Y), new GridPosition(a.X + 3, a.Y), b };
         Assert.All(road, cell => Assert.Equal("Road", OccupantAt(world, cell)));
@@ -74,7 +82,7 @@ public unsafe class BuildingTests
 
         GameHost.Run("press DestroyToolButton");
         Assert.Equal(InteractionMode.DestructionTool, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        Drag(cell, new GridPosition(cell.X + 3, cell.Y + 1));
 
         Assert.True(world.GetFieldOccupant(cell, out house));
         Assert.Equal(FieldOccupantState.Deconstruction, house.State);
@@ -91,7 +99,7 @@ public unsafe class BuildingTests
 
         GameHost.Run("press HarvestToolButton");
         Assert.Equal(InteractionMode.CollectionTool, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        Drag(new GridPosition(cell.X - 3, cell.Y - 1), cell);
 
         Assert.True(world.GetFieldOccupant(cell, out bush));
         Assert.True(bush.Cold->MarkedForCollection);
@@ -121,7 +129,7 @@ public unsafe class BuildingTests
 
         GameHost.Run("press PriorityToolButton", "press PrioHigh");
         Assert.Equal(InteractionMode.Priority, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {house.Position.X} {house.Position.Y}", "frames 1");
+        Drag(house.Position, new GridPosition(house.Position.X + 3, house.Position.Y + 1));
 
         Assert.True(world.GetFieldOccupant(house.ID, out house));
         Assert.Equal(3, house.Cold->Priority);
@@ -183,11 +191,15 @@ public unsafe class BuildingTests
     private static string OccupantAt(World world, GridPosition cell) =>
         world.GetFieldOccupant(cell, out FieldOccupant occupant) ? occupant.Settings.name : null;
 
-    // A click on the build button of the named building in the open building menu, as `press` clicks.
+    // The mouse button held from one cell to another (a tool's area, a road's course).
+    private static void Drag(GridPosition from, GridPosition to)
+    {
+        GameHost.Run($"point {from.X} {from.Y}", "hold Mouse0", $"point {to.X} {to.Y}", "release Mouse0", "frames 1");
+    }
+
+    // A click on the build button of the named building in the open building menu.
     private static void PressBuilding(string name)
     {
-        BuildingButton button = UnityEngine.Object.FindObjectsOfType<BuildingButton>().Single(b => b.BuildingName.text == name);
-        button.BuildButton.SimulateClick();
-        EngineLoop.RunFrame();
+        GameHost.Run("press BuildingButtonPrefab(Clone)/BuildButton \"" + name + "\"");
     }
 }
