@@ -11,15 +11,17 @@ public class ConsoleTests
     public void OpeningTheConsoleDisablesTheGameInputAndClosingRestoresIt()
     {
         GameHost.NewGame();
-        InputActionMap general = Game.Settings.PlayerInput.actions.FindActionMap("General");
-        Assert.True(general.enabled);
+        InputActionMap ui = Game.Settings.PlayerInput.actions.FindActionMap("UI");
+        Assert.True(ui.enabled);
 
-        Game.SceneReferences.Console.Activate();
-        Assert.False(general.enabled);
-        Assert.False(Game.Settings.PlayerInput.actions.FindActionMap("StrategyView").enabled);
+        GameHost.Run("key backquote");
+        Assert.True(Game.SceneReferences.Console.IsActive);
+        Assert.False(ui.enabled);
+        Assert.False(Game.Settings.PlayerInput.actions.FindActionMap("General").enabled);
 
-        Game.SceneReferences.Console.Deactivate();
-        Assert.True(general.enabled);
+        GameHost.Run("key backquote");
+        Assert.False(Game.SceneReferences.Console.IsActive);
+        Assert.True(ui.enabled);
     }
 
     [Fact]
@@ -66,6 +68,16 @@ public class ConsoleTests
 
         Assert.Equal(AnimalQuakeType.ShakeBiome, world.Animal.NextQuake.Type);
         Assert.Equal(3, world.Animal.NextQuake.Intensity);
+    }
+
+    [Fact]
+    public void AnimalCallPlaysTheOnbusCallAnimation()
+    {
+        GameHost.NewGame();
+
+        GameHost.Run("console AnimalCall", "frames 10");
+
+        Assert.True(Game.SceneReferences.AnimalAnimator.GetCurrentAnimatorStateInfo(1).IsName("BigAnimal_Call"));
     }
 
     [Fact]
