@@ -17,6 +17,9 @@ public unsafe class ResearchTests
         Assert.Contains("ResearchWindow", screen);
         Assert.Contains("ResearchTitle \"Masonry\"", screen);
         Assert.Contains("Label \"Resources\"", screen);
+
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"");
+        Assert.Contains("ResearchTitle \"Sawmill\"", Commands.RenderScreen());
     }
 
     [Fact]
@@ -31,6 +34,11 @@ public unsafe class ResearchTests
 
         GameHost.Run("press ResearchPrefab(Clone)/Button", "press YesButton", "frames 2");
         Assert.Null(world.Research.CurrentResearch);
+
+        // Shift queues a research for later
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"", "hold leftShift", "press ResearchPrefab(Clone)/Button \"Sawmill\"", "release leftShift");
+        Assert.Null(world.Research.CurrentResearch);
+        Assert.True(ResearchSystem.IsFutureResearch(world, Research("Research_Sawmill"), out int _));
     }
 
     [Fact]
