@@ -56,14 +56,13 @@ public class UiTests
     public void TutorialGlossaryButtonOpensTheGlossaryAtTheTutorialsEntry()
     {
         GameHost.NewGame();
-        GameHost.Run("frames 60");
-        TutorialUi knowledge = Object.FindObjectsOfType<TutorialUi>().Single(t => t.Title.text == "Knowledge");
-
-        knowledge.GlossaryButton.SimulateClick();
-        GameHost.Run("frames 2");
+        GameHost.Run("frames 60", "press TutorialPrefab(Clone)/GlossaryButton \"Knowledge\"", "frames 2");
 
         Assert.True(Game.SceneReferences.UIRoot.Glossary.IsShown());
         Assert.Contains("TitleLabel \"Villagers\"", Commands.RenderScreen());
+
+        GameHost.Run("press EntryPrefab(Clone)/Button \"House\"", "frames 2");
+        Assert.Contains("BuildingDescriptionLabel \"Beds for four villagers\"", Commands.RenderScreen());
     }
 
     [Fact]
