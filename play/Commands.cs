@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -244,5 +245,6 @@ public static class Commands
         return state.ToString();
     }
 
-    private static string Interactable(Selectable s) => s.IsInteractable() ? "" : ", disabled";
+    private static string Interactable(Selectable s) =>
+        (s.IsInteractable() ? "" : ", disabled") + (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == s.gameObject ? ", selected" : "");
 }

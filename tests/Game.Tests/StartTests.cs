@@ -65,17 +65,20 @@ public class StartTests
     public void AGamepadTakesTheMenuFocusAndTheMouseGivesItBack()
     {
         GameHost.StartScreen();
-        InputHost.ConnectGamepad();
-        InputHost.PressGamepadButton("leftStickPress");
-        EngineLoop.RunFrames(2);
+        GameHost.Run("gamepad", "key leftStickPress", "frames 1");
         Assert.Equal("StartGameButton", EventSystem.current.currentSelectedGameObject.name);
         Assert.False(Cursor.visible);
 
-        InputHost.DisconnectGamepad();
+        // South submits the selected button; the stick moves the selection along the navigation a panel set
+        GameHost.Run("key buttonSouth", "frames 1");
+        Assert.Contains("StartGamePanel", Commands.RenderScreen());
+        GameHost.Run("press StartGamePanel/BackButton", "press SettingsButton", "press AudioButton", "stick leftStick 0 -1");
+        Assert.Equal("MusicVolumeSlider", EventSystem.current.currentSelectedGameObject.name);
+
+        GameHost.Run("gamepad off");
         Assert.Null(EventSystem.current.currentSelectedGameObject);
 
-        InputHost.MoveMouse(new Vector2(100f, 100f));
-        EngineLoop.RunFrames(2);
+        GameHost.Run("point 0 0", "frames 1");
         Assert.True(Cursor.visible);
     }
 
