@@ -163,7 +163,7 @@ public class SimulationTests
         AudioClip clip = Game.Settings.AudioSettings.DefaultNotificationNormal.Clip;
         int before = parent.GetComponentsInChildren<AudioSource>().Count(s => s.clip == clip);
 
-        GameHost.Run("console AddNotification NotificationResearched");
+        GameHost.Run("console AddNotification NotificationResearched", "frames 1");
 
         // One more pooled AudioSource there with the default notification clip (placeholder clips have no length to play)
         Assert.Equal(before + 1, parent.GetComponentsInChildren<AudioSource>().Count(s => s.clip == clip));
