@@ -105,7 +105,7 @@ public class SaveLoadTests
         Assert.NotEmpty(world.Workers);
 
         GameHost.Run("press ExitToMainMenuButton", "frames 3", "press LoadGameButton");
-        GameHost.Run("press SaveButtonPrefab(Clone)/Button \"Camp\"", "press LoadButton");
+        GameHost.Run("press LoadButtonPrefab(Clone)/Button \"Camp\"", "press LoadButton");
         WaitForWorld();
 
         Assert.NotSame(world, Game.Data.World);
