@@ -1,6 +1,6 @@
 // Host side of the Unity Input System stand-in (no Unity counterpart): what a text console or a test uses to feed input.
-// Presses last one frame: pressed in the next frame, released in the frame after. The frame loop calls EndFrame() once
-// at the end of every frame.
+// Presses last one frame: pressed in the next frame, released in the frame after; SetKey holds a key (keyboard, mouse
+// button or gamepad button) until released, MoveStick a stick. The frame loop calls EndFrame() once at the end of every frame.
 using System;
 using System.Linq;
 using UnityEngine.InputSystem.Controls;
@@ -31,15 +31,6 @@ namespace UnityEngine.InputSystem
                 LastUsedDevice = null;
             }
             InputSystem.NotifyDeviceChange(_gamepad, InputDeviceChange.Disconnected);
-        }
-
-        // A gamepad button pressed for one frame (e.g. "buttonSouth").
-        public static bool PressGamepadButton(string buttonName)
-        {
-            ButtonControl control = Gamepad.current?[buttonName] as ButtonControl;
-            control?.Press(true);
-            LastUsedDevice = control != null ? Gamepad.current : LastUsedDevice;
-            return control != null;
         }
 
         // A fresh engine has only its keyboard and mouse.
