@@ -32,9 +32,10 @@ public class SettingsTests
     public void ApplyingTheGeneralTabWritesTheScrollDirectionAndLanguage()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "press LanguageChooser/RightButton", "press ApplyButton");
+        GameHost.Run("press SettingsButton", "press ScrollDirectionChooser/RightButton", "slide ScrollSensitivitySlider/Slider 0.25", "press LanguageChooser/RightButton", "press ApplyButton");
 
         Assert.Equal(EScrollDirection.Inverted, GameSettings.Instance.ScrollDir);
+        Assert.Equal(0.25f, GameSettings.Instance.ScrollSensitivity);
         Assert.Contains("ScrollDir=1", Ini().Replace(" ", ""));
         Assert.Contains("LanguageCode=de", Ini().Replace(" ", ""));
         Assert.DoesNotContain("GeneralSettingsPanel", Commands.RenderScreen());
@@ -46,15 +47,12 @@ public class SettingsTests
     public void AnAudioSliderAppliesItsVolumeAndBackWithoutApplyingReverts()
     {
         GameHost.StartScreen();
-        GameHost.Run("press SettingsButton", "press AudioButton");
-        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.3f;
-        GameHost.Run("frames 1", "press ApplyButton");
+        GameHost.Run("press SettingsButton", "press AudioButton", "slide MusicVolumeSlider/Slider 0.3", "press ApplyButton");
         Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
         Assert.Contains("MusicVolume=0.3", Ini().Replace(" ", ""));
 
-        GameHost.Run("press SettingsButton", "press AudioButton");
-        Object.FindObjectOfType<AudioSettingsPanel>().MusicVolumeSlider.Slider.value = 0.8f;
-        GameHost.Run("frames 1", "press SettingsPanel/BackButton", "press SettingsPanel/ConfirmationDialog/NoButton");
+        GameHost.Run("press SettingsButton", "press AudioButton", "slide MusicVolumeSlider/Slider 0.8",
+            "press SettingsPanel/BackButton", "press SettingsPanel/ConfirmationDialog/NoButton");
         Assert.Equal(0.3f, GameSettings.Instance.MusicVolume);
     }
 
@@ -94,10 +92,10 @@ public class SettingsTests
     public void ARebindingIsSavedAndLoadedAtTheNextStart()
     {
         GameHost.StartScreen();
-        // F1 is the strategy view's key: Overwrite moves it to the first action and clears it there
-        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary", "key f1", "press OverwriteButton", "press ApplyButton");
-        Keybind reset = GameSettings.Instance.Keybinds.KeyBinds.First();
-        Assert.Equal("/Keyboard/f1", reset.PrimaryBindingPath);
+        // F1 is the strategy view's key: Overwrite moves it to the Pause action and clears it there
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Pause\"", "key f1", "press OverwriteButton", "press ApplyButton");
+        Keybind pause = GameSettings.Instance.Keybinds.KeyBinds.Single(k => k.PrimaryBindingPath == "/Keyboard/f1");
+        Assert.Contains("Pause", pause.Name);
         Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "StrategyView").PrimaryBindingPath);
 
         EngineLoop.Reset();
@@ -105,6 +103,6 @@ public class SettingsTests
         Commands.Start();
         EngineLoop.RunFrames(2);
 
-        Assert.Equal("/Keyboard/f1", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == reset.Name).PrimaryBindingPath);
+        Assert.Equal("/Keyboard/f1", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == pause.Name).PrimaryBindingPath);
     }
 }
