@@ -76,22 +76,14 @@ public class ConsoleTests
         World world = GameHost.NewGamePastTheIntro();
         Animator animator = Game.SceneReferences.AnimalAnimator;
 
-        GameHost.Run("console Shake", "console AnimalHappy", "console AnimalWalk", "frames 60");
+        GameHost.Run("console Shake", "console AnimalHappy", "console AnimalCall", "console AnimalWalk", "frames 10");
 
+        Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("BigAnimal_Call"));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(2).IsName("Onbu_Happy"));
+        GameHost.Run("frames 50");
         Assert.Equal(AnimalQuakeType.ShakeLowTrust, world.Animal.NextQuake.Type);
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Onbu_ShakeSitting"));
-        Assert.True(animator.GetCurrentAnimatorStateInfo(2).IsName("Onbu_Happy"));
         Assert.DoesNotContain("does not exist", File.ReadAllText(Path.Combine(GameHost.DataFolder, "Player.log")));
-    }
-
-    [Fact]
-    public void AnimalCallPlaysTheOnbusCallAnimation()
-    {
-        GameHost.NewGame();
-
-        GameHost.Run("console AnimalCall", "frames 10");
-
-        Assert.True(Game.SceneReferences.AnimalAnimator.GetCurrentAnimatorStateInfo(1).IsName("BigAnimal_Call"));
     }
 
     [Fact]
