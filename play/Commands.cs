@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -57,6 +58,12 @@ public static class Commands
                     InputHost.ClickMouse(point);
                 }
                 break;
+            case "hover":
+                Hover(rest);
+                break;
+            case "link":
+                ClickLink(rest);
+                break;
             case "console":
                 if (Game.SceneReferences == null || Game.SceneReferences.Console == null)
                 {
@@ -69,7 +76,7 @@ public static class Commands
                 Console.Write(RenderScreen());
                 break;
             default:
-                Console.WriteLine("(unknown command; known: frames, press, type, key, action, point, click, console, screen)");
+                Console.WriteLine("(unknown command; known: frames, press, type, key, action, point, click, hover, link, console, screen)");
                 return;
         }
         EngineLoop.RunFrame();
@@ -94,6 +101,38 @@ public static class Commands
             return;
         }
         target.SimulateClick();
+    }
+
+    // The mouse rests on the active UI element named NAME (or whose hierarchy path ends with NAME).
+    private static void Hover(string name)
+    {
+        Transform target = UnityEngine.Object.FindObjectsOfType<Transform>()
+            .FirstOrDefault(t => t.gameObject.activeInHierarchy && (t.name == name || Path(t).EndsWith("/" + name)));
+        if (target == null)
+        {
+            Console.WriteLine("(nothing to hover named " + name + ")");
+            return;
+        }
+        PointerHost.PointAt(target.gameObject, -1);
+    }
+
+    // "link TEXT LINK": a click on the link (by its text or id) of the first active text named TEXT (or path suffix) that has it.
+    private static void ClickLink(string args)
+    {
+        int space = args.IndexOf(' ');
+        string name = space < 0 ? args : args.Substring(0, space);
+        string link = space < 0 ? "" : args.Substring(space + 1).Trim();
+        foreach (TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+        {
+            int index = Array.FindIndex(text.textInfo.linkInfo, l => l.GetLinkText().Trim() == link || l.GetLinkID() == link);
+            if (text.isActiveAndEnabled && index >= 0 && (text.name == name || Path(text.transform).EndsWith("/" + name)))
+            {
+                PointerHost.PointAt(text.gameObject, index);
+                ExecuteEvents.SimulateClick(text.gameObject);
+                return;
+            }
+        }
+        Console.WriteLine("(no link " + link + " in a text named " + name + ")");
     }
 
     // The screen point where the main camera sees world position (X, 0, Y).

@@ -5,6 +5,7 @@ using Assets.Scripts.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay;
 using Assets.Scripts.UI.Components.SettingsDisplay.Twitch;
 using QFSW.QC;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -61,6 +62,14 @@ public static class Scenes
         SceneReferences refs = new GameObject("SceneReferences").AddComponent<SceneReferences>();
         AddGame(canvas, refs, false);
         refs.UIRoot = canvas.AddComponent<UIRoot>();
+        // UI raycasts run through the canvas's raycaster (popups stop its group blocking them); the tooltip's container
+        // lays out its text and shortcut in a row.
+        canvas.AddComponent<CanvasGroup>();
+        refs.UIRoot.GraphicRaycasters = new[] { canvas.GetComponent<GraphicRaycaster>() };
+        refs.UIRoot.ToolTipRoot = (RectTransform)Child(canvas, "ToolTipRoot").transform;
+        refs.UIRoot.TooltipContainer = (RectTransform)Child(refs.UIRoot.ToolTipRoot.gameObject, "TooltipContainer").transform;
+        refs.UIRoot.TooltipContainer.gameObject.AddComponent<HorizontalLayoutGroup>();
+        refs.UIRoot.ToolTip = Child(refs.UIRoot.TooltipContainer.gameObject, "ToolTip").AddComponent<TextMeshProUGUI>();
         // The pause menu (shown by the game) holds the in-game settings panel.
         GameObject pause = Child(canvas, "PauseMenu");
         pause.SetActive(false);
@@ -75,6 +84,7 @@ public static class Scenes
             BuildingCategoryButton categoryButton = Child(buildings.CategoryButtonContainer.gameObject, category + "Button").AddComponent<BuildingCategoryButton>();
             categoryButton.Category = category;
             categoryButton.Button = Child(categoryButton.gameObject, "Button").AddComponent<ExposedButton>();
+            categoryButton.Button.gameObject.AddComponent<UITooltip>();
             categories.Add(categoryButton.Button);
         }
         // The category navigator steps through the category buttons (the building navigator is filled by BuildingDisplay).
@@ -91,7 +101,16 @@ public static class Scenes
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
         GameObject glossary = Child(canvas, "Glossary");
         glossary.SetActive(false);
-        glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        GlossaryDisplay glossaryDisplay = glossary.AddComponent<GlossaryDisplay>();
+        glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        // The texts that show the game's links (glossary pages, tutorials, log entries) follow a clicked link.
+        glossaryDisplay.DescriptionLabel = LinkText(glossary, "DescriptionLabel");
+        glossaryDisplay.ResourceDetailsLabel = LinkText(glossary, "ResourceDetailsLabel");
+        glossaryDisplay.BuildingDetailsLabel = LinkText(glossary, "BuildingDetailsLabel");
+        TutorialUi tutorial = DataAssets.Get<TutorialUi>("TutorialPrefab");
+        tutorial.Description = tutorial.Description ?? LinkText(tutorial.gameObject, "Description");
+        NotificationLogEntry logEntry = DataAssets.Get<NotificationLogEntry>("EntryPrefab");
+        logEntry.TextLabel = logEntry.TextLabel ?? LinkText(logEntry.gameObject, "TextLabel");
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
         // Each ending of the Dead-Onbu epilogue unlocks the monument research.
         GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
@@ -115,6 +134,8 @@ public static class Scenes
         refs.WorldMapCamera = Child(refs.gameObject, "WorldMapCamera").AddComponent<Camera>();
         refs.FlatGroundAndSkyCamera = Child(refs.gameObject, "FlatGroundAndSkyCamera").AddComponent<Camera>();
         refs.PlateauZPreparationCamera = Child(refs.gameObject, "PlateauZPreparationCamera").AddComponent<Camera>();
+        refs.IDCamera = Child(refs.gameObject, "IDCamera").AddComponent<Camera>();
+        refs.IDCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
         new GameObject("EventSystem").AddComponent<EventSystem>();
     }
 
@@ -153,6 +174,13 @@ public static class Scenes
         T sub = Child(panel.gameObject, typeof(T).Name).AddComponent<T>();
         sub.SettingsCategory = category;
         return sub;
+    }
+
+    private static TextMeshProUGUI LinkText(GameObject parent, string name)
+    {
+        TextMeshProUGUI text = Child(parent, name).AddComponent<TextMeshProUGUI>();
+        text.gameObject.AddComponent<HandleGlossaryLinks>();
+        return text;
     }
 
     private static DirectionCommandButton DirectionButton(GameObject parent, string name, string command)

@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_Text and HorizontalAlignmentOptions (TextMeshPro): the text as set, alignment and text info; draws nothing.
+// Stand-in for TMPro.TMP_Text and HorizontalAlignmentOptions (TextMeshPro): the text as set, alignment and text info (its characters and links); draws nothing.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,6 +30,7 @@ namespace TMPro
                 }
 
                 m_text = value;
+                m_TextInfo.Parse(value);
                 TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this);
             }
         }

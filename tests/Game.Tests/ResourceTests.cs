@@ -15,7 +15,9 @@ public unsafe class ResourceTests
     {
         World world = GameHost.NewGamePastTheIntro();
         int wood = world.GlobalResources[Resource("Wood").ID].FreeResourceAmount;
-        Village.Select(world, (EntityID)Storehouse(world).ID);
+        // The village's first storehouse is still a construction site (no log entry links to it yet), selected as a click would
+        world.Input.SelectedEntity = Storehouse(world).ID;
+        GameHost.Run("frames 2");
 
         GameHost.Run("console AddResourceToOccupant Wood 5");
 
@@ -40,6 +42,7 @@ public unsafe class ResourceTests
     public void AStaffedSawmillTurnsWoodIntoPlanksUntilItsStoreIsFull()
     {
         World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("console FreeBuilding");
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
         GameHost.Run("press MaxSpeedButton");
         ResourceSlot* planks = world.ResourceSlot(Resource("Planks").ResourceID, Village.Get(world, sawmill).Position);

@@ -8,7 +8,7 @@ public unsafe class SelectionTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
-        Village.Select(world, (EntityID)kitchen);
+        Village.Select(kitchen);
 
         GameHost.Run("press DisableButton", "frames 1");
         Assert.True(Village.Get(world, kitchen).Disabled);
@@ -26,7 +26,9 @@ public unsafe class SelectionTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupant tree = BuildingTests.Find(world, o => o.Settings.name == "Tree" && WorldUtil.CanBeHarvested(o));
-        Village.Select(world, (EntityID)tree.ID);
+        // A plant shows no link, and the world pick finds nothing on the renderer stand-in: selected as a click would select it
+        world.Input.SelectedEntity = tree.ID;
+        GameHost.Run("frames 2");
 
         GameHost.Run("press CollectButton", "frames 1");
         Assert.True(Village.Get(world, tree.ID).Cold->MarkedForCollection);
@@ -42,7 +44,7 @@ public unsafe class SelectionTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
-        Village.Select(world, (EntityID)kitchen);
+        Village.Select(kitchen);
 
         GameHost.Run("press ProductChooser/RightButton", "frames 1");
 
@@ -57,7 +59,7 @@ public unsafe class SelectionTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID farm = Village.Build(world, "Farm", 40, 40);
-        Village.Select(world, (EntityID)farm);
+        Village.Select(farm);
 
         GameHost.Run("press AllowHarvestButton", "frames 1");
         Assert.False(Village.Get(world, farm).Cold->CollectionEnabled);

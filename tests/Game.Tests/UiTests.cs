@@ -67,27 +67,25 @@ public class UiTests
     }
 
     [Fact]
-    public unsafe void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
+    public void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
     {
-        World world = GameHost.NewGame();
-        var storehouses = world.FieldOccupants.GetIterator(o => o.Settings.name == "Storehouse");
-        Assert.True(storehouses.Next());
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount > 0, 60);
 
-        world.Input.SelectedEntity = storehouses.Current.ID;
-        GameHost.Run("frames 2");
-        Assert.Contains("OccupantTitle\n      Name \"Storehouse\"", Commands.RenderScreen().Replace("\r", ""));
+        Village.Select(sawmill);
+        Assert.Equal((EntityID)sawmill, world.Input.SelectedEntity);
+        Assert.Contains("OccupantTitle\n      Name \"Sawmill\"", Commands.RenderScreen().Replace("\r", ""));
 
-        Worker villager = world.Workers.Values.First();
-        world.Input.SelectedEntity = (EntityID)villager.ID;
-        GameHost.Run("frames 2");
+        GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
+        Worker villager = world.Workers.Values.Single(w => Village.Get(world, sawmill).HasWorker(w.ID));
         string screen = Commands.RenderScreen();
         Assert.Contains("WorkerTitle", screen);
         Assert.Contains("Name \"" + villager.Name + "\"", screen);
         Assert.DoesNotContain("OccupantTitle", screen);
         Assert.DoesNotContain("{[", screen);
 
-        world.Input.SelectedEntity = EntityID.None;
-        GameHost.Run("frames 2");
+        GameHost.Run("action General/Reset", "frames 2");
         Assert.DoesNotContain("DetailDisplay", Commands.RenderScreen());
     }
 

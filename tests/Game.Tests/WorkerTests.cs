@@ -7,7 +7,7 @@ using Xunit;
 public static unsafe class Village
 {
     // Placed as the console's SpawnOccupant and a click place it, on the first free spot from (x, y) on (the world is
-    // random); FreeBuilding finishes it at once.
+    // random), and built by the villagers at top speed (its log entry "Construction finished" links to it).
     public static FieldOccupantID Build(World world, string name, int x, int y)
     {
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
@@ -16,8 +16,10 @@ public static unsafe class Village
             x = x < 50 ? x + 1 : 36;
             y = x == 36 ? y + 1 : y;
         }
-        GameHost.Run("console FreeBuilding", "console SpawnOccupant " + name, $"click {x} {y}", "frames 2");
-        Assert.True(world.GetFieldOccupant(new GridPosition(x, y), out FieldOccupant building));
+        GameHost.Run("console SpawnOccupant " + name, $"click {x} {y}", "press MaxSpeedButton");
+        FieldOccupant building = default;
+        RunUntil(() => world.GetFieldOccupant(new GridPosition(x, y), out building) && building.State == FieldOccupantState.Complete, 3000);
+        GameHost.Run("press NormalSpeedButton");
         Assert.Equal(name, building.Settings.name);
         return building.ID;
     }
@@ -28,11 +30,18 @@ public static unsafe class Village
         return occupant;
     }
 
-    // Selected as BuildingDisplayButton and the glossary links select (picking by the mouse is not in the first commit).
-    public static void Select(World world, EntityID id)
+    // Selected through the link in its log entry "Construction finished" (the world pick finds nothing on the renderer stand-in).
+    public static void Select(FieldOccupantID id)
     {
-        world.Input.SelectedEntity = id;
-        GameHost.Run("frames 2");
+        GameHost.Run("link TextLabel oc:" + id.ID, "frames 2");
+        Assert.Equal((EntityID)id, Game.Data.World.Input.SelectedEntity);
+    }
+
+    // The building's first villager, through the worker icon in its detail display.
+    public static void SelectWorker(FieldOccupantID building)
+    {
+        Select(building);
+        GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
     }
 
     // The error messages UpdateErrorMessages gathered for the occupant, most important first.
@@ -98,7 +107,7 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)worker.ID);
+        Village.SelectWorker(sawmill);
 
         GameHost.Run("console DestroyEntities", "console DestroySelectedEntity", "frames 2");
 
@@ -112,7 +121,7 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
-        Village.Select(world, (EntityID)sawmill);
+        Village.Select(sawmill);
 
         GameHost.Run("press PlusButton");
         Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount == 2, 60);
@@ -129,7 +138,7 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)sawmill);
+        Village.Select(sawmill);
         Assert.DoesNotContain(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
 
         GameHost.Run("press MinusButton", "frames 5");
@@ -145,7 +154,7 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)sawmill);
+        Village.Select(sawmill);
         GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
         Assert.Equal((EntityID)worker.ID, world.Input.SelectedEntity);
 
@@ -160,7 +169,7 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)worker.ID);
+        Village.SelectWorker(sawmill);
 
         GameHost.Run("press FollowWorkerButton", "frames 120");
 

@@ -15,6 +15,7 @@ public class SceneReferences : MonoBehaviour
     public Camera WorldMapCamera;
     public Camera FlatGroundAndSkyCamera;
     public Camera PlateauZPreparationCamera;
+    public Camera IDCamera;         /* renders the ID layer into its target texture, read back to pick the entity under the mouse */
     public Light PrimaryLight;
 
     [Header("Animal")]

@@ -11,6 +11,7 @@ namespace UnityEngine
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public bool clearStencilAfterLightingPass;
         public DepthTextureMode depthTextureMode;
+        public RenderTexture targetTexture;
 
         // The active camera tagged or named "MainCamera" (or named "Main Camera"), else the first active camera.
         public static Camera main

@@ -84,6 +84,12 @@ namespace UnityEngine
             }
         }
 
+        // Copies a block of the active render target; nothing was drawn into it, so the block reads as transparent black.
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            SetPixels32(destX, destY, (int)source.width, (int)source.height, new Color32[(int)source.width * (int)source.height]);
+        }
+
         public void Apply()
         {
         }

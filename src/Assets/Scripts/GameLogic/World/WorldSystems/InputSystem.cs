@@ -11,6 +11,7 @@ public static class InputSystem
 {
     private static readonly PointerEventData _tmpEventData = new(null);
     private static readonly List<RaycastResult> _tmpRaycastResults = new();
+    private static readonly Texture2D _tmpIDPixel = new(1, 1, TextureFormat.RGBA32, false);
     
     public static void ProcessInput(World world)
     {
@@ -91,6 +92,18 @@ public static class InputSystem
         {
             worldInput.IsHovering = false;
         }
+
+        worldInput.HoverEntity = GetEntityFromIDPass(Game.SceneReferences.IDCamera.targetTexture, Input.mousePosition);
+    }
+
+    // The ID pass draws each entity's id (r, g) and type (b), alpha 255 where it can be selected: the pixel under the mouse.
+    public static EntityID GetEntityFromIDPass(RenderTexture target, Vector3 screenPos)
+    {
+        RenderTexture.active = target;
+        _tmpIDPixel.ReadPixels(new Rect(screenPos.x * target.width / Screen.width, screenPos.y * target.height / Screen.height, 1, 1), 0, 0);
+        RenderTexture.active = null;
+        Color32 color = _tmpIDPixel.GetPixels32()[0];
+        return color.a == 255 ? EntityID.FromColor(color) : EntityID.None;
     }
 
     public static unsafe void ProcessInputs(World world)
