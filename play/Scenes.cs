@@ -62,10 +62,13 @@ public static class Scenes
         SceneReferences refs = new GameObject("SceneReferences").AddComponent<SceneReferences>();
         AddGame(canvas, refs, false);
         refs.UIRoot = canvas.AddComponent<UIRoot>();
-        // UI raycasts run through the canvas's raycaster (popups stop its group blocking them); the tooltip's container
-        // lays out its text and shortcut in a row.
+        // UI raycasts run through the canvas's raycaster, the strategy UI's (popups stop its group blocking them; the animal
+        // and world-map views have their own); the tooltip's container lays out its text and shortcut in a row.
         canvas.AddComponent<CanvasGroup>();
-        refs.UIRoot.GraphicRaycasters = new[] { canvas.GetComponent<GraphicRaycaster>() };
+        refs.UIRoot.StrategyUiRaycaster = canvas.GetComponent<GraphicRaycaster>();
+        refs.UIRoot.AnimalUiRaycaster = Child(canvas, "AnimalUiRaycaster").AddComponent<GraphicRaycaster>();
+        refs.UIRoot.WorldMapUiRaycaster = Child(canvas, "WorldMapUiRaycaster").AddComponent<GraphicRaycaster>();
+        refs.UIRoot.GraphicRaycasters = new[] { refs.UIRoot.StrategyUiRaycaster };
         refs.UIRoot.ToolTipRoot = (RectTransform)Child(canvas, "ToolTipRoot").transform;
         refs.UIRoot.TooltipContainer = (RectTransform)Child(refs.UIRoot.ToolTipRoot.gameObject, "TooltipContainer").transform;
         refs.UIRoot.TooltipContainer.gameObject.AddComponent<HorizontalLayoutGroup>();

@@ -36,6 +36,20 @@ public class ConsoleTests
     }
 
     [Fact]
+    public void CheatCommandsActOnTheSelectedBuilding()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        Village.Select(kitchen);
+
+        GameHost.Run("console DamageBuilding", "frames 1");
+        Assert.Equal(FieldOccupantState.Construction, Village.Get(world, kitchen).State);
+
+        GameHost.Run("console FinishWork", "frames 2");
+        Assert.Equal(FieldOccupantState.Complete, Village.Get(world, kitchen).State);
+    }
+
+    [Fact]
     public void SpawnWorkersAddsVillagersToTheWorld()
     {
         World world = GameHost.NewGame();

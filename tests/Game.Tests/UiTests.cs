@@ -67,6 +67,31 @@ public class UiTests
     }
 
     [Fact]
+    public void AGlossaryLinkOpensTheLinkedPage()
+    {
+        GameHost.NewGame();
+        GameHost.Run("frames 60", "press TutorialHolderTransfrom/TutorialPrefab(Clone)/GlossaryButton", "press IconEntryPrefab(Clone)/Button", "frames 2");
+        Assert.Contains("<link=glo:5>Sawmill</link>", Commands.RenderScreen());
+
+        GameHost.Run("link ResourceDetailsLabel Sawmill", "frames 2");
+
+        Assert.Contains("BuildingDescriptionLabel \"Saws wood into planks\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void ATooltipShowsOverABuildingCategoryButton()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("hover FoodButton/Button", "frames 40");
+        Assert.Contains("ToolTip \"Food\"", Commands.RenderScreen());
+        Assert.True(world.Input.IsOverUI);
+
+        GameHost.Run("point 40 40", "frames 2");
+        Assert.DoesNotContain("ToolTip \"", Commands.RenderScreen());
+    }
+
+    [Fact]
     public void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
     {
         World world = GameHost.NewGamePastTheIntro();

@@ -150,7 +150,7 @@ public unsafe class WorkerTests
     }
 
     [Fact]
-    public void RenamingAVillagerFromTheirDetailsChangesTheirName()
+    public void RenamingAVillagerFromTheirDetailsChangesTheirNameButNotToAnEmptyOne()
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
@@ -158,7 +158,10 @@ public unsafe class WorkerTests
         GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
         Assert.Equal((EntityID)worker.ID, world.Input.SelectedEntity);
 
-        GameHost.Run("press ChangeNameButton", "type Ada Lovelace", "press YesButton", "frames 2");
+        string name = worker.Name;
+        GameHost.Run("press ChangeNameButton", "type \b", "press YesButton", "frames 2");
+        Assert.Equal(name, worker.Name);
+        GameHost.Run("type Ada Lovelace", "press YesButton", "frames 2");
 
         Assert.Equal("Ada Lovelace", worker.Name);
         Assert.Contains("\"Ada Lovelace\"", Commands.RenderScreen());
