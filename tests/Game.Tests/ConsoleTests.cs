@@ -39,7 +39,7 @@ public class ConsoleTests
     public void CheatCommandsActOnTheSelectedBuilding()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40, true);
         Village.Select(kitchen);
 
         GameHost.Run("console DamageBuilding", "frames 1");

@@ -14,7 +14,7 @@ public class OnbuTests
         Assert.Equal(world.Animal.Stats[AnimalSystem.Health], display.Health.Fill.fillAmount, 3);
         Assert.Equal(display.Health.Setting.Colors[display.Health.Setting.Values.IndexOf(25)], display.Health.Fill.color);
 
-        Village.Select(Village.Build(world, "HornTower", 30, 38));
+        Village.Select(Village.Build(world, "HornTower", 30, 38, true));
         GameHost.Run("press ShowAnimalButton/ShowAnimalInteractions", "frames 120");
         Assert.Equal(CameraMode.Animal, world.CameraMovement.CameraMode);
         Assert.Contains("HornWalk", Commands.RenderScreen());

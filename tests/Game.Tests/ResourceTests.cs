@@ -42,7 +42,6 @@ public unsafe class ResourceTests
     public void AStaffedSawmillTurnsWoodIntoPlanksUntilItsStoreIsFull()
     {
         World world = GameHost.NewGamePastTheIntro();
-        GameHost.Run("console FreeBuilding");
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
         GameHost.Run("press MaxSpeedButton");
         ResourceSlot* planks = world.ResourceSlot(Resource("Planks").ResourceID, Village.Get(world, sawmill).Position);

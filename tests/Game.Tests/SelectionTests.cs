@@ -7,7 +7,7 @@ public unsafe class SelectionTests
     public void StatusButtonsDisableADeconstructAndCancelTheDeconstruction()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40, true);
         Village.Select(kitchen);
 
         GameHost.Run("press DisableButton", "frames 1");
@@ -43,7 +43,7 @@ public unsafe class SelectionTests
     public void TheProductChooserSwitchesAWorkshopToItsNextRecipe()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40);
+        FieldOccupantID kitchen = Village.Build(world, "Kitchen", 40, 40, true);
         Village.Select(kitchen);
 
         GameHost.Run("press ProductChooser/RightButton", "frames 1");
@@ -58,7 +58,7 @@ public unsafe class SelectionTests
     public void AFarmCanStopHarvestingButNotBothHarvestingAndPlanting()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID farm = Village.Build(world, "Farm", 40, 40);
+        FieldOccupantID farm = Village.Build(world, "Farm", 40, 40, true);
         Village.Select(farm);
 
         GameHost.Run("press AllowHarvestButton", "frames 1");

@@ -95,7 +95,7 @@ public class UiTests
     public void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40, true);
         Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount > 0, 60);
 
         Village.Select(sawmill);

@@ -7,8 +7,9 @@ using Xunit;
 public static unsafe class Village
 {
     // Placed as the console's SpawnOccupant and a click place it, on the first free spot from (x, y) on (the world is
-    // random), and built by the villagers at top speed (its log entry "Construction finished" links to it).
-    public static FieldOccupantID Build(World world, string name, int x, int y)
+    // random); FreeBuilding finishes it at once, else the villagers build it at top speed and its log entry
+    // "Construction finished" links to it (see Select).
+    public static FieldOccupantID Build(World world, string name, int x, int y, bool byVillagers = false)
     {
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
         while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), new GridPosition(settings.Size.X + 2, settings.Size.Y + 2), settings.Region))
@@ -16,10 +17,15 @@ public static unsafe class Village
             x = x < 50 ? x + 1 : 36;
             y = x == 36 ? y + 1 : y;
         }
-        GameHost.Run("console SpawnOccupant " + name, $"click {x} {y}", "press MaxSpeedButton");
+        GameHost.Run("console FreeBuilding " + (byVillagers ? "false" : "true"), "console SpawnOccupant " + name, $"click {x} {y}", "frames 2");
         FieldOccupant building = default;
-        RunUntil(() => world.GetFieldOccupant(new GridPosition(x, y), out building) && building.State == FieldOccupantState.Complete, 3000);
-        GameHost.Run("press NormalSpeedButton");
+        if (byVillagers)
+        {
+            GameHost.Run("press MaxSpeedButton");
+            RunUntil(() => world.GetFieldOccupant(new GridPosition(x, y), out building) && building.State == FieldOccupantState.Complete, 3000);
+            GameHost.Run("press NormalSpeedButton");
+        }
+        Assert.True(world.GetFieldOccupant(new GridPosition(x, y), out building));
         Assert.Equal(name, building.Settings.name);
         return building.ID;
     }
@@ -61,9 +67,9 @@ public static unsafe class Village
     }
 
     // A sawmill whose worker has arrived and started the employment.
-    public static FieldOccupantID StaffedSawmill(World world, out Worker worker)
+    public static FieldOccupantID StaffedSawmill(World world, out Worker worker, bool byVillagers = false)
     {
-        FieldOccupantID sawmill = Build(world, "Sawmill", 40, 40);
+        FieldOccupantID sawmill = Build(world, "Sawmill", 40, 40, byVillagers);
         RunUntil(() => world.Workers.Values.Any(w => w.Employer == sawmill), 3000);
         worker = world.Workers.Values.Single(w => w.Employer == sawmill);
         return sawmill;
@@ -106,7 +112,7 @@ public unsafe class WorkerTests
     public void AVillagerWhoDiesLeavesTheirWorkplace()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.SelectWorker(sawmill);
 
         GameHost.Run("console DestroyEntities", "console DestroySelectedEntity", "frames 2");
@@ -120,7 +126,7 @@ public unsafe class WorkerTests
     public void PlusAndMinusSetHowManyVillagersAWorkshopEmploys()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40, true);
         Village.Select(sawmill);
 
         GameHost.Run("press PlusButton");
@@ -137,7 +143,7 @@ public unsafe class WorkerTests
     public void AWorkshopWithoutWorkersRaisesNoWorkerShownInItsStatus()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.Select(sawmill);
         Assert.DoesNotContain(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
 
@@ -153,7 +159,7 @@ public unsafe class WorkerTests
     public void RenamingAVillagerFromTheirDetailsChangesTheirNameButNotToAnEmptyOne()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.Select(sawmill);
         GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
         Assert.Equal((EntityID)worker.ID, world.Input.SelectedEntity);
@@ -171,7 +177,7 @@ public unsafe class WorkerTests
     public void FollowingAVillagerKeepsTheCameraOnThem()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.SelectWorker(sawmill);
 
         GameHost.Run("press FollowWorkerButton", "frames 120");
