@@ -5,6 +5,7 @@ using Assets.Scripts.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay;
 using Assets.Scripts.UI.Components.SettingsDisplay.Twitch;
 using QFSW.QC;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -61,6 +62,9 @@ public static class Scenes
         SceneReferences refs = new GameObject("SceneReferences").AddComponent<SceneReferences>();
         AddGame(canvas, refs, false);
         refs.UIRoot = canvas.AddComponent<UIRoot>();
+        // UI raycasts run through the canvas's raycaster (popups stop its group blocking them).
+        canvas.AddComponent<CanvasGroup>();
+        refs.UIRoot.GraphicRaycasters = new[] { canvas.GetComponent<GraphicRaycaster>() };
         // The pause menu (shown by the game) holds the in-game settings panel.
         GameObject pause = Child(canvas, "PauseMenu");
         pause.SetActive(false);
@@ -76,6 +80,10 @@ public static class Scenes
         Child(worldMapUi, "WorldMapScavengingPartyDisplay").AddComponent<WorldMapScavengingPartyDisplay>();
         root.ToolTipCanvas = Child(canvas, "ToolTipCanvas").AddComponent<CanvasGroup>();
         root.ToolTipRoot = (RectTransform)Child(root.ToolTipCanvas.gameObject, "ToolTipRoot").transform;
+        // The tooltip's container lays out its text and shortcut in a row.
+        root.TooltipContainer = (RectTransform)Child(root.ToolTipRoot.gameObject, "TooltipContainer").transform;
+        root.TooltipContainer.gameObject.AddComponent<HorizontalLayoutGroup>();
+        root.ToolTip = Child(root.TooltipContainer.gameObject, "ToolTip").AddComponent<TextMeshProUGUI>();
         root.PauseBorder = Child(canvas, "PauseBorder").AddComponent<CanvasGroup>();
         // What the filler cannot guess (GameSettings comes along from the start screen, DontDestroyOnLoad):
         BuildingDisplay buildings = Child(strategyUi, "BuildingDisplay").AddComponent<BuildingDisplay>();
@@ -86,6 +94,7 @@ public static class Scenes
             BuildingCategoryButton categoryButton = Child(buildings.CategoryButtonContainer.gameObject, category + "Button").AddComponent<BuildingCategoryButton>();
             categoryButton.Category = category;
             categoryButton.Button = Child(categoryButton.gameObject, "Button").AddComponent<ExposedButton>();
+            categoryButton.Button.gameObject.AddComponent<UITooltip>();
             categories.Add(categoryButton.Button);
         }
         // The category navigator steps through the category buttons (the building navigator is filled by BuildingDisplay).
@@ -103,7 +112,16 @@ public static class Scenes
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
         GameObject glossary = Child(canvas, "Glossary");
         glossary.SetActive(false);
-        glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        GlossaryDisplay glossaryDisplay = glossary.AddComponent<GlossaryDisplay>();
+        glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
+        // The texts that show the game's links (glossary pages, tutorials, log entries) follow a clicked link.
+        glossaryDisplay.DescriptionLabel = LinkText(glossary, "DescriptionLabel");
+        glossaryDisplay.ResourceDetailsLabel = LinkText(glossary, "ResourceDetailsLabel");
+        glossaryDisplay.BuildingDetailsLabel = LinkText(glossary, "BuildingDetailsLabel");
+        TutorialUi tutorial = DataAssets.Get<TutorialUi>("TutorialPrefab");
+        tutorial.Description = tutorial.Description ?? LinkText(tutorial.gameObject, "Description");
+        NotificationLogEntry logEntry = DataAssets.Get<NotificationLogEntry>("EntryPrefab");
+        logEntry.TextLabel = logEntry.TextLabel ?? LinkText(logEntry.gameObject, "TextLabel");
         // The Onbu's status rings each warn with the notification their stat implies (Trust warns of nothing).
         AnimalStatusDisplay status = Child(canvas, "AnimalStatusDisplay").AddComponent<AnimalStatusDisplay>();
         status.Health = StatusRing(status, "Health", "NotificationOnbuReactionLowHealth");
@@ -111,9 +129,9 @@ public static class Scenes
         status.Energy = StatusRing(status, "Energy", "NotificationOnbuReactionSleepy");
         status.Hunger = StatusRing(status, "Hunger", "NotificationOnbuReactionHungry");
         // The tutorial's intro slides, shown before the tutorial starts.
-        GameObject tutorial = Child(canvas, "TutorialDisplay");
-        tutorial.SetActive(false);
-        tutorial.AddComponent<TutorialDisplay>().StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
+        GameObject tutorialDisplay = Child(canvas, "TutorialDisplay");
+        tutorialDisplay.SetActive(false);
+        tutorialDisplay.AddComponent<TutorialDisplay>().StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
         // Each ending of the Dead-Onbu epilogue unlocks the monument research.
         GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
@@ -137,6 +155,8 @@ public static class Scenes
         refs.WorldMapCamera = Child(refs.gameObject, "WorldMapCamera").AddComponent<Camera>();
         refs.FlatGroundAndSkyCamera = Child(refs.gameObject, "FlatGroundAndSkyCamera").AddComponent<Camera>();
         refs.PlateauZPreparationCamera = Child(refs.gameObject, "PlateauZPreparationCamera").AddComponent<Camera>();
+        refs.IDCamera = Child(refs.gameObject, "IDCamera").AddComponent<Camera>();
+        refs.IDCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
         new GameObject("EventSystem").AddComponent<EventSystem>();
     }
 
@@ -191,6 +211,13 @@ public static class Scenes
         raycaster = ui.AddComponent<GraphicRaycaster>();
         group = ui.AddComponent<CanvasGroup>();
         return ui;
+    }
+
+    private static TextMeshProUGUI LinkText(GameObject parent, string name)
+    {
+        TextMeshProUGUI text = Child(parent, name).AddComponent<TextMeshProUGUI>();
+        text.gameObject.AddComponent<HandleGlossaryLinks>();
+        return text;
     }
 
     private static DirectionCommandButton DirectionButton(GameObject parent, string name, string command)

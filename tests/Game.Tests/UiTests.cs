@@ -87,27 +87,50 @@ public class UiTests
     }
 
     [Fact]
-    public unsafe void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
+    public void AGlossaryLinkOpensTheLinkedPage()
     {
-        World world = GameHost.NewGame();
-        var storehouses = world.FieldOccupants.GetIterator(o => o.Settings.name == "Storehouse");
-        Assert.True(storehouses.Next());
+        GameHost.NewGame();
+        GameHost.Run("frames 60", "press TutorialHolderTransfrom/TutorialPrefab(Clone)/GlossaryButton", "press IconEntryPrefab(Clone)/Button", "frames 2");
+        Assert.Contains("<link=glo:5>Sawmill</link>", Commands.RenderScreen());
 
-        world.Input.SelectedEntity = storehouses.Current.ID;
-        GameHost.Run("frames 2");
-        Assert.Contains("OccupantTitle\n      Name \"Storehouse\"", Commands.RenderScreen().Replace("\r", ""));
+        GameHost.Run("link ResourceDetailsLabel Sawmill", "frames 2");
 
-        Worker villager = world.Workers.Values.First();
-        world.Input.SelectedEntity = (EntityID)villager.ID;
-        GameHost.Run("frames 2");
+        Assert.Contains("BuildingDescriptionLabel \"Saws wood into planks\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void ATooltipShowsOverABuildingCategoryButton()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        GameHost.Run("hover FoodButton/Button", "frames 40");
+        Assert.Contains("ToolTip \"Food\"", Commands.RenderScreen());
+        Assert.True(world.Input.IsOverUI);
+
+        GameHost.Run("point 40 40", "frames 2");
+        Assert.DoesNotContain("ToolTip \"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void SelectingABuildingOrAVillagerShowsTheirTranslatedDetailSections()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40, true);
+        Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount > 0, 60);
+
+        Village.Select(sawmill);
+        Assert.Equal((EntityID)sawmill, world.Input.SelectedEntity);
+        Assert.Contains("OccupantTitle\n      Name \"Sawmill\"", Commands.RenderScreen().Replace("\r", ""));
+
+        GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
+        Worker villager = world.Workers.Values.Single(w => Village.Get(world, sawmill).HasWorker(w.ID));
         string screen = Commands.RenderScreen();
         Assert.Contains("WorkerTitle", screen);
         Assert.Contains("Name \"" + villager.Name + "\"", screen);
         Assert.DoesNotContain("OccupantTitle", screen);
         Assert.DoesNotContain("{[", screen);
 
-        world.Input.SelectedEntity = EntityID.None;
-        GameHost.Run("frames 2");
+        GameHost.Run("action General/Reset", "frames 2");
         Assert.DoesNotContain("DetailDisplay", Commands.RenderScreen());
     }
 

@@ -7,8 +7,9 @@ using Xunit;
 public static unsafe class Village
 {
     // Placed as the console's SpawnOccupant and a click place it, on the first free spot from (x, y) on (the world is
-    // random); FreeBuilding finishes it at once.
-    public static FieldOccupantID Build(World world, string name, int x, int y)
+    // random); FreeBuilding finishes it at once, else the villagers build it at top speed and its log entry
+    // "Construction finished" links to it (see Select).
+    public static FieldOccupantID Build(World world, string name, int x, int y, bool byVillagers = false)
     {
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
         while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), new GridPosition(settings.Size.X + 2, settings.Size.Y + 2), settings.Region))
@@ -16,8 +17,15 @@ public static unsafe class Village
             x = x < 50 ? x + 1 : 36;
             y = x == 36 ? y + 1 : y;
         }
-        GameHost.Run("console FreeBuilding", "console SpawnOccupant " + name, $"click {x} {y}", "frames 2");
-        Assert.True(world.GetFieldOccupant(new GridPosition(x, y), out FieldOccupant building));
+        GameHost.Run("console FreeBuilding " + (byVillagers ? "false" : "true"), "console SpawnOccupant " + name, $"click {x} {y}", "frames 2");
+        FieldOccupant building = default;
+        if (byVillagers)
+        {
+            GameHost.Run("press MaxSpeedButton");
+            RunUntil(() => world.GetFieldOccupant(new GridPosition(x, y), out building) && building.State == FieldOccupantState.Complete, 3000);
+            GameHost.Run("press NormalSpeedButton");
+        }
+        Assert.True(world.GetFieldOccupant(new GridPosition(x, y), out building));
         Assert.Equal(name, building.Settings.name);
         return building.ID;
     }
@@ -28,11 +36,18 @@ public static unsafe class Village
         return occupant;
     }
 
-    // Selected as BuildingDisplayButton and the glossary links select (picking by the mouse is not in the first commit).
-    public static void Select(World world, EntityID id)
+    // Selected through the link in its log entry "Construction finished" (the world pick finds nothing on the renderer stand-in).
+    public static void Select(FieldOccupantID id)
     {
-        world.Input.SelectedEntity = id;
-        GameHost.Run("frames 2");
+        GameHost.Run("link TextLabel oc:" + id.ID, "frames 2");
+        Assert.Equal((EntityID)id, Game.Data.World.Input.SelectedEntity);
+    }
+
+    // The building's first villager, through the worker icon in its detail display.
+    public static void SelectWorker(FieldOccupantID building)
+    {
+        Select(building);
+        GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
     }
 
     // The error messages UpdateErrorMessages gathered for the occupant, most important first.
@@ -52,9 +67,9 @@ public static unsafe class Village
     }
 
     // A sawmill whose worker has arrived and started the employment.
-    public static FieldOccupantID StaffedSawmill(World world, out Worker worker)
+    public static FieldOccupantID StaffedSawmill(World world, out Worker worker, bool byVillagers = false)
     {
-        FieldOccupantID sawmill = Build(world, "Sawmill", 40, 40);
+        FieldOccupantID sawmill = Build(world, "Sawmill", 40, 40, byVillagers);
         RunUntil(() => world.Workers.Values.Any(w => w.Employer == sawmill), 3000);
         worker = world.Workers.Values.Single(w => w.Employer == sawmill);
         return sawmill;
@@ -97,8 +112,8 @@ public unsafe class WorkerTests
     public void AVillagerWhoDiesLeavesTheirWorkplace()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)worker.ID);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
+        Village.SelectWorker(sawmill);
 
         GameHost.Run("console DestroyEntities", "console DestroySelectedEntity", "frames 2");
 
@@ -111,8 +126,8 @@ public unsafe class WorkerTests
     public void PlusAndMinusSetHowManyVillagersAWorkshopEmploys()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
-        Village.Select(world, (EntityID)sawmill);
+        FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40, true);
+        Village.Select(sawmill);
 
         GameHost.Run("press PlusButton");
         Village.RunUntil(() => Village.Get(world, sawmill).WorkerCount == 2, 60);
@@ -128,8 +143,8 @@ public unsafe class WorkerTests
     public void AWorkshopWithoutWorkersRaisesNoWorkerShownInItsStatus()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)sawmill);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
+        Village.Select(sawmill);
         Assert.DoesNotContain(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
 
         GameHost.Run("press MinusButton", "frames 5");
@@ -141,15 +156,18 @@ public unsafe class WorkerTests
     }
 
     [Fact]
-    public void RenamingAVillagerFromTheirDetailsChangesTheirName()
+    public void RenamingAVillagerFromTheirDetailsChangesTheirNameButNotToAnEmptyOne()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)sawmill);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
+        Village.Select(sawmill);
         GameHost.Run("press WorkerIconPrefab(Clone)/Button", "frames 2");
         Assert.Equal((EntityID)worker.ID, world.Input.SelectedEntity);
 
-        GameHost.Run("press ChangeNameButton", "type Ada Lovelace", "press YesButton", "frames 2");
+        string name = worker.Name;
+        GameHost.Run("press ChangeNameButton", "type \b", "press YesButton", "frames 2");
+        Assert.Equal(name, worker.Name);
+        GameHost.Run("type Ada Lovelace", "press YesButton", "frames 2");
 
         Assert.Equal("Ada Lovelace", worker.Name);
         Assert.Contains("\"Ada Lovelace\"", Commands.RenderScreen());
@@ -159,8 +177,8 @@ public unsafe class WorkerTests
     public void FollowingAVillagerKeepsTheCameraOnThem()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        Village.Select(world, (EntityID)worker.ID);
+        FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
+        Village.SelectWorker(sawmill);
 
         GameHost.Run("press FollowWorkerButton", "frames 120");
 
