@@ -89,7 +89,7 @@ public class UiTests
     [Fact]
     public void AGlossaryLinkOpensTheLinkedPage()
     {
-        GameHost.NewGame();
+        GameHost.NewGamePastTheIntro();
         GameHost.Run("frames 60", "press TutorialHolderTransfrom/TutorialPrefab(Clone)/GlossaryButton", "press IconEntryPrefab(Clone)/Button", "frames 2");
         Assert.Contains("<link=glo:5>Sawmill</link>", Commands.RenderScreen());
 
