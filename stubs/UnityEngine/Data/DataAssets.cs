@@ -181,6 +181,14 @@ namespace UnityEngine
                 prefab.transform.SetParent(_prefabRoot.transform, false);
                 if (type == typeof(GameObject))
                 {
+                    // A prefab the data gives a component (<ComponentType>/<Name>.json) carries it, with those values
+                    if (JsonFiles().TryGetValue(name, out string file) && ComponentType(file) is Type componentType)
+                    {
+                        using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+                        {
+                            Populate(prefab.AddComponent(componentType), document.RootElement);
+                        }
+                    }
                     return prefab;
                 }
                 if (type.IsAbstract)
@@ -205,6 +213,14 @@ namespace UnityEngine
             Object blank = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)EngineLoop.CreateInstanceOf(type);
             blank.name = name;
             return blank;
+        }
+
+        // The component type a data file's folder names, if it names one.
+        private static Type ComponentType(string file)
+        {
+            string folder = Path.GetFileName(Path.GetDirectoryName(file));
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
+                .FirstOrDefault(t => t.Name == folder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
         }
 
         // True for the placeholder prefabs (which the scene filler leaves alone until they are instantiated).
