@@ -96,12 +96,14 @@ public static class Commands
         target.SimulateClick();
     }
 
-    // The screen point where the main camera sees world position (X, 0, Y).
+    // The screen point where the camera showing the view sees world position (X, 0, Y): in the world view the world
+    // map's camera (the main camera is off), else the main camera.
     private static Vector2 ScreenPoint(string args)
     {
         string[] parts = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         Vector3 world = new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), 0f, float.Parse(parts[1], CultureInfo.InvariantCulture));
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        bool worldView = Game.SceneReferences != null && Game.SceneReferences.WorldMapCamera.isActiveAndEnabled;
+        Vector3 screen = (worldView ? Game.SceneReferences.WorldMapCamera : Camera.main).WorldToScreenPoint(world);
         return new Vector2(screen.x, screen.y);
     }
 
@@ -168,6 +170,12 @@ public static class Commands
                     break;
                 case Slider slider:
                     state.Append(" [slider ").Append(slider.value.ToString(CultureInfo.InvariantCulture)).Append(Interactable(slider)).Append(']');
+                    break;
+                case WorldMapModel model when Game.SceneReferences.WorldMapCamera.isActiveAndEnabled
+                                              && (model.IsInVisibleList || model == Game.Data.World.WorldMap.PlayerModel):
+                    // In the world view, where the Onbu and the locations in its view are on the map (to click them)
+                    state.Append(" [map ").Append(model.transform.position.x.ToString("F2", CultureInfo.InvariantCulture))
+                        .Append(' ').Append(model.transform.position.z.ToString("F2", CultureInfo.InvariantCulture)).Append(']');
                     break;
                 case Selectable selectable when selectable.GetType() != typeof(Selectable) && !(selectable is Scrollbar):
                     state.Append(" [").Append(selectable.GetType().Name).Append(Interactable(selectable)).Append(']');

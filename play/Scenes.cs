@@ -113,6 +113,11 @@ public static class Scenes
         refs.MusicPlayer = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
         refs.Camera = MainCamera();
         refs.WorldMapCamera = Child(refs.gameObject, "WorldMapCamera").AddComponent<Camera>();
+        // The world-map camera moves between targets that its pivot carries along behind the Onbu on the map.
+        refs.WorldMapCameraPivot = Child(refs.gameObject, "WorldMapCameraPivot").transform;
+        refs.WorldMapCameraCloseTarget = Child(refs.WorldMapCameraPivot.gameObject, "WorldMapCameraCloseTarget").transform;
+        refs.WorldMapCameraFarTarget = Child(refs.WorldMapCameraPivot.gameObject, "WorldMapCameraFarTarget").transform;
+        refs.WorldMapCameraFarTarget.localPosition = new Vector3(0f, 3f, -2f);
         refs.FlatGroundAndSkyCamera = Child(refs.gameObject, "FlatGroundAndSkyCamera").AddComponent<Camera>();
         refs.PlateauZPreparationCamera = Child(refs.gameObject, "PlateauZPreparationCamera").AddComponent<Camera>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
