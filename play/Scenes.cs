@@ -89,6 +89,17 @@ public static class Scenes
         WorldMapLocationDisplay worldMap = Child(canvas, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
+        // The decision popup fades its canvas group and holds a slot for each answer a decision offers (two in the data).
+        GameObject decisionPopup = Child(canvas, "DecisionPopup");
+        decisionPopup.SetActive(false);
+        decisionPopup.AddComponent<CanvasGroup>();
+        ScavengingDecisionDisplay decision = decisionPopup.AddComponent<ScavengingDecisionDisplay>();
+        decision.MissionChoicesTransform = Child(decisionPopup, "MissionChoicesTransform").transform;
+        decision.DecisionOptions = new[]
+        {
+            Child(decision.MissionChoicesTransform.gameObject, "FirstAnswer").AddComponent<DecisionOptionUI>(),
+            Child(decision.MissionChoicesTransform.gameObject, "SecondAnswer").AddComponent<DecisionOptionUI>()
+        };
         GameObject glossary = Child(canvas, "Glossary");
         glossary.SetActive(false);
         glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
