@@ -6,37 +6,56 @@ using Xunit;
 // §12 World map & scavenging (WM2-WM5): locations selected on the map, parties sent and tracked, the path chosen.
 public unsafe class ScavengingTests
 {
-    // The world map in the overview camera, a location of the wanted kind selected as WorldMapSystem.HandleInput selects
-    // the model the pointer's raycast hits (the stand-in's physics hits nothing: the model's own Select is called, as
-    // there). The map is random: when no such location is in view, the Onbu walks on until one comes into view (at top
-    // speed, the villagers' upkeep off lest they starve on the way).
-    private static WorldMapModel SelectOnTheMap(World world, System.Func<ScavengingMission, bool> wanted)
+    // The world map in the overview camera; the villagers' upkeep off, lest they starve while the Onbu walks at top speed.
+    private static void OnTheMap(World world)
     {
-        GameHost.Run("action General/WorldView", "frames 60", "console ToggleVillagerUpkeep", "console UnlockTimeScale", "action General/MaxSpeed");
+        GameHost.Run("action General/WorldView", "frames 60", "console ToggleVillagerUpkeep", "console UnlockTimeScale");
         Assert.Equal(CameraMode.Overview, world.CameraMovement.CameraMode);
+    }
+
+    // A wanted model clicked where the map shows it. The map is random: when none is in view (not just at its edge), the
+    // Onbu walks on at top speed until one comes into view.
+    private static WorldMapModel SelectOnTheMap(World world, System.Func<WorldMapModel, bool> wanted)
+    {
+        GameHost.Run("action General/MaxSpeed");
         WorldMapModel model = null;
-        Village.RunUntil(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => m.LocationSetting != null
-            && m.Tile.TimesVisited < 1 && wanted(Game.Settings.ScavengingMissions[m.Tile.MissionId]))) != null, 1200);
-        model.Select(world);
-        GameHost.Run("action General/ResetSpeed", "frames 2");
+        Village.RunUntil(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => m.IsInVisibleList && wanted(m)
+            && Vector3.Distance(m.transform.position, world.WorldMap.PlayerPosition) < world.WorldMap.ViewRadius - 0.5f)) != null, 1200);
+        GameHost.Run("action General/ResetSpeed");
+        Click(world, model);
         return model;
     }
+
+    // A click where the world map shows the model selects it.
+    private static void Click(World world, WorldMapModel model)
+    {
+        GameHost.Run(System.FormattableString.Invariant($"click {model.transform.position.x} {model.transform.position.z}"), "frames 2");
+        Assert.Equal(model, world.WorldMap.SelectedObject);
+    }
+
+    private static System.Func<WorldMapModel, bool> Unvisited(System.Func<ScavengingMission, bool> wanted) => m =>
+        m.LocationSetting != null && m.Tile.TimesVisited < 1 && !m.Tile.MissionStarted && wanted(Game.Settings.ScavengingMissions[m.Tile.MissionId]);
 
     private static bool WithoutDecision(ScavengingMission mission) => !mission.Outcome.Decision.Enabled;
 
     [Fact]
-    public void SelectingAMapLocationShowsItsNameAndDescriptionUntilReset()
+    public void MapLocationsClickedInTurnShowTheirNameAndDescriptionUntilReset()
     {
         World world = GameHost.NewGamePastTheIntro();
-        WorldMapModel location = SelectOnTheMap(world, mission => true);
+        OnTheMap(world);
+        WorldMapModel first = SelectOnTheMap(world, Unvisited(mission => true));
 
         WorldMapLocationDisplay display = Game.SceneReferences.UIRoot.WorldMapLocationDisplay;
         Assert.True(display.gameObject.activeInHierarchy);
-        Assert.Equal(location.LocationSetting.Name.ToString(), display.TitleLabel.text);
-        Assert.Equal(location.LocationSetting.Description.ToString(), display.DescriptionLabel.text);
-        Assert.NotEqual("", display.DescriptionLabel.text);
+        Assert.Equal(first.LocationSetting.Name.ToString(), display.TitleLabel.text);
+        Assert.Equal(first.LocationSetting.Description.ToString(), display.DescriptionLabel.text);
         Assert.True(display.NoScavengingPanel.activeSelf);
         Assert.False(display.StartExpeditionButton.gameObject.activeSelf);
+
+        WorldMapModel second = SelectOnTheMap(world, m => m.LocationSetting != null && m.LocationSetting != first.LocationSetting);
+        Assert.Equal(second.LocationSetting.Name.ToString(), display.TitleLabel.text);
+        Assert.Equal(second.LocationSetting.Description.ToString(), display.DescriptionLabel.text);
+        Assert.NotEqual(first.LocationSetting.Description.ToString(), display.DescriptionLabel.text);
 
         GameHost.Run("action General/Reset", "frames 2");
         Assert.Null(world.WorldMap.SelectedObject);
@@ -44,31 +63,46 @@ public unsafe class ScavengingTests
     }
 
     [Fact]
-    public void AScavengingPartySentToALocationBringsBackItsFindAndUsesThePlaceUp()
+    public void APartySentToALocationBringsBackItsFindAndNoOtherGoesWithoutAFreeSquadOrToAVisitedPlace()
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID camp = Village.Build(world, "ScavengerCamp", 40, 40);
-        WorldMapModel location = SelectOnTheMap(world, WithoutDecision);
+        OnTheMap(world);
+        // One ahead of the Onbu, still in view when the party is back
+        WorldMapModel location = SelectOnTheMap(world, m => Unvisited(WithoutDecision)(m) && Vector3.Dot(m.transform.position - world.WorldMap.PlayerPosition,
+            world.WorldMap.NextWaypointPosition - world.WorldMap.PlayerPosition) > 0f);
+        WorldMapLocationDisplay display = Game.SceneReferences.UIRoot.WorldMapLocationDisplay;
         // Its party forms when the camp's villager has arrived
-        Village.RunUntil(() => Game.SceneReferences.UIRoot.WorldMapLocationDisplay.StartExpeditionButton.gameObject.activeInHierarchy, 3000);
+        Village.RunUntil(() => display.StartExpeditionButton.gameObject.activeInHierarchy, 3000);
 
         GameHost.Run("press StartExpeditionButton", "frames 2");
         Assert.True(location.Tile.MissionStarted);
         Assert.Equal(WorkType.Scavenging, Village.Get(world, camp).Cold->Work.Type);
+
+        // The camp's only squad is out
+        SelectOnTheMap(world, Unvisited(mission => true));
+        Assert.False(display.StartExpeditionButton.gameObject.activeSelf);
+        Assert.Equal("No party available", display.ButtonBlankLabel.text);
 
         var knowledge = world.Research.KnowledgeAmount;
         GameHost.Run("action General/MaxSpeed");
         Village.RunUntil(() => !location.Tile.MissionStarted, 3000);
         Assert.Equal(1, location.Tile.TimesVisited);
         Assert.True(world.Research.KnowledgeAmount > knowledge);
+
+        GameHost.Run("action General/ResetSpeed");
+        Click(world, location);
+        Assert.False(display.StartExpeditionButton.gameObject.activeSelf);
+        Assert.Equal("Already scavenged", display.ButtonBlankLabel.text);
     }
 
     [Fact]
-    public void APartyButtonTracksItsScavengersAndOpensTheirPendingDecision()
+    public void APartyButtonOpensItsScavengersPendingDecisionWhoseAnswerTakesEffect()
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID camp = Village.Build(world, "ScavengerCamp", 40, 40);
-        WorldMapModel location = SelectOnTheMap(world, mission => mission.Outcome.Decision.Enabled && mission.Outcome.Decision.Postponable);
+        OnTheMap(world);
+        WorldMapModel location = SelectOnTheMap(world, Unvisited(mission => mission.Outcome.Decision.Enabled && mission.Outcome.Decision.Postponable));
         // Its party forms when the camp's villager has arrived
         Village.RunUntil(() => Game.SceneReferences.UIRoot.WorldMapLocationDisplay.StartExpeditionButton.gameObject.activeInHierarchy, 3000);
         GameHost.Run("press StartExpeditionButton", "action General/Reset", "action General/MaxSpeed");
@@ -76,12 +110,23 @@ public unsafe class ScavengingTests
         ScavengingPartyButton party = Object.FindObjectsOfType<ScavengingPartyButton>().Single(b => b.name.EndsWith("(Clone)"));
         Village.RunUntil(() => party.MissionProgressBar.fillAmount > 0.5f, 3000);
         Village.RunUntil(() => world.GlobalEvents.ActiveEvents.Any(e => e.ScavengingBuildingId == camp), 3000);
-        Assert.False(Game.SceneReferences.UIRoot.DecisionPopup.IsShown());
+        ScavengingDecisionDisplay popup = Game.SceneReferences.UIRoot.DecisionPopup;
+        Assert.False(popup.IsShown());
 
         GameHost.Run("press PartyButtonPrefab(Clone)/Button", "frames 2");
-        Assert.True(Game.SceneReferences.UIRoot.DecisionPopup.IsShown());
-        Assert.Equal(Game.Settings.ScavengingMissions[location.Tile.MissionId].Outcome.Decision.Title.ToString(),
-            Game.SceneReferences.UIRoot.DecisionPopup.TitleLabel.text);
+        Assert.True(popup.IsShown());
+        DecidableEvent decision = Game.Settings.ScavengingMissions[location.Tile.MissionId].Outcome.Decision;
+        Assert.Equal(decision.Title.ToString(), popup.TitleLabel.text);
+
+        // The first answer, its other outcomes given no chance
+        EventDecisionOutcome outcome = decision.Answers[0].Outcomes[0];
+        decision.Answers[0].Outcomes.ForEach(o => o.Chance = o == outcome ? o.Chance : 0);
+        int knowledge = world.Research.KnowledgeAmount;
+        GameHost.Run("press FirstAnswer/Button", "press ChooseButton", "frames 60");
+        Assert.Equal(outcome.OutcomeText.ToString(), popup.DescriptionLabel.text);
+        GameHost.Run("press AcceptButton", "frames 30");
+        Assert.False(popup.IsShown());
+        Assert.True(world.Research.KnowledgeAmount > knowledge);
     }
 
     [Fact]
@@ -90,11 +135,10 @@ public unsafe class ScavengingTests
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID tower = Village.Build(world, "HornTower", 40, 40);
         Village.RunUntil(() => Village.Get(world, tower).WorkerCount > 0, 3000);
-        GameHost.Run("console SetAnimalStat Trust 1", "action General/WorldView", "console UnlockTimeScale", "action General/MaxSpeed");
-        // The Onbu walks until the crossroad ahead comes into view
-        Village.RunUntil(() => world.WorldMap.NextWaypoint.Model != null && world.WorldMap.NextWaypoint.Model.IsInVisibleList, 1200);
-        world.WorldMap.NextWaypoint.Model.Select(world);
-        GameHost.Run("action General/ResetSpeed", "frames 2");
+        GameHost.Run("console SetAnimalStat Trust 1");
+        OnTheMap(world);
+        MapTile crossroad = world.WorldMap.NextWaypoint;
+        SelectOnTheMap(world, m => m == crossroad.Model);
 
         WorldMapLocationDisplay display = Game.SceneReferences.UIRoot.WorldMapLocationDisplay;
         Assert.Equal("Crossroad", display.TitleLabel.text);
@@ -104,5 +148,9 @@ public unsafe class ScavengingTests
         Assert.True(world.WorldMap.IsFuturePathSelected);
         Assert.True(world.WorldMap.IsTopPathSelected);
         Assert.Contains("Onbu follows the command.", Commands.RenderScreen());
+
+        GameHost.Run("action General/MaxSpeed");
+        Village.RunUntil(() => world.WorldMap.PreviousWaypoint == crossroad, 3000);
+        Assert.Same(crossroad.Section.TopPath, world.WorldMap.CurrentPath);
     }
 }
