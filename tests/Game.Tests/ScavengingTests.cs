@@ -109,6 +109,8 @@ public unsafe class ScavengingTests
 
         ScavengingPartyButton party = Object.FindObjectsOfType<ScavengingPartyButton>().Single(b => b.name.EndsWith("(Clone)"));
         Village.RunUntil(() => party.MissionProgressBar.fillAmount > 0.5f, 3000);
+        // Beside the parties, how far the Onbu has walked
+        Assert.Matches(@": \d+\.\d\d$", Game.SceneReferences.UIRoot.WorldMapScavengingPartyDisplay.TravelText.text);
         Village.RunUntil(() => world.GlobalEvents.ActiveEvents.Any(e => e.ScavengingBuildingId == camp), 3000);
         ScavengingDecisionDisplay popup = Game.SceneReferences.UIRoot.DecisionPopup;
         Assert.False(popup.IsShown());
