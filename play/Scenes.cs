@@ -110,6 +110,17 @@ public static class Scenes
         WorldMapLocationDisplay worldMap = Child(worldMapUi, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
+        // The decision popup fades its canvas group and holds a slot for each answer a decision offers (two in the data).
+        GameObject decisionPopup = Child(canvas, "DecisionPopup");
+        decisionPopup.SetActive(false);
+        decisionPopup.AddComponent<CanvasGroup>();
+        ScavengingDecisionDisplay decision = decisionPopup.AddComponent<ScavengingDecisionDisplay>();
+        decision.MissionChoicesTransform = Child(decisionPopup, "MissionChoicesTransform").transform;
+        decision.DecisionOptions = new[]
+        {
+            Child(decision.MissionChoicesTransform.gameObject, "FirstAnswer").AddComponent<DecisionOptionUI>(),
+            Child(decision.MissionChoicesTransform.gameObject, "SecondAnswer").AddComponent<DecisionOptionUI>()
+        };
         GameObject glossary = Child(canvas, "Glossary");
         glossary.SetActive(false);
         GlossaryDisplay glossaryDisplay = glossary.AddComponent<GlossaryDisplay>();
@@ -153,6 +164,11 @@ public static class Scenes
         refs.MusicPlayer = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
         refs.Camera = MainCamera();
         refs.WorldMapCamera = Child(refs.gameObject, "WorldMapCamera").AddComponent<Camera>();
+        // The world-map camera moves between targets that its pivot carries along behind the Onbu on the map.
+        refs.WorldMapCameraPivot = Child(refs.gameObject, "WorldMapCameraPivot").transform;
+        refs.WorldMapCameraCloseTarget = Child(refs.WorldMapCameraPivot.gameObject, "WorldMapCameraCloseTarget").transform;
+        refs.WorldMapCameraFarTarget = Child(refs.WorldMapCameraPivot.gameObject, "WorldMapCameraFarTarget").transform;
+        refs.WorldMapCameraFarTarget.localPosition = new Vector3(0f, 3f, -2f);
         refs.FlatGroundAndSkyCamera = Child(refs.gameObject, "FlatGroundAndSkyCamera").AddComponent<Camera>();
         refs.PlateauZPreparationCamera = Child(refs.gameObject, "PlateauZPreparationCamera").AddComponent<Camera>();
         refs.IDCamera = Child(refs.gameObject, "IDCamera").AddComponent<Camera>();
