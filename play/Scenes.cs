@@ -93,14 +93,20 @@ public static class Scenes
         glossary.SetActive(false);
         glossary.AddComponent<GlossaryDisplay>().StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
-        // Each ending of the Dead-Onbu epilogue unlocks the monument research.
+        // Each ending of the Dead-Onbu epilogue unlocks its monument's research.
         GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
         deadOnbu.SetActive(false);
         DeadOnbuPanel epilogue = deadOnbu.AddComponent<DeadOnbuPanel>();
-        ResearchSetting monument = DataAssets.Get<ResearchSetting>("Research_Monument");
-        epilogue.CooperationEnding.MonumentResearchSetting = monument;
-        epilogue.OnbuEnding.MonumentResearchSetting = monument;
-        epilogue.PeopleEnding.MonumentResearchSetting = monument;
+        epilogue.CooperationEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_Monument");
+        epilogue.OnbuEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_OnbuMonument");
+        epilogue.PeopleEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_PeopleMonument");
+        // The game's end: a finished monument picks its ending.
+        GameObject gameEnd = Child(canvas, "GameEndPanel");
+        gameEnd.SetActive(false);
+        GameEndPanel ending = gameEnd.AddComponent<GameEndPanel>();
+        ending.CooperationEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentCooperation");
+        ending.OnbuEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentOnbu");
+        ending.PeopleEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentPeople");
         // The loading screen holds the tips panel (terms Tips/...); the FPS window waits for the dev console.
         GameObject loading = Child(canvas, "LoadingScreenCanvas");
         refs.UIRoot.LoadingScreenCanvas = loading.AddComponent<CanvasGroup>();

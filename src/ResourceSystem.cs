@@ -62,7 +62,7 @@ public static class ResourceSystem
     {
         var index = _nextIndex;
         _nextIndex = (_nextIndex + _step) % world.GlobalResources.Length;
-        while (index != _nextIndex)
+        do
         {
             /* update undiscovered resources */
             var id = Game.Settings.Resources[index].ResourceID.ID;
@@ -77,7 +77,7 @@ public static class ResourceSystem
             }
 
             index = (index + 1) % world.GlobalResources.Length;
-        }
+        } while (index != _nextIndex);
     }
 
     public static void UnlockResources(World world, OccupantSettings occupant)

@@ -15,6 +15,19 @@ public class AnimalTests
         return world.GetBuildings(o => o.Settings == settings && o.Position.Equals(new GridPosition(x, y))).Single();
     }
 
+    // A mission building placed, staffed and sent on the mission from the animal view
+    private static unsafe void StartMission(World world, string building, string mission)
+    {
+        FieldOccupant occupant = Place(world, building, 30, 38);
+        GameHost.Run("press MaxSpeedButton");
+        for (int i = 0; i < 3000 && !FieldOccupantSystem.IsReadyForAnimalMission(world, occupant); i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", $"press {mission}/Button", "frames 2");
+        Assert.Equal(WorkType.AnimalMission, occupant.Cold->Work.Type);
+    }
+
     [Fact]
     public void TheOnbuLivesOnItsStatsAndDiesWithoutHealth()
     {
@@ -48,14 +61,7 @@ public class AnimalTests
     public unsafe void AnAnimalMissionSendsTheDoctorsWithTheirBalloonToTheOnbusHead()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupant doctor = Place(world, "AnimalDoctor", 30, 38);
-        GameHost.Run("press MaxSpeedButton");
-        for (int i = 0; i < 3000 && !FieldOccupantSystem.IsReadyForAnimalMission(world, doctor); i++)
-        {
-            EngineLoop.RunFrame();
-        }
-        GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", "press HealOnbu/Button", "frames 2");
-        Assert.Equal(WorkType.AnimalMission, doctor.Cold->Work.Type);
+        StartMission(world, "AnimalDoctor", "HealOnbu");
         var balloon = Assert.IsType<OnbuDoctorBalloon>(world.Animal.AnimalWorldInteractions.Single());
 
         for (int i = 0; i < 6000 && !balloon.Started; i++)
@@ -65,6 +71,18 @@ public class AnimalTests
         GameHost.Run("frames 200");
         Assert.True(balloon.gameObject.activeSelf);
         Assert.Equal(balloon.BodypartPositions[(int) OnbuBodypartLocation.Head], balloon.Balloon.position);
+    }
+
+    [Fact]
+    public void AFoodCatapultThrowsAMealIntoTheOnbusMouth()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        StartMission(world, "FoodCatapult", "FeedOnbu");
+        var meal = Assert.IsType<OnbuFoodThrow>(world.Animal.AnimalWorldInteractions.Single());
+
+        Village.RunUntil(() => meal.IsCleanedUp, 6000);
+        Assert.Equal(meal.CatchPoint, meal.transform.position);
+        Assert.False(world.Animal.FoodThrowStarted);
     }
 
     [Fact]

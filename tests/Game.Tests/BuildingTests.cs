@@ -26,6 +26,37 @@ public unsafe class BuildingTests
     }
 
     [Fact]
+    public void EveryBuildingCategoryOffersABuildingFromTheStart()
+    {
+        GameHost.NewGamePastTheIntro();
+        GameHost.Run("press MainButton");
+        for (BuildingCategory category = BuildingCategory.Village; category < BuildingCategory.LASTENTRY; category++)
+        {
+            GameHost.Run($"press {category}Button/Button");
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<BuildingButton>());
+        }
+    }
+
+    [Fact]
+    public unsafe void ABuildingPlacedOverATreeHasItsSiteClearedFirst()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        OccupantSettings house = DataAssets.Get<OccupantSettings>("House");
+        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree" && world.IsGridRegionFreeForBuildingPlacement(o.Position, house.Size, AnimalRegionType.FullAnimal));
+
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, house, tree.Position));
+        GameHost.Run("frames 1");
+        FieldOccupantID site = world.Field(tree.Position)->ConstructionSiteID;
+        Assert.Equal(FieldOccupantState.CleanConstructionSite, Village.Get(world, site).State);
+        Assert.True(Village.Get(world, tree.ID).Cold->MarkedForCollection);
+
+        // The tree is cut (handles move when it goes), then the site gathers its materials
+        GameHost.Run("press MaxSpeedButton");
+        Village.RunUntil(() => Village.Get(world, site).State == FieldOccupantState.MaterialGather, 3000);
+        Assert.Equal(house, Village.Get(world, site).Settings);
+    }
+
+    [Fact]
     public void PlacingOnAnOccupiedCellIsRefusedAndTheToolStaysActive()
     {
         World world = GameHost.NewGamePastTheIntro();
@@ -81,20 +112,20 @@ public unsafe class BuildingTests
     }
 
     [Fact]
-    public void HarvestToolMarksAGrownPlantForCollection()
+    public void HarvestToolMarksATreeOfTheLevelForCollection()
     {
         World world = GameHost.NewGamePastTheIntro();
-        GridPosition cell = FreeCell(world, new GridPosition(1, 1));
-        GameHost.Run("console SpawnOccupant BerryBush", $"click {cell.X} {cell.Y}", "frames 1");
-        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant bush));
-        Assert.True(WorldUtil.CanBeHarvested(bush));
+        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree");
+        Assert.True(WorldUtil.CanBeHarvested(tree));
+        CameraMovementSystem.MoveCameraTowardsOccupant(world, tree.ID);
+        GameHost.Run("frames 120");
 
         GameHost.Run("press HarvestToolButton");
         Assert.Equal(InteractionMode.CollectionTool, world.StateManager.GetCurrentMode());
-        GameHost.Run($"click {cell.X} {cell.Y}", "frames 1");
+        GameHost.Run($"click {tree.Position.X} {tree.Position.Y}", "frames 1");
 
-        Assert.True(world.GetFieldOccupant(cell, out bush));
-        Assert.True(bush.Cold->MarkedForCollection);
+        Assert.True(world.GetFieldOccupant(tree.ID, out tree));
+        Assert.True(tree.Cold->MarkedForCollection);
     }
 
     [Fact]
@@ -114,10 +145,14 @@ public unsafe class BuildingTests
     }
 
     [Fact]
-    public void PriorityToolSetsTheChosenPriorityOfABuilding()
+    public void PriorityToolSetsTheChosenPriorityOfAConstructionSite()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupant house = Find(world, o => o.Settings.name == "House");
+        OccupantSettings settings = DataAssets.Get<OccupantSettings>("House");
+        GridPosition cell = FreeCell(world, settings.Size);
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, cell));
+        GameHost.Run("frames 1");
+        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant house));
 
         GameHost.Run("press PriorityToolButton", "press PrioHigh");
         Assert.Equal(InteractionMode.Priority, world.StateManager.GetCurrentMode());
@@ -153,13 +188,14 @@ public unsafe class BuildingTests
         Assert.Equal(InteractionMode.Standard, world.Input.State);
     }
 
-    // The generated map differs each game: the first free, buildable spot of the size in the camera's view.
-    private static GridPosition FreeCell(World world, GridPosition size)
+    // The generated map differs each game: the first empty, buildable spot of the size in the camera's view.
+    internal static GridPosition FreeCell(World world, GridPosition size)
     {
         for (int y = 28; y < 36; y++)
         for (int x = 16; x < 44; x++)
         {
-            if (world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x, y), size, AnimalRegionType.FullAnimal))
+            if (world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x, y), size, AnimalRegionType.FullAnimal)
+                && world.IsGridRegionFree(new GridPosition(x, y), size, AnimalRegionType.FullAnimal))
             {
                 return new GridPosition(x, y);
             }

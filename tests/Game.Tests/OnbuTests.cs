@@ -44,21 +44,27 @@ public class OnbuTests
     }
 
     [Fact]
-    public void TheDeadOnbuEventShowsTheEpilogueWhoseEndingUnlocksTheMonument()
+    public void TheOnbusRemainsShowTheEpilogueWhoseMonumentEndsTheGame()
     {
         World world = GameHost.NewGamePastTheIntro();
-        GlobalEventSetting deadOnbu = Game.Settings.EventSettings.Single(e => e.name == "DeadOnbu");
-        ResearchSetting monument = Game.Settings.ResearchSettings.Single(r => r.name == "Research_Monument");
-        Assert.False(world.Research.ResearchUnlockStatus[monument.ID]);
+        BiomeEventSetting remains = Game.Settings.BiomeEventSettings.Single(e => e.name == "OnbuRemains");
+        ResearchSetting[] monuments = Game.Settings.ResearchSettings.Where(r => r.Category == ResearchCategory.None).ToArray();
+        Assert.All(monuments, m => Assert.False(world.Research.ResearchUnlockStatus[m.ID]));
 
-        GlobalEventSystem.ScheduleEvent(world, deadOnbu);
+        // As BiomeSystem schedules the event of a world-map tile the Onbu walks into
+        GlobalEventSystem.ScheduleEvent(world, remains);
         GameHost.Run("frames 10");
         Assert.True(Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown());
         Assert.True(world.Time.IsPaused);
 
         GameHost.Run("press DeadOnbuPanel/ContinueButton", "frames 60");
-        Assert.True(world.Research.ResearchUnlockStatus[monument.ID]);
+        ResearchSetting monument = monuments.Single(m => world.Research.ResearchUnlockStatus[m.ID]);
         Assert.False(Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown());
         Assert.False(world.Time.IsPaused);
+
+        AnimalTests.Place(world, monument.Occupant.name, 30, 38);
+        GameHost.Run("frames 2");
+        Assert.True(Game.SceneReferences.UIRoot.GameEndPanel.IsShown());
+        Assert.True(world.GameEndScreenShown);
     }
 }

@@ -11,6 +11,24 @@ public unsafe class ResourceTests
         Enumerable.Range(0, world.FieldOccupants.Count).Select(world.FieldOccupants.GetByIndex).First(o => o.Settings.name == "Storehouse");
 
     [Fact]
+    public void TheStartResourcesAreDiscoveredAndShownOnTheResourceBar()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+
+        Assert.True(world.DiscoveredResources[Resource("Wood").ID].Collected);
+        Assert.Contains("NameLabel \"Wood\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void TheStartStacksAreCarriedIntoTheStorehouse()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        GameHost.Run("press MaxSpeedButton");
+
+        Village.RunUntil(() => world.ResourceSlot(Resource("Wood").ResourceID, Storehouse(world).Position)->Amount > 0, 3000);
+    }
+
+    [Fact]
     public void ResourcesAddedToAStorehouseAreCountedInTheBooksAndShownInItsInventory()
     {
         World world = GameHost.NewGamePastTheIntro();
@@ -31,15 +49,28 @@ public unsafe class ResourceTests
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
         GameHost.Run("press MaxSpeedButton");
 
+        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.FetchResource), 3000);
         Village.RunUntil(() => world.ResourceSlot(Resource("Wood").ResourceID, Village.Get(world, sawmill).Position)->Amount > 0, 3000);
-
-        Assert.Contains(world.Workers.Values, w => w.CurrentTaskType == JobType.FetchResource);
     }
 
     [Fact]
-    public void AStaffedSawmillTurnsWoodIntoPlanksUntilItsStoreIsFull()
+    public void AQuarryBesideAStoneDepositMinesItsStone()
     {
         World world = GameHost.NewGamePastTheIntro();
+        GridPosition cell = BuildingTests.FreeCell(world, new GridPosition(3, 2));
+        GameHost.Run("console FreeBuilding", "console SpawnOccupant StoneDeposit", $"click {cell.X} {cell.Y}",
+            "frames 1", "console SpawnOccupant Quarry", $"click {cell.X + 1} {cell.Y}", "frames 2", "press MaxSpeedButton");
+        Assert.True(world.GetFieldOccupant(new GridPosition(cell.X + 1, cell.Y), out FieldOccupant quarry));
+
+        Village.RunUntil(() => world.ResourceSlot(Resource("Stone").ResourceID, quarry.Position)->Amount > 0, 3000);
+    }
+
+    [Fact]
+    public void WithTheStorehouseDisabledAStaffedSawmillTurnsWoodIntoPlanksUntilItsStoreIsFull()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        Village.Select(world, (EntityID)Storehouse(world).ID);
+        GameHost.Run("press DisableButton", "frames 1");
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
         GameHost.Run("press MaxSpeedButton");
         ResourceSlot* planks = world.ResourceSlot(Resource("Planks").ResourceID, Village.Get(world, sawmill).Position);

@@ -129,16 +129,18 @@ public class SimulationTests
     }
 
     [Fact]
-    public void VegetationGrowsNewTreesOnGrassOverTime()
+    public void VegetationGrowsNewTreesAndThePoisonedOnbuGrowsPoisonPlants()
     {
         World world = GameHost.NewGamePastTheIntro();
         OccupantSettings tree = Game.Settings.OccupantSettings.Single(o => o.name == "Tree");
+        OccupantSettings shroom = Game.Settings.AnimalStatSettings.PoisonPlantOccupants.Single();
         var before = Trees(world, tree);
 
-        // TreeGrowth spawns every 30-60 s; 200 s of game time at the unlocked top speed
-        GameHost.Run("console UnlockTimeScale", "action General/MaxSpeed", "frames 120");
+        // TreeGrowth spawns every 30-60 s, poison plants every 30-90 s; 200 s of game time at the unlocked top speed
+        GameHost.Run("console SetAnimalStat Poison 0.5", "console UnlockTimeScale", "action General/MaxSpeed", "frames 120");
 
         Assert.NotEmpty(Trees(world, tree).Except(before));
+        Assert.NotEmpty(Trees(world, shroom));
     }
 
     private static HashSet<ushort> Trees(World world, OccupantSettings tree)

@@ -69,7 +69,8 @@ public unsafe class WorkerTests
         World world = GameHost.NewGamePastTheIntro();
 
         FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
-        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 60);
+        // The first villager free of carrying the start stacks into the storehouse takes it
+        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 1200);
 
         Worker hired = world.Workers.Values.Single(w => w.CurrentTaskType == JobType.Employment);
         Assert.Equal(new[] { SubTaskType.Move, SubTaskType.StartEmployment }, hired.Task.Select(t => t.Type));
@@ -82,7 +83,8 @@ public unsafe class WorkerTests
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.Build(world, "Sawmill", 40, 40);
-        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 60);
+        // The first villager free of carrying the start stacks into the storehouse takes it
+        Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.Employment), 1200);
         Worker hired = world.Workers.Values.Single(w => w.CurrentTaskType == JobType.Employment);
         Vector2 door = Village.Get(world, sawmill).Position.ToVector2;
         float distance = Vector2.Distance(hired.Position, door);

@@ -188,14 +188,7 @@ namespace UnityEngine
                     return null;
                 }
                 Component component = prefab.GetComponent(type) ?? prefab.AddComponent(type);
-                // The prefab's serialized values, where the data gives them (<ComponentType>/<Name>.json)
-                if (JsonFiles().TryGetValue(name, out string path) && Path.GetFileName(Path.GetDirectoryName(path)) == type.Name)
-                {
-                    using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
-                    {
-                        Populate(component, document.RootElement);
-                    }
-                }
+                PopulateFromData(component, type, name);
                 return component;
             }
             if (type.IsAbstract)
@@ -204,7 +197,20 @@ namespace UnityEngine
             }
             Object blank = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)EngineLoop.CreateInstanceOf(type);
             blank.name = name;
+            PopulateFromData(blank, type, name);
             return blank;
+        }
+
+        // The serialized values the data gives (<Type>/<Name>.json): a prefab's, or what the code reads of art (a clip's length).
+        private static void PopulateFromData(Object target, Type type, string name)
+        {
+            if (JsonFiles().TryGetValue(name, out string path) && Path.GetFileName(Path.GetDirectoryName(path)) == type.Name)
+            {
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
+                {
+                    Populate(target, document.RootElement);
+                }
+            }
         }
 
         // True for the placeholder prefabs (which the scene filler leaves alone until they are instantiated).

@@ -649,7 +649,7 @@ public unsafe class World
               OccupantSettings s = Game.Settings.Level.SpawnGen.Settings.Occupants[spawn].Settings;
 
               if (WorldUtil.IsGridRegionFree(this, new GridPosition(i, j), s.Size, s.Region, false))
-                WorldUtil.CreateFieldOccupantInstantly(this, s, (i, j), FieldOccupantState.Construction);
+                WorldUtil.CreateFieldOccupantInstantly(this, s, (i, j), FieldOccupantState.Complete);
             }
           }
         }
@@ -661,7 +661,7 @@ public unsafe class World
         WorldUtil.DeleteOccupantInstantly(this, o);
 
       WorldUtil.CreateFieldOccupantInstantly(this,
-        occupant.Occupant, occupant.Position, FieldOccupantState.Construction);
+        occupant.Occupant, occupant.Position, FieldOccupantState.Complete);
     }
 
     foreach (var resource in level.StartResources)

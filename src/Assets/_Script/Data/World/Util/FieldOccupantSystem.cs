@@ -1197,7 +1197,7 @@ public static partial class FieldOccupantSystem
                     _tmpSlots[(int) storedResources[i].ID] = new ResourceSlotPrototype
                     {
                         Type = SlotType.InputOutput,
-                        Priority = Priority.No
+                        Priority = Priority.Medium
                     };
                 }
             }
