@@ -34,6 +34,37 @@ public unsafe class BuildingTests
     }
 
     [Fact]
+    public void EveryBuildingCategoryOffersABuildingFromTheStart()
+    {
+        GameHost.NewGamePastTheIntro();
+        GameHost.Run("press MainButton");
+        for (BuildingCategory category = BuildingCategory.Village; category < BuildingCategory.LASTENTRY; category++)
+        {
+            GameHost.Run($"press {category}Button/Button");
+            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<BuildingButton>());
+        }
+    }
+
+    [Fact]
+    public unsafe void ABuildingPlacedOverATreeHasItsSiteClearedFirst()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        OccupantSettings house = DataAssets.Get<OccupantSettings>("House");
+        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree" && world.IsGridRegionFreeForBuildingPlacement(o.Position, house.Size, AnimalRegionType.FullAnimal));
+
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, house, tree.Position));
+        GameHost.Run("frames 1");
+        FieldOccupantID site = world.Field(tree.Position)->ConstructionSiteID;
+        Assert.Equal(FieldOccupantState.CleanConstructionSite, Village.Get(world, site).State);
+        Assert.True(Village.Get(world, tree.ID).Cold->MarkedForCollection);
+
+        // The tree is cut (handles move when it goes), then the site gathers its materials
+        GameHost.Run("press MaxSpeedButton");
+        Village.RunUntil(() => Village.Get(world, site).State == FieldOccupantState.MaterialGather, 3000);
+        Assert.Equal(house, Village.Get(world, site).Settings);
+    }
+
+    [Fact]
     public void PlacingOnAnOccupiedCellIsRefusedAndTheToolStaysActive()
     {
         World world = GameHost.NewGamePastTheIntro();
@@ -99,20 +130,20 @@ public unsafe class BuildingTests
     }
 
     [Fact]
-    public void HarvestToolMarksAGrownPlantForCollection()
+    public void HarvestToolMarksATreeOfTheLevelForCollection()
     {
         World world = GameHost.NewGamePastTheIntro();
-        GridPosition cell = FreeCell(world, new GridPosition(1, 1));
-        GameHost.Run("console SpawnOccupant BerryBush", $"click {cell.X} {cell.Y}", "frames 1");
-        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant bush));
-        Assert.True(WorldUtil.CanBeHarvested(bush));
+        FieldOccupant tree = Find(world, o => o.Settings.name == "Tree");
+        Assert.True(WorldUtil.CanBeHarvested(tree));
+        CameraMovementSystem.MoveCameraTowardsOccupant(world, tree.ID);
+        GameHost.Run("frames 120");
 
         GameHost.Run("press HarvestToolButton");
         Assert.Equal(InteractionMode.CollectionTool, world.StateManager.GetCurrentMode());
-        Drag(new GridPosition(cell.X - 3, cell.Y - 1), cell);
+        Drag(new GridPosition(tree.Position.X - 3, tree.Position.Y - 1), tree.Position);
 
-        Assert.True(world.GetFieldOccupant(cell, out bush));
-        Assert.True(bush.Cold->MarkedForCollection);
+        Assert.True(world.GetFieldOccupant(tree.ID, out tree));
+        Assert.True(tree.Cold->MarkedForCollection);
     }
 
     [Fact]
@@ -132,10 +163,14 @@ public unsafe class BuildingTests
     }
 
     [Fact]
-    public void PriorityToolSetsTheChosenPriorityOfABuilding()
+    public void PriorityToolSetsTheChosenPriorityOfAConstructionSite()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupant house = Find(world, o => o.Settings.name == "House");
+        OccupantSettings settings = DataAssets.Get<OccupantSettings>("House");
+        GridPosition cell = FreeCell(world, settings.Size);
+        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, cell));
+        GameHost.Run("frames 1");
+        Assert.True(world.GetFieldOccupant(cell, out FieldOccupant house));
 
         GameHost.Run("press PriorityToolButton", "press PrioHigh");
         Assert.Equal(InteractionMode.Priority, world.StateManager.GetCurrentMode());
@@ -176,13 +211,14 @@ public unsafe class BuildingTests
         Assert.Equal(InteractionMode.Standard, world.Input.State);
     }
 
-    // The generated map differs each game: the first free, buildable spot of the size in the camera's view.
+    // The generated map differs each game: the first empty, buildable spot of the size in the camera's view.
     internal static GridPosition FreeCell(World world, GridPosition size)
     {
         for (int y = 28; y < 36; y++)
         for (int x = 16; x < 44; x++)
         {
-            if (world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x, y), size, AnimalRegionType.FullAnimal))
+            if (world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x, y), size, AnimalRegionType.FullAnimal)
+                && world.IsGridRegionFree(new GridPosition(x, y), size, AnimalRegionType.FullAnimal))
             {
                 return new GridPosition(x, y);
             }

@@ -184,10 +184,7 @@ namespace UnityEngine
                     // A prefab the data gives a component (<ComponentType>/<Name>.json) carries it, with those values
                     if (JsonFiles().TryGetValue(name, out string file) && ComponentType(file) is Type componentType)
                     {
-                        using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
-                        {
-                            Populate(prefab.AddComponent(componentType), document.RootElement);
-                        }
+                        PopulateFromData(prefab.AddComponent(componentType), componentType, name);
                     }
                     return prefab;
                 }
@@ -196,14 +193,7 @@ namespace UnityEngine
                     return null;
                 }
                 Component component = prefab.GetComponent(type) ?? prefab.AddComponent(type);
-                // The prefab's serialized values, where the data gives them (<ComponentType>/<Name>.json)
-                if (JsonFiles().TryGetValue(name, out string path) && Path.GetFileName(Path.GetDirectoryName(path)) == type.Name)
-                {
-                    using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
-                    {
-                        Populate(component, document.RootElement);
-                    }
-                }
+                PopulateFromData(component, type, name);
                 return component;
             }
             if (type.IsAbstract)
@@ -212,6 +202,7 @@ namespace UnityEngine
             }
             Object blank = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)EngineLoop.CreateInstanceOf(type);
             blank.name = name;
+            PopulateFromData(blank, type, name);
             return blank;
         }
 
@@ -221,6 +212,18 @@ namespace UnityEngine
             string folder = Path.GetFileName(Path.GetDirectoryName(file));
             return AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
                 .FirstOrDefault(t => t.Name == folder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
+        }
+
+        // The serialized values the data gives (<Type>/<Name>.json): a prefab's, or what the code reads of art (a clip's length).
+        private static void PopulateFromData(Object target, Type type, string name)
+        {
+            if (JsonFiles().TryGetValue(name, out string path) && Path.GetFileName(Path.GetDirectoryName(path)) == type.Name)
+            {
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path)))
+                {
+                    Populate(target, document.RootElement);
+                }
+            }
         }
 
         // True for the placeholder prefabs (which the scene filler leaves alone until they are instantiated).
