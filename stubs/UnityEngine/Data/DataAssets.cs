@@ -349,7 +349,7 @@ namespace UnityEngine
                     }
                 }
             }
-            return null;
+            return _types[name] = null;
         }
 
         private static IEnumerable<Type> SafeTypes(Assembly assembly)
