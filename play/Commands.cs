@@ -277,7 +277,7 @@ public static class Commands
                 case Slider slider:
                     state.Append(" [slider ").Append(slider.value.ToString(CultureInfo.InvariantCulture)).Append(Interactable(slider)).Append(']');
                     break;
-                case WorldMapModel model when Game.SceneReferences.WorldMapCamera.isActiveAndEnabled
+                case WorldMapModel model when Game.SceneReferences != null && Game.Data.World != null && Game.SceneReferences.WorldMapCamera.isActiveAndEnabled
                                               && (model.IsInVisibleList || model == Game.Data.World.WorldMap.PlayerModel):
                     // In the world view, where the Onbu and the locations in its view are on the map (to click them)
                     state.Append(" [map ").Append(model.transform.position.x.ToString("F2", CultureInfo.InvariantCulture))

@@ -125,11 +125,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static void ScrollMouse(float delta)
-        {
-            Mouse.current.scroll.Set(new Vector2(0f, delta));
-        }
-
         public static void EndFrame()
         {
             foreach (InputDevice device in InputSystem.devices)

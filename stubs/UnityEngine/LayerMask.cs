@@ -31,21 +31,5 @@ namespace UnityEngine
             _names.Add(layerName);
             return _names.Count - 1;
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < _names.Count ? _names[layer] : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

@@ -41,6 +41,7 @@ public unsafe class ResourceTests
 
         Village.RunUntil(() => world.GlobalResources[Resource("Wood").ID].FreeResourceAmount == wood + 5, 600);
         Assert.Equal(5, world.ResourceSlot(Resource("Wood").ResourceID, Storehouse(world).Position)->Amount);
+        GameHost.Run("frames 1");
         Assert.Contains("AmountLabel \"5/", Commands.RenderScreen());
     }
 
@@ -72,7 +73,7 @@ public unsafe class ResourceTests
     {
         World world = GameHost.NewGamePastTheIntro();
         world.Input.SelectedEntity = Storehouse(world).ID;
-        GameHost.Run("press DisableButton", "frames 1");
+        GameHost.Run("frames 2", "press DisableButton", "frames 1");
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
         GameHost.Run("press MaxSpeedButton");
         ResourceSlot* planks = world.ResourceSlot(Resource("Planks").ResourceID, Village.Get(world, sawmill).Position);

@@ -6,11 +6,13 @@ using Xunit;
 // §12 World map & scavenging (WM2-WM5): locations selected on the map, parties sent and tracked, the path chosen.
 public unsafe class ScavengingTests
 {
-    // The world map in the overview camera; the villagers' upkeep off, lest they starve while the Onbu walks at top speed.
+    // The world map in the overview camera, settled (its first rebuilds replace the tiles); the villagers' upkeep off, lest
+    // they starve while the Onbu walks at top speed.
     private static void OnTheMap(World world)
     {
         GameHost.Run("action General/WorldView", "frames 60", "console ToggleVillagerUpkeep", "console UnlockTimeScale");
         Assert.Equal(CameraMode.Overview, world.CameraMovement.CameraMode);
+        SaveLoadTests.SettleWorldMap();
     }
 
     // A wanted model clicked where the map shows it. The map is random: when none is in view (not just at its edge), the

@@ -12,7 +12,9 @@ public static unsafe class Village
     public static FieldOccupantID Build(World world, string name, int x, int y, bool byVillagers = false)
     {
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
-        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), new GridPosition(settings.Size.X + 2, settings.Size.Y + 2), settings.Region))
+        GridPosition around = new GridPosition(settings.Size.X + 2, settings.Size.Y + 2);
+        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), around, settings.Region)
+               || !world.IsGridRegionFree(new GridPosition(x - 1, y - 1), around, settings.Region))
         {
             x = x < 50 ? x + 1 : 36;
             y = x == 36 ? y + 1 : y;

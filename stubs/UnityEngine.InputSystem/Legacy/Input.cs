@@ -35,21 +35,6 @@ namespace UnityEngine
             return control != null && control.wasReleasedThisFrame;
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return GetKeyDown(KeyCode.Mouse0 + button);
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return GetKeyUp(KeyCode.Mouse0 + button);
-        }
-
         public static float GetAxis(string axisName)
         {
             switch (axisName)

@@ -26,18 +26,6 @@ namespace UnityEngine
         {
         }
 
-        public Vector2 anchorMin
-        {
-            get { return _anchorMin; }
-            set { _anchorMin = value; }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return _anchorMax; }
-            set { _anchorMax = value; }
-        }
-
         public Vector2 pivot
         {
             get { return _pivot; }
@@ -113,14 +101,6 @@ namespace UnityEngine
             _sizeDelta = delta;
             position[axis] = fromEnd ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
             anchoredPosition = position;
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 delta = _sizeDelta;
-            delta[i] = size - ParentRect.size[i] * (_anchorMax[i] - _anchorMin[i]);
-            _sizeDelta = delta;
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)

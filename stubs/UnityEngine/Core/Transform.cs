@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public int childCount => _children.Count;
 
-        public Transform GetChild(int index) => _children[index];
-
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -128,8 +126,6 @@ namespace UnityEngine
             return current;
         }
 
-        public int GetSiblingIndex() => _parent is null ? 0 : _parent._children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (_parent is null)
@@ -141,8 +137,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public Vector3 localPosition
         {
@@ -208,10 +202,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
 
         public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public void Rotate(Vector3 eulers)
         {
