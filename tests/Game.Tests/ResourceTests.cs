@@ -75,7 +75,9 @@ public unsafe class ResourceTests
         world.Input.SelectedEntity = Storehouse(world).ID;
         GameHost.Run("frames 2", "press DisableButton", "frames 1");
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker);
-        GameHost.Run("press MaxSpeedButton");
+        // Wood for 20 planks at once, whatever the villagers stored before the storehouse closed (fetching it is tested above)
+        world.Input.SelectedEntity = sawmill;
+        GameHost.Run("console AddResourceToOccupant Wood 40", "press MaxSpeedButton");
         ResourceSlot* planks = world.ResourceSlot(Resource("Planks").ResourceID, Village.Get(world, sawmill).Position);
 
         Village.RunUntil(() => planks->Amount > 0, 3000);
