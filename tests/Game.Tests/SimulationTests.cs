@@ -62,6 +62,8 @@ public class SimulationTests
         World world = GameHost.NewGamePastTheIntro();
         Vector3 strategyPosition = Camera.main.transform.position;
         Assert.Equal(CameraMode.Strategy, world.CameraMovement.CameraMode);
+        // a view is chosen between camera transitions (TransitionTo drops a request during one)
+        Village.RunUntil(() => !world.CameraMovement.IsInCameraTransition, 300);
 
         GameHost.Run("action General/AnimalView", "frames 300");
 
