@@ -21,12 +21,27 @@ public unsafe class ScavengingTests
     {
         GameHost.Run("action General/MaxSpeed");
         WorldMapModel model = null;
-        Village.RunUntil(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => m.IsInVisibleList && wanted(m)
-            && Vector3.Distance(m.transform.position, world.WorldMap.PlayerPosition) < world.WorldMap.ViewRadius - 0.5f)) != null, 1200);
+        Walk(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => InView(world, m) && wanted(m))) != null);
         GameHost.Run("action General/ResetSpeed");
         Click(world, model);
         return model;
     }
+
+    // On its way the Onbu may meet the remains of another, whose epilogue pauses the game till it is clicked through.
+    private static void Walk(System.Func<bool> done)
+    {
+        Village.RunUntil(() =>
+        {
+            if (Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown())
+            {
+                GameHost.Run("press DeadOnbuPanel/ContinueButton");
+            }
+            return done();
+        }, 3000);
+    }
+
+    private static bool InView(World world, WorldMapModel model) => model.IsInVisibleList
+        && Vector3.Distance(model.transform.position, world.WorldMap.PlayerPosition) < world.WorldMap.ViewRadius - 0.5f;
 
     // A click where the world map shows the model selects it.
     private static void Click(World world, WorldMapModel model)
@@ -70,9 +85,11 @@ public unsafe class ScavengingTests
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID camp = Village.Build(world, "ScavengerCamp", 40, 40);
         OnTheMap(world);
-        // One ahead of the Onbu, still in view when the party is back
-        WorldMapModel location = SelectOnTheMap(world, m => Unvisited(WithoutDecision)(m) && Vector3.Dot(m.transform.position - world.WorldMap.PlayerPosition,
-            world.WorldMap.NextWaypointPosition - world.WorldMap.PlayerPosition) > 0f);
+        // One beside another unvisited location. Then the Onbu stands, lest it meet an Onbu's remains while the party is out,
+        // and both stay in view.
+        WorldMapModel location = SelectOnTheMap(world, m => Unvisited(WithoutDecision)(m)
+            && world.WorldMap.VisibleModels.Any(other => other != m && InView(world, other) && Unvisited(mission => true)(other)));
+        GameHost.Run("console ToggleBiomeProgression");
         WorldMapLocationDisplay display = Game.SceneReferences.UIRoot.WorldMapLocationDisplay;
         // Its party forms when the camp's villager has arrived
         Village.RunUntil(() => display.StartExpeditionButton.gameObject.activeInHierarchy, 3000);
@@ -105,6 +122,8 @@ public unsafe class ScavengingTests
         FieldOccupantID camp = Village.Build(world, "ScavengerCamp", 40, 40);
         OnTheMap(world);
         WorldMapModel location = SelectOnTheMap(world, Unvisited(mission => mission.Outcome.Decision.Enabled && mission.Outcome.Decision.Postponable));
+        // The Onbu stands, lest it meet an Onbu's remains while the party is out
+        GameHost.Run("console ToggleBiomeProgression");
         // Its party forms when the camp's villager has arrived
         Village.RunUntil(() => Game.SceneReferences.UIRoot.WorldMapLocationDisplay.StartExpeditionButton.gameObject.activeInHierarchy, 3000);
         GameHost.Run("press StartExpeditionButton", "action General/Reset", "action General/MaxSpeed");
@@ -154,7 +173,7 @@ public unsafe class ScavengingTests
         Assert.Contains("Onbu follows the command.", Commands.RenderScreen());
 
         GameHost.Run("action General/MaxSpeed");
-        Village.RunUntil(() => world.WorldMap.PreviousWaypoint == crossroad, 3000);
+        Walk(() => world.WorldMap.PreviousWaypoint == crossroad);
         Assert.Same(crossroad.Section.TopPath, world.WorldMap.CurrentPath);
     }
 }
