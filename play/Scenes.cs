@@ -66,10 +66,7 @@ public static class Scenes
         canvas.AddComponent<CanvasGroup>();
         refs.UIRoot.GraphicRaycasters = new[] { canvas.GetComponent<GraphicRaycaster>() };
         // The pause menu (shown by the game) holds the in-game settings panel.
-        GameObject pause = Child(canvas, "PauseMenu");
-        pause.SetActive(false);
-        pause.AddComponent<PauseMenu>();
-        SettingsPanel(pause);
+        SettingsPanel(Hidden<PauseMenu>(canvas, "PauseMenu").gameObject);
         // The strategy, animal and world-map UIs are sub-canvases that the camera's zoom fades (and HideHUD hides) through
         // their groups; the tooltip fades in through its own.
         UIRoot root = refs.UIRoot;
@@ -102,18 +99,14 @@ public static class Scenes
         buildings.CategoryNavigator.Children = categories;
         // The ring menu reads the stick (or arrow keys) and leaves on Cancel, in the UI map that stays enabled while it is
         // open as a popup; it starts hidden, as popups do.
-        GameObject ringMenu = Child(canvas, "RingMenu");
-        ringMenu.SetActive(false);
-        RingMenuDisplay ring = ringMenu.AddComponent<RingMenuDisplay>();
+        RingMenuDisplay ring = Hidden<RingMenuDisplay>(canvas, "RingMenu");
         ring.NavigationAction = DataAssets.Get<InputActionReference>("UI/Navigate");
         ring.ResetAction = DataAssets.Get<InputActionReference>("UI/Cancel");
         WorldMapLocationDisplay worldMap = Child(worldMapUi, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
         // The decision popup fades its canvas group and holds a slot for each answer a decision offers (two in the data).
-        GameObject decisionPopup = Child(canvas, "DecisionPopup");
-        decisionPopup.SetActive(false);
-        decisionPopup.AddComponent<CanvasGroup>();
+        GameObject decisionPopup = Hidden<CanvasGroup>(canvas, "DecisionPopup").gameObject;
         ScavengingDecisionDisplay decision = decisionPopup.AddComponent<ScavengingDecisionDisplay>();
         decision.MissionChoicesTransform = Child(decisionPopup, "MissionChoicesTransform").transform;
         decision.DecisionOptions = new[]
@@ -121,9 +114,8 @@ public static class Scenes
             Child(decision.MissionChoicesTransform.gameObject, "FirstAnswer").AddComponent<DecisionOptionUI>(),
             Child(decision.MissionChoicesTransform.gameObject, "SecondAnswer").AddComponent<DecisionOptionUI>()
         };
-        GameObject glossary = Child(canvas, "Glossary");
-        glossary.SetActive(false);
-        GlossaryDisplay glossaryDisplay = glossary.AddComponent<GlossaryDisplay>();
+        GlossaryDisplay glossaryDisplay = Hidden<GlossaryDisplay>(canvas, "Glossary");
+        GameObject glossary = glossaryDisplay.gameObject;
         glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
         // The texts that show the game's links (glossary pages, tutorials, log entries) follow a clicked link.
         glossaryDisplay.DescriptionLabel = LinkText(glossary, "DescriptionLabel");
@@ -140,21 +132,15 @@ public static class Scenes
         status.Energy = StatusRing(status, "Energy", "NotificationOnbuReactionSleepy");
         status.Hunger = StatusRing(status, "Hunger", "NotificationOnbuReactionHungry");
         // The tutorial's intro slides, shown before the tutorial starts.
-        GameObject tutorialDisplay = Child(canvas, "TutorialDisplay");
-        tutorialDisplay.SetActive(false);
-        tutorialDisplay.AddComponent<TutorialDisplay>().StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
+        Hidden<TutorialDisplay>(canvas, "TutorialDisplay").StartSlides = new[] { new TranslationTerm { Term = "Tutorial/Slide1" }, new TranslationTerm { Term = "Tutorial/Slide2" } };
         Child(canvas, "LogPanel").AddComponent<NotificationLogPanel>().MaxCount = 30;
         // Each ending of the Dead-Onbu epilogue unlocks its monument's research.
-        GameObject deadOnbu = Child(canvas, "DeadOnbuPanel");
-        deadOnbu.SetActive(false);
-        DeadOnbuPanel epilogue = deadOnbu.AddComponent<DeadOnbuPanel>();
+        DeadOnbuPanel epilogue = Hidden<DeadOnbuPanel>(canvas, "DeadOnbuPanel");
         epilogue.CooperationEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_Monument");
         epilogue.OnbuEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_OnbuMonument");
         epilogue.PeopleEnding.MonumentResearchSetting = DataAssets.Get<ResearchSetting>("Research_PeopleMonument");
         // The game's end: a finished monument picks its ending.
-        GameObject gameEnd = Child(canvas, "GameEndPanel");
-        gameEnd.SetActive(false);
-        GameEndPanel ending = gameEnd.AddComponent<GameEndPanel>();
+        GameEndPanel ending = Hidden<GameEndPanel>(canvas, "GameEndPanel");
         ending.CooperationEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentCooperation");
         ending.OnbuEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentOnbu");
         ending.PeopleEnding.MonumentSetting = DataAssets.Get<OccupantSettings>("MonumentPeople");
@@ -262,6 +248,14 @@ public static class Scenes
         GameObject go = new GameObject("Main Camera");
         go.tag = "MainCamera";
         return go.AddComponent<Camera>();
+    }
+
+    // A child that starts hidden, as popups do, with its component.
+    private static T Hidden<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject hidden = Child(parent, name);
+        hidden.SetActive(false);
+        return hidden.AddComponent<T>();
     }
 
     private static GameObject Child(GameObject parent, string name)
