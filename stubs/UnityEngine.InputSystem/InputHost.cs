@@ -33,9 +33,11 @@ namespace UnityEngine.InputSystem
             InputSystem.NotifyDeviceChange(_gamepad, InputDeviceChange.Disconnected);
         }
 
-        // A fresh engine has only its keyboard and mouse.
+        // A fresh engine has only its keyboard and mouse, fresh: no key held, the mouse at its start position.
         public static void Reset()
         {
+            Keyboard.current = new Keyboard();
+            Mouse.current = new Mouse();
             _gamepad = null;
             Gamepad.current = null;
             LastUsedDevice = null;
