@@ -5,14 +5,10 @@ using Xunit;
 
 public class AnimalTests
 {
-    // A finished building of the given kind placed as the build tool places it (free building on)
+    // A finished building of the given kind, on the first free spot from (x, y) on (the world is random)
     internal static FieldOccupant Place(World world, string name, int x, int y)
     {
-        GameHost.Run("console FreeBuilding");
-        OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
-        Assert.True(FieldOccupantSystem.TryPlacingOccupant(world, settings, new GridPosition(x, y)));
-        EngineLoop.RunFrames(2);
-        return world.GetBuildings(o => o.Settings == settings && o.Position.Equals(new GridPosition(x, y))).Single();
+        return Village.Get(world, Village.Build(world, name, x, y));
     }
 
     // A mission building placed, staffed and sent on the mission from the animal view

@@ -34,7 +34,8 @@ public class EventTests
         Assert.Contains(decision, world.GlobalEvents.ActiveEvents);
 
         // DecisionDuration 60 s, at the unlocked top speed
-        GameHost.Run("console UnlockTimeScale", "action General/MaxSpeed", "frames 60");
+        GameHost.Run("console UnlockTimeScale", "action General/MaxSpeed");
+        Village.RunUntil(() => world.Research.KnowledgeAmount > before, 60);
 
         Assert.True(decision.DecisionMade);
         Assert.DoesNotContain(decision, world.GlobalEvents.ActiveEvents);

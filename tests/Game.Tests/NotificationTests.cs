@@ -11,7 +11,9 @@ public class NotificationTests
         Assert.DoesNotContain("begins.", Commands.RenderScreen());
 
         // Day 1 starts at 600 s; the game starts at 150 s
-        GameHost.Run("console UnlockTimeScale", "action General/MaxSpeed", "frames 300");
+        GameHost.Run("console UnlockTimeScale", "action General/MaxSpeed");
+        Village.RunUntil(() => world.Time.Days >= 1, 300);
+        GameHost.Run("frames 2");
 
         NotificationData newDay = world.Notifications.NotificationEntries.Single(n => n.Setting == Game.Settings.Notifications.NewDay);
         Assert.Equal("1", newDay.LocaParams["Day"]);

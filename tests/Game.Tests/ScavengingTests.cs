@@ -21,23 +21,10 @@ public unsafe class ScavengingTests
     {
         GameHost.Run("action General/MaxSpeed");
         WorldMapModel model = null;
-        Walk(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => InView(world, m) && wanted(m))) != null);
+        Village.RunUntil(() => (model = world.WorldMap.VisibleModels.FirstOrDefault(m => InView(world, m) && wanted(m))) != null, 3000);
         GameHost.Run("action General/ResetSpeed");
         Click(world, model);
         return model;
-    }
-
-    // On its way the Onbu may meet the remains of another, whose epilogue pauses the game till it is clicked through.
-    private static void Walk(System.Func<bool> done)
-    {
-        Village.RunUntil(() =>
-        {
-            if (Game.SceneReferences.UIRoot.DeadOnbuPanel.IsShown())
-            {
-                GameHost.Run("press DeadOnbuPanel/ContinueButton");
-            }
-            return done();
-        }, 3000);
     }
 
     private static bool InView(World world, WorldMapModel model) => model.IsInVisibleList
@@ -173,7 +160,7 @@ public unsafe class ScavengingTests
         Assert.Contains("Onbu follows the command.", Commands.RenderScreen());
 
         GameHost.Run("action General/MaxSpeed");
-        Walk(() => world.WorldMap.PreviousWaypoint == crossroad);
+        Village.RunUntil(() => world.WorldMap.PreviousWaypoint == crossroad, 3000);
         Assert.Same(crossroad.Section.TopPath, world.WorldMap.CurrentPath);
     }
 }

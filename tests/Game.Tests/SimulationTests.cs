@@ -139,7 +139,8 @@ public class SimulationTests
         var before = Trees(world, tree);
 
         // TreeGrowth spawns every 30-60 s, poison plants every 30-90 s; 200 s of game time at the unlocked top speed
-        GameHost.Run("console SetAnimalStat Poison 0.5", "console UnlockTimeScale", "action General/MaxSpeed", "frames 120");
+        GameHost.Run("console SetAnimalStat Poison 0.5", "console UnlockTimeScale", "action General/MaxSpeed");
+        Village.RunUntil(() => Trees(world, tree).Except(before).Any() && Trees(world, shroom).Any(), 120);
 
         Assert.NotEmpty(Trees(world, tree).Except(before));
         Assert.NotEmpty(Trees(world, shroom));

@@ -59,10 +59,15 @@ public static unsafe class Village
         return Enumerable.Range(0, occupant.Cold->ErrorCount).Select(i => (ErrorMessage)occupant.Cold->ErrorMessages[i]).ToArray();
     }
 
+    // At top speed the Onbu may meet the remains of another on the map, whose epilogue pauses the game till it is clicked through.
     public static void RunUntil(System.Func<bool> done, int maxFrames)
     {
         for (int i = 0; i < maxFrames && !done(); i++)
         {
+            if (Game.SceneReferences?.UIRoot?.DeadOnbuPanel?.IsShown() == true)
+            {
+                GameHost.Run("press DeadOnbuPanel/ContinueButton");
+            }
             EngineLoop.RunFrame();
         }
         Assert.True(done());
