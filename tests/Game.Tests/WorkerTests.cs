@@ -183,9 +183,16 @@ public unsafe class WorkerTests
     }
 
     [Fact]
-    public void FollowingAVillagerKeepsTheCameraOnThem()
+    public void FollowingAVillagerKeepsTheCameraOnThemAndTheirHomeButtonSelectsTheirNewHouse()
     {
         World world = GameHost.NewGamePastTheIntro();
+        // The start house taken down by the destroy tool: its residents move into the two new houses
+        GridPosition start = BuildingTests.Find(world, o => o.Settings.name == "House").Position;
+        GameHost.Run("press DestroyToolButton", "press All", $"point {start.X} {start.Y}", "hold Mouse0",
+            $"point {start.X + 1} {start.Y + 1}", "release Mouse0", "frames 1", "key escape");
+        FieldOccupantID[] houses = { Village.Build(world, "House", 40, 36), Village.Build(world, "House", 44, 36) };
+        Assert.Equal(4, Village.Get(world, houses[0]).Cold->Housing.ResidentCount);
+        Assert.Equal(4, world.Workers.Values.Count(w => w.Residence == houses[0]));
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.SelectWorker(sawmill);
 
@@ -195,6 +202,10 @@ public unsafe class WorkerTests
         Transform camera = Camera.main.transform;
         Vector3 seen = camera.position + camera.forward * (camera.position.y / -camera.forward.y);
         Assert.True(Vector2.Distance(new Vector2(seen.x, seen.z), worker.Position) < 2, seen + " " + worker.Position);
+
+        GameHost.Run("press WorkerHousing/BuildingButton/SelectBuildingButton", "frames 1");
+        Assert.Contains(worker.Residence, houses);
+        Assert.Equal((EntityID)worker.Residence, world.Input.SelectedEntity);
     }
 
     [Fact]
