@@ -209,11 +209,39 @@ namespace UnityEngine.InputSystem.Controls
         internal override bool IsActuated => x.Value != 0f || y.Value != 0f;
         internal override bool ChangedThisFrame => x.Changed || y.Changed;
 
-        internal void Set(Vector2 value)
+        internal virtual void Set(Vector2 value)
         {
             x.Set(value.x);
             y.Set(value.y);
             device?.MarkUpdated();
+        }
+    }
+
+    // The gamepad's d-pad: a stick whose four directions are also buttons (dpad/left...), held while it points that way.
+    public class DpadControl : Vector2Control
+    {
+        private readonly ButtonControl[] _directions;
+
+        public DpadControl()
+        {
+            _directions = new[] { Add(new ButtonControl(), "up"), Add(new ButtonControl(), "down"), Add(new ButtonControl(), "left"), Add(new ButtonControl(), "right") };
+        }
+
+        internal override void Set(Vector2 value)
+        {
+            base.Set(value);
+            float[] amounts = { value.y, -value.y, -value.x, value.x };
+            for (int i = 0; i < _directions.Length; i++)
+            {
+                if (amounts[i] >= 0.5f)
+                {
+                    _directions[i].Press(false);
+                }
+                else
+                {
+                    _directions[i].Release();
+                }
+            }
         }
     }
 }
