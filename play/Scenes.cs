@@ -25,6 +25,9 @@ public static class Scenes
         // Navigators show an action's icon only where the scene gives them one.
         SceneFiller.KeepNull(typeof(TNavigator<>), "LeftActionImage");
         SceneFiller.KeepNull(typeof(TNavigator<>), "RightActionImage");
+        // Sliders and choosers change their value with the UI's left/right axis (arrow keys, d-pad).
+        SceneFiller.Give(typeof(ValueSlider), "Axis1DAction", "UI/Axis1D");
+        SceneFiller.Give(typeof(ValueChooser), "Axis1DInput", "UI/Axis1D");
         SceneFiller.StartInactive(typeof(PopUpComponent));
         SceneFiller.StartInactive(typeof(ErrorPopUp));
         SceneFiller.StartInactive(typeof(BindingPromptPanel));
@@ -39,6 +42,15 @@ public static class Scenes
         AddGame(canvas, null, true);
         new GameObject("GameSettings").AddComponent<GameSettings>();
         StartScreenUi ui = canvas.AddComponent<StartScreenUi>();
+        // The menu's buttons keep the navigation the scene gives them: a column, where the stick finds the nearest shown one.
+        string[] menu = { "ResumeButton", "StartGameButton", "LoadGameButton", "SettingsButton", "CreditsButton", "QuitGameButton" };
+        for (int i = 0; i < menu.Length; i++)
+        {
+            ExposedButton button = Child(canvas, menu[i]).AddComponent<ExposedButton>();
+            button.UseSpecificNavigation = true;
+            button.transform.localPosition = new Vector3(0f, -i, 0f);
+            Set(ui, menu[i], button);
+        }
         // The NDA overlays hold their confirm buttons.
         ui.NdaScreen = Child(canvas, "NdaScreen");
         ui.ConfirmNdaButton = Child(ui.NdaScreen, "ConfirmNdaButton").AddComponent<ExposedButton>();
@@ -196,6 +208,21 @@ public static class Scenes
             SubPanel<AudioSettingsPanel>(panel, ESettingsCategory.Audio),
             SubPanel<TwitchSettingsPanel>(panel, ESettingsCategory.Twitch)
         };
+        // Its navigator steps through the tabs' buttons with the shoulder buttons (Q, E) and shows the tab it selects;
+        // the Back action (Escape, East) presses Back.
+        List<Selectable> tabs = new List<Selectable>();
+        foreach (string tab in new[] { "GeneralButton", "GraphicsButton", "ControlsButton", "AudioButton", "TwitchButton" })
+        {
+            tabs.Add(Child(panel.gameObject, tab).AddComponent<ExposedButton>());
+            Set(panel, tab, tabs[tabs.Count - 1]);
+        }
+        panel.navigator = Child(panel.gameObject, "navigator").AddComponent<ExposedButtonListNavigator>();
+        panel.navigator.Children = tabs;
+        panel.navigator.TriggerOnSelect = true;
+        panel.navigator.LeftAction = DataAssets.Get<InputActionReference>("SettingsView/PreviousTab");
+        panel.navigator.RightAction = DataAssets.Get<InputActionReference>("SettingsView/NextTab");
+        panel.BackButton = Child(panel.gameObject, "BackButton").AddComponent<ExposedButton>();
+        panel.BackButton.InputAction = DataAssets.Get<InputActionReference>("SettingsView/Back");
     }
 
     private static SubSettingsPanel SubPanel<T>(SettingsPanel panel, ESettingsCategory category) where T : SubSettingsPanel

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.Selectable, Navigation and ColorBlock (Unity UI): interactable state, selection, pointer states and navigation.
+// Stand-in for UnityEngine.UI.Selectable, Navigation and ColorBlock (Unity UI): interactable state, selection, pointer states and
+// navigation (explicit, or automatic: by position).
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -153,22 +154,45 @@ namespace UnityEngine.UI
 
         public Selectable FindSelectableOnLeft()
         {
-            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnLeft : null;
+            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnLeft : FindSelectable(Vector3.left);
         }
 
         public Selectable FindSelectableOnRight()
         {
-            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnRight : null;
+            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnRight : FindSelectable(Vector3.right);
         }
 
         public Selectable FindSelectableOnUp()
         {
-            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnUp : null;
+            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnUp : FindSelectable(Vector3.up);
         }
 
         public Selectable FindSelectableOnDown()
         {
-            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnDown : null;
+            return m_Navigation.mode == Navigation.Mode.Explicit ? m_Navigation.selectOnDown : FindSelectable(Vector3.down);
+        }
+
+        // Automatic navigation: the shown, interactable selectable that navigates whose position lies nearest in the direction
+        // (nothing where the scene left both at the same place).
+        private Selectable FindSelectable(Vector3 direction)
+        {
+            Selectable best = null;
+            float bestScore = 0f;
+            if (m_Navigation.mode == Navigation.Mode.Automatic)
+            {
+                foreach (Selectable other in FindObjectsOfType<Selectable>())
+                {
+                    Vector3 offset = other.transform.position - transform.position;
+                    float dot = Vector3.Dot(direction, offset);
+                    if (dot > 0f && dot / offset.sqrMagnitude > bestScore && other.isActiveAndEnabled && other.IsInteractable()
+                        && other.navigation.mode != Navigation.Mode.None)
+                    {
+                        best = other;
+                        bestScore = dot / offset.sqrMagnitude;
+                    }
+                }
+            }
+            return best;
         }
 
         /// <summary>Host entry: a left mouse click on this selectable.</summary>

@@ -69,11 +69,20 @@ public class StartTests
         Assert.Equal("StartGameButton", EventSystem.current.currentSelectedGameObject.name);
         Assert.False(Cursor.visible);
 
-        // South submits the selected button; the stick moves the selection along the navigation a panel set
+        // The stick walks the menu past hidden buttons, South submits the selected one
+        GameHost.Run("stick leftStick 0 -1", "stick leftStick 0 0");
+        Assert.Equal("SettingsButton", EventSystem.current.currentSelectedGameObject.name);
         GameHost.Run("key buttonSouth", "frames 1");
-        Assert.Contains("StartGamePanel", Commands.RenderScreen());
-        GameHost.Run("press StartGamePanel/BackButton", "press SettingsButton", "press AudioButton", "stick leftStick 0 -1");
-        Assert.Equal("MusicVolumeSlider", EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal("ScrollSensitivitySlider", EventSystem.current.currentSelectedGameObject.name);
+
+        // The d-pad changes the selected slider and, the stick moving down, a chooser; the shoulders switch tabs; East is Back
+        GameHost.Run("stick dpad 1 0", "stick dpad 0 0", "stick leftStick 0 -1", "stick leftStick 0 0", "stick dpad 1 0", "stick dpad 0 0");
+        Assert.Contains("Slider [slider 0.51]", Commands.RenderScreen());
+        Assert.Contains("ValueLabel \"Inverted\"", Commands.RenderScreen());
+        GameHost.Run("key rightShoulder", "frames 1");
+        Assert.Equal("ResolutionChooser", EventSystem.current.currentSelectedGameObject.name);
+        GameHost.Run("key buttonEast", "frames 1", "press SettingsPanel/ConfirmationDialog/NoButton");
+        Assert.DoesNotContain("SettingsPanel", Commands.RenderScreen());
 
         GameHost.Run("gamepad off");
         Assert.Null(EventSystem.current.currentSelectedGameObject);

@@ -34,6 +34,14 @@ namespace UnityEngine
             _keepNullFields.Add((type, field));
         }
 
+        private static readonly Dictionary<(Type, string), string> _given = new Dictionary<(Type, string), string>();
+
+        // A field the scenes set to the same asset on every component that has it (as the component's prefab does).
+        public static void Give(Type type, string field, string asset)
+        {
+            _given[(type, field)] = asset;
+        }
+
         private static readonly HashSet<Type> _startInactive = new HashSet<Type>();
 
         // Objects the scene keeps inactive until the game shows them (popups): new children carrying this type start inactive.
@@ -65,7 +73,7 @@ namespace UnityEngine
                             && !(_keepNull.TryGetValue(c, out HashSet<string> kept) && kept.Contains(field.Name))
                             && !_keepNullFields.Contains((t.IsGenericType ? t.GetGenericTypeDefinition() : t, field.Name)))
                         {
-                            Object value = Resolve(c, field.Name, field.FieldType);
+                            Object value = _given.TryGetValue((t, field.Name), out string asset) ? DataAssets.Get(field.FieldType, asset) : Resolve(c, field.Name, field.FieldType);
                             if (value != null)
                             {
                                 field.SetValue(c, value);
