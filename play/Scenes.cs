@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Scripts.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay;
+using Assets.Scripts.UI.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay.Twitch;
 using QFSW.QC;
 using TMPro;
@@ -51,6 +52,9 @@ public static class Scenes
             button.transform.localPosition = new Vector3(0f, -i, 0f);
             Set(ui, menu[i], button);
         }
+        // A save list's entry is its own button, which the list selects and moves between.
+        SavefileListItem save = DataAssets.Get<SavefileListItem>("LoadButtonPrefab");
+        save.Button = save.Button ?? save.gameObject.AddComponent<ExposedButton>();
         // The NDA overlays hold their confirm buttons.
         ui.NdaScreen = Child(canvas, "NdaScreen");
         ui.ConfirmNdaButton = Child(ui.NdaScreen, "ConfirmNdaButton").AddComponent<ExposedButton>();

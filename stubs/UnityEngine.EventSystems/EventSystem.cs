@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current event system and its selected object, with the
-// input module's step: UI/Navigate moves the selection along the selected object's navigation, UI/Submit submits it.
+// input module's step: UI/Navigate moves the selection along the selected object's navigation (its select event carries
+// the move), UI/Submit submits it.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -61,12 +62,16 @@ namespace UnityEngine.EventSystems
             if (navigate != null && navigate.WasPerformedThisFrame())
             {
                 Vector2 move = navigate.ReadValue<Vector2>();
-                Selectable next = Mathf.Abs(move.x) > Mathf.Abs(move.y)
-                    ? move.x > 0f ? selected.FindSelectableOnRight() : selected.FindSelectableOnLeft()
-                    : move.y > 0f ? selected.FindSelectableOnUp() : selected.FindSelectableOnDown();
+                AxisEventData axis = new AxisEventData(this);
+                axis.moveDir = Mathf.Abs(move.x) > Mathf.Abs(move.y)
+                    ? move.x > 0f ? MoveDirection.Right : MoveDirection.Left
+                    : move.y > 0f ? MoveDirection.Up : MoveDirection.Down;
+                Selectable next = axis.moveDir == MoveDirection.Right ? selected.FindSelectableOnRight()
+                    : axis.moveDir == MoveDirection.Left ? selected.FindSelectableOnLeft()
+                    : axis.moveDir == MoveDirection.Up ? selected.FindSelectableOnUp() : selected.FindSelectableOnDown();
                 if (next != null)
                 {
-                    SetSelectedGameObject(next.gameObject);
+                    SetSelectedGameObject(next.gameObject, axis);
                 }
             }
             else if (submit != null && submit.WasPressedThisFrame())

@@ -104,12 +104,13 @@ public class SaveLoadTests
         string[] saved = Contents(world);
         Assert.NotEmpty(world.Workers);
 
-        GameHost.Run("press ExitToMainMenuButton", "frames 3", "press LoadGameButton");
-        GameHost.Run("press LoadButtonPrefab(Clone)/Button \"Camp\"", "press LoadButton");
+        // The list starts at the newer autosave; the d-pad moves down to the save
+        GameHost.Run("press ExitToMainMenuButton", "frames 3", "gamepad", "press LoadGameButton", "stick dpad 0 -1", "stick dpad 0 0", "press LoadButton");
         WaitForWorld();
 
         Assert.NotSame(world, Game.Data.World);
         Assert.Equal("Camp", Game.CurrentSaveFile.Name);
+        Assert.False(Game.CurrentSaveFile.AutoSave);
         Assert.Equal(saved, Contents(Game.Data.World));
     }
 
