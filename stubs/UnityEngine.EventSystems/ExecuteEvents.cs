@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on an object; SimulateClick is the host's mouse click.
+// Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on an object; SimulateEnter
+// and SimulateClick are the host's mouse moving onto and clicking an object.
 using UnityEngine;
 
 namespace UnityEngine.EventSystems
@@ -38,17 +39,24 @@ namespace UnityEngine.EventSystems
             return handled;
         }
 
-        /// <summary>Host entry: a left mouse click on the object (enter, down, up, click), as the input module sends it.</summary>
-        public static void SimulateClick(GameObject target)
+        /// <summary>Host entry: the mouse moves onto the object (the one it was on gets the exit, this one the enter).</summary>
+        public static void SimulateEnter(GameObject target)
         {
-            EventSystem eventSystem = EventSystem.current;
-            PointerEventData eventData = new PointerEventData(eventSystem);
+            PointerEventData eventData = new PointerEventData(EventSystem.current);
             if (s_PointerOver != target)
             {
                 Execute(s_PointerOver, eventData, pointerExitHandler);
                 s_PointerOver = target;
                 Execute(target, eventData, pointerEnterHandler);
             }
+        }
+
+        /// <summary>Host entry: a left mouse click on the object (enter, down, up, click), as the input module sends it.</summary>
+        public static void SimulateClick(GameObject target)
+        {
+            EventSystem eventSystem = EventSystem.current;
+            PointerEventData eventData = new PointerEventData(eventSystem);
+            SimulateEnter(target);
 
             if (eventSystem != null && eventSystem.currentSelectedGameObject != target)
             {

@@ -1,5 +1,5 @@
 // Host side of pointing at the UI (no Unity counterpart): nothing is laid out, so the host names the UI element (and the
-// link of a text) under the mouse. It stays pointed at while the mouse stays where it was.
+// link of a text) under the mouse, which the pointer enters. It stays pointed at while the mouse stays where it was.
 using UnityEngine.InputSystem;
 
 namespace UnityEngine.EventSystems
@@ -16,6 +16,7 @@ namespace UnityEngine.EventSystems
             _target = target;
             _position = Mouse.current.position.ReadValue();
             Link = link;
+            ExecuteEvents.SimulateEnter(target);
         }
 
         // The element under a screen point, or null.

@@ -93,10 +93,13 @@ public class SettingsTests
     {
         GameHost.StartScreen();
         // F1 is the strategy view's key: Overwrite moves it to the Pause action and clears it there
-        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Pause\"", "key f1", "press OverwriteButton", "press ApplyButton");
+        // A right click on a binding clears it
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Pause\"", "key f1", "press OverwriteButton",
+            "hover OverrideButtonPrimary \"Animal view\"", "key Mouse1", "press ApplyButton");
         Keybind pause = GameSettings.Instance.Keybinds.KeyBinds.Single(k => k.PrimaryBindingPath == "/Keyboard/f1");
         Assert.Contains("Pause", pause.Name);
         Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "StrategyView").PrimaryBindingPath);
+        Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "AnimalView").PrimaryBindingPath);
 
         EngineLoop.Reset();
         EngineLoop.ThrowExceptions = true;
@@ -104,5 +107,6 @@ public class SettingsTests
         EngineLoop.RunFrames(2);
 
         Assert.Equal("/Keyboard/f1", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == pause.Name).PrimaryBindingPath);
+        Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "AnimalView").PrimaryBindingPath);
     }
 }
