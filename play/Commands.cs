@@ -116,9 +116,9 @@ public static class Commands
         Find<Selectable>(name)?.SimulateClick();
     }
 
-    // The active, interactable T named NAME (or whose hierarchy path ends with NAME); among several of that name,
-    // NAME#N picks the N-th, NAME "LABEL" the one showing LABEL (in itself, else beside it under its parent).
-    private static T Find<T>(string target) where T : Selectable
+    // The active (selectables: and interactable) T named NAME (or whose hierarchy path ends with NAME); among several of
+    // that name, NAME#N picks the N-th, NAME "LABEL" the one showing LABEL (in itself, else beside it under its parent).
+    private static T Find<T>(string target) where T : Component
     {
         string label = null;
         int quote = target.IndexOf('"');
@@ -134,7 +134,7 @@ public static class Commands
             target = target.Substring(0, hash);
         }
         T[] named = UnityEngine.Object.FindObjectsOfType<T>()
-            .Where(s => s.isActiveAndEnabled && s.IsInteractable() && (s.name == target || Path(s.transform).EndsWith("/" + target))).ToArray();
+            .Where(s => (s is Selectable x ? x.isActiveAndEnabled && x.IsInteractable() : s.gameObject.activeInHierarchy) && (s.name == target || Path(s.transform).EndsWith("/" + target))).ToArray();
         if (label != null)
         {
             T[] showing = named.Where(s => Shows(s.transform, label)).ToArray();
@@ -170,17 +170,14 @@ public static class Commands
         Report(InputHost.MoveStick(parts[0], value), "no gamepad stick " + parts[0]);
     }
 
-    // The mouse rests on the active UI element named NAME (or whose hierarchy path ends with NAME).
+    // The mouse rests on the active UI element named NAME (as for press).
     private static void Hover(string name)
     {
-        Transform target = UnityEngine.Object.FindObjectsOfType<Transform>()
-            .FirstOrDefault(t => t.gameObject.activeInHierarchy && (t.name == name || Path(t).EndsWith("/" + name)));
-        if (target == null)
+        Transform target = Find<Transform>(name);
+        if (target != null)
         {
-            Console.WriteLine("(nothing to hover named " + name + ")");
-            return;
+            PointerHost.PointAt(target.gameObject, -1);
         }
-        PointerHost.PointAt(target.gameObject, -1);
     }
 
     // "link TEXT LINK": a click on the link (by its text or id) of the first active text named TEXT (or path suffix) that has it.
@@ -282,6 +279,9 @@ public static class Commands
                     // In the world view, where the Onbu and the locations in its view are on the map (to click them)
                     state.Append(" [map ").Append(model.transform.position.x.ToString("F2", CultureInfo.InvariantCulture))
                         .Append(' ').Append(model.transform.position.z.ToString("F2", CultureInfo.InvariantCulture)).Append(']');
+                    break;
+                case UnityEngine.UI.Extensions.UILineRenderer line:
+                    state.Append(" [line]");
                     break;
                 case Selectable selectable when selectable.GetType() != typeof(Selectable) && !(selectable is Scrollbar):
                     state.Append(" [").Append(selectable.GetType().Name).Append(Interactable(selectable)).Append(']');

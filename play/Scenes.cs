@@ -114,6 +114,10 @@ public static class Scenes
             Child(decision.MissionChoicesTransform.gameObject, "FirstAnswer").AddComponent<DecisionOptionUI>(),
             Child(decision.MissionChoicesTransform.gameObject, "SecondAnswer").AddComponent<DecisionOptionUI>()
         };
+        // The research tree draws its lines in one layer for each ZOrder of the research lines (0-2).
+        root.ResearchWindow = Hidden<ResearchWindow>(canvas, "ResearchWindow");
+        GameObject research = root.ResearchWindow.gameObject;
+        root.ResearchWindow.LineParents = new[] { Child(research, "Lines0").transform, Child(research, "Lines1").transform, Child(research, "Lines2").transform };
         GlossaryDisplay glossaryDisplay = Hidden<GlossaryDisplay>(canvas, "Glossary");
         GameObject glossary = glossaryDisplay.gameObject;
         glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");

@@ -20,6 +20,8 @@ public unsafe class ResearchTests
 
         GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"");
         Assert.Contains("ResearchTitle \"Sawmill\"", Commands.RenderScreen());
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Onbu\"", "frames 2");
+        Assert.Contains("ResearchTitle \"Preservation\"", Commands.RenderScreen());
     }
 
     [Fact]
@@ -41,6 +43,13 @@ public unsafe class ResearchTests
         GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"", "hold leftShift", "press ResearchPrefab(Clone)/Button \"Sawmill\"", "release leftShift");
         Assert.Null(world.Research.CurrentResearch);
         Assert.True(ResearchSystem.IsFutureResearch(world, Research("Research_Sawmill"), out int _));
+
+        // Preservation, hovered as it is clicked, shows its tooltip and, over the research it needs first, its line
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Onbu\"", "press ResearchPrefab(Clone)/Button \"Preservation\"", "frames 2");
+        Assert.True(ResearchSystem.IsFutureResearch(world, Research("Research_Preservation"), out int _));
+        string screen = Commands.RenderScreen();
+        Assert.Contains("NameLabel \"Preservation\"", screen);
+        Assert.Contains("Lines0\n      LineRendererPrefab(Clone) [line]", screen);
     }
 
     [Fact]
