@@ -14,6 +14,12 @@ public class OnbuTests
         Assert.Equal(world.Animal.Stats[AnimalSystem.Health], display.Health.Fill.fillAmount, 3);
         Assert.Equal(display.Health.Setting.Colors[display.Health.Setting.Values.IndexOf(25)], display.Health.Fill.color);
         Assert.True(world.Animal.NotificationDyingSent);
+        // A fed, rested Onbu warns of neither hunger nor sleep; a starving one warns of hunger
+        string screen = Commands.RenderScreen();
+        Assert.DoesNotContain("Onbu is hungry.", screen);
+        Assert.DoesNotContain("Onbu is getting sleepy.", screen);
+        GameHost.Run("console SetAnimalStat Hunger 0.05", "frames 2");
+        Assert.Contains("Onbu is hungry.", Commands.RenderScreen());
 
         Village.Select(Village.Build(world, "HornTower", 30, 38, true));
         GameHost.Run("press ShowAnimalButton/ShowAnimalInteractions", "frames 120");
