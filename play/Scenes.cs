@@ -75,6 +75,10 @@ public static class Scenes
         GameObject worldMapUi = UiGroup(canvas, "WorldMapUi", out root.WorldMapUiCanvasGroup, out root.WorldMapUiRaycaster);
         Child(animalUi, "AnimalInteractionDisplay").AddComponent<AnimalInteractionDisplay>();
         Child(worldMapUi, "WorldMapScavengingPartyDisplay").AddComponent<WorldMapScavengingPartyDisplay>();
+        // A party button's status text sits in the tooltip that it shows while hovered.
+        ScavengingPartyButton partyButton = DataAssets.Get<ScavengingPartyButton>("PartyButtonPrefab");
+        partyButton.HoverTooltip = partyButton.HoverTooltip ?? Child(partyButton.gameObject, "HoverTooltip");
+        partyButton.TooltipText = partyButton.TooltipText ?? Child(partyButton.HoverTooltip, "TooltipText").AddComponent<TextMeshProUGUI>();
         root.ToolTipCanvas = Child(canvas, "ToolTipCanvas").AddComponent<CanvasGroup>();
         root.ToolTipRoot = (RectTransform)Child(root.ToolTipCanvas.gameObject, "ToolTipRoot").transform;
         // The tooltip's container lays out its text and shortcut in a row.
@@ -121,10 +125,20 @@ public static class Scenes
         GlossaryDisplay glossaryDisplay = Hidden<GlossaryDisplay>(canvas, "Glossary");
         GameObject glossary = glossaryDisplay.gameObject;
         glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
-        // The texts that show the game's links (glossary pages, tutorials, log entries) follow a clicked link.
-        glossaryDisplay.DescriptionLabel = LinkText(glossary, "DescriptionLabel");
-        glossaryDisplay.ResourceDetailsLabel = LinkText(glossary, "ResourceDetailsLabel");
-        glossaryDisplay.BuildingDetailsLabel = LinkText(glossary, "BuildingDetailsLabel");
+        // Its three pages (entry, resource, building), shown one at a time, hold their labels. The texts that show the
+        // game's links (glossary pages, tutorials, log entries) follow a clicked link.
+        GameObject entryPage = glossaryDisplay.EntryParent = Child(glossary, "EntryParent");
+        GameObject resourcePage = glossaryDisplay.ResourceParent = Child(glossary, "ResourceParent");
+        GameObject buildingPage = glossaryDisplay.BuildingParent = Child(glossary, "BuildingParent");
+        glossaryDisplay.TitleLabel = Child(entryPage, "TitleLabel").AddComponent<TextMeshProUGUI>();
+        glossaryDisplay.DescriptionLabel = LinkText(entryPage, "DescriptionLabel");
+        glossaryDisplay.ResourceTitleLabel = Child(resourcePage, "ResourceTitleLabel").AddComponent<TextMeshProUGUI>();
+        glossaryDisplay.ResourceDescriptionLabel = Child(resourcePage, "ResourceDescriptionLabel").AddComponent<TextMeshProUGUI>();
+        glossaryDisplay.ResourceDetailsLabel = LinkText(resourcePage, "ResourceDetailsLabel");
+        glossaryDisplay.BuildingTitleLabel = Child(buildingPage, "BuildingTitleLabel").AddComponent<TextMeshProUGUI>();
+        glossaryDisplay.BuildingDescriptionLabel = Child(buildingPage, "BuildingDescriptionLabel").AddComponent<TextMeshProUGUI>();
+        glossaryDisplay.BuildingDetailsLabel = LinkText(buildingPage, "BuildingDetailsLabel");
+        glossaryDisplay.BuildingConstructionCostGrid = Child(buildingPage, "BuildingConstructionCostGrid").AddComponent<ResourceGrid>();
         TutorialUi tutorial = DataAssets.Get<TutorialUi>("TutorialPrefab");
         tutorial.Description = tutorial.Description ?? LinkText(tutorial.gameObject, "Description");
         NotificationLogEntry logEntry = DataAssets.Get<NotificationLogEntry>("EntryPrefab");
@@ -236,6 +250,9 @@ public static class Scenes
     {
         DirectionCommandButton button = Child(parent, name).AddComponent<DirectionCommandButton>();
         button.Command = DataAssets.Get<AnimalCommandWithoutHorn>(command);
+        // An accepted command's hand shows for two seconds; the chat's poll asks whether the Onbu should take this path.
+        button.AnimationDuration = 2f;
+        button.DirectionPollQuestion = new TranslationTerm { Term = "Animal/DirectionCommands/" + command + "Poll" };
         return button;
     }
 
