@@ -68,6 +68,7 @@ public class UiTests
 
         GameHost.Run("press EntryPrefab(Clone)/Button \"House\"", "frames 2");
         Assert.Contains("BuildingDescriptionLabel \"Beds for four villagers\"", Commands.RenderScreen());
+        Assert.DoesNotContain("DescriptionLabel \"Villagers need food", Commands.RenderScreen());
     }
 
     [Fact]
