@@ -138,7 +138,6 @@ public static class Scenes
         glossaryDisplay.BuildingTitleLabel = Child(buildingPage, "BuildingTitleLabel").AddComponent<TextMeshProUGUI>();
         glossaryDisplay.BuildingDescriptionLabel = Child(buildingPage, "BuildingDescriptionLabel").AddComponent<TextMeshProUGUI>();
         glossaryDisplay.BuildingDetailsLabel = LinkText(buildingPage, "BuildingDetailsLabel");
-        glossaryDisplay.BuildingConstructionCostGrid = Child(buildingPage, "BuildingConstructionCostGrid").AddComponent<ResourceGrid>();
         TutorialUi tutorial = DataAssets.Get<TutorialUi>("TutorialPrefab");
         tutorial.Description = tutorial.Description ?? LinkText(tutorial.gameObject, "Description");
         NotificationLogEntry logEntry = DataAssets.Get<NotificationLogEntry>("EntryPrefab");
