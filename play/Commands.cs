@@ -281,6 +281,9 @@ public static class Commands
                     state.Append(" [map ").Append(model.transform.position.x.ToString("F2", CultureInfo.InvariantCulture))
                         .Append(' ').Append(model.transform.position.z.ToString("F2", CultureInfo.InvariantCulture)).Append(']');
                     break;
+                case UnityEngine.UI.Extensions.UILineRenderer line:
+                    state.Append(" [line]");
+                    break;
                 case Selectable selectable when selectable.GetType() != typeof(Selectable) && !(selectable is Scrollbar):
                     state.Append(" [").Append(selectable.GetType().Name).Append(Interactable(selectable)).Append(']');
                     break;
