@@ -642,12 +642,13 @@ public static unsafe class WorldUtil
     }
 
     /// <summary>
-    /// The nearest free region of the given size whose cells all belong to the occupant's plot.
+    /// The nearest free region of the given size whose cells all belong to the occupant's plot: its own where it has a
+    /// customizable plot, else the cells in its radius that are no other building's plot.
     /// </summary>
     public static bool FindRegionInPlot(this World world, FieldOccupant occupant, GridPosition regionSize, AnimalRegionType region,
         out GridPosition result)
     {
-        var id = occupant.ID;
+        var id = occupant.Settings.Building.HasCustomizablePlot ? occupant.ID : FieldOccupantID.None;
         foreach (var cell in new GridCircleIterator(world, occupant.Position, occupant.Settings.Size, occupant.Settings.Building.Radius, false))
         {
             if (world.Field(cell)->PlotID.ID != id.ID || !world.IsGridRegionFree(cell, regionSize, region))
@@ -679,12 +680,12 @@ public static unsafe class WorldUtil
     public static bool FindActiveOccupantInPlot<TArg>(this World world, FieldOccupant occupant, TArg argument,
         Func<TArg, FieldOccupant, bool> match, out FieldOccupant result)
     {
-        var id = occupant.ID;
+        var id = occupant.Settings.Building.HasCustomizablePlot ? occupant.ID : FieldOccupantID.None;
         foreach (var cell in new GridCircleIterator(world, occupant.Position, occupant.Settings.Size, occupant.Settings.Building.Radius, false))
         {
             if (world.Field(cell)->PlotID.ID != id.ID || !world.GetFieldOccupant(cell, out var candidate))
                 continue;
-            if (candidate.ID.ID == id.ID || candidate.State == FieldOccupantState.Delete)
+            if (candidate.ID.ID == occupant.ID.ID || candidate.State == FieldOccupantState.Delete)
                 continue;
             if (match(argument, candidate))
             {
