@@ -57,6 +57,22 @@ public unsafe class ResourceTests
     }
 
     [Fact]
+    public void AWoodcutterCutsTheTreesAroundItAndWearsOutItsStoneTools()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID woodcutter = Village.Build(world, "Woodcutter", 32, 31);
+        GridPosition at = Village.Get(world, woodcutter).Position;
+        GameHost.Run("console SpawnOccupant Tree", "hold leftShift", $"click {at.X + 2} {at.Y}", "frames 1", $"click {at.X + 2} {at.Y + 1}", "frames 1",
+            $"click {at.X - 1} {at.Y}", "frames 1", "release leftShift", "key escape");
+        world.Input.SelectedEntity = woodcutter;
+        GameHost.Run("frames 2", "console AddResourceToOccupant Meal 10", "press MaxSpeedButton");
+        int wood = world.GlobalResources[Resource("Wood").ID].FreeResourceAmount;
+        ResourceSlot* stone = world.ResourceSlot(Resource("Stone").ResourceID, at);
+
+        Village.RunUntil(() => world.GlobalResources[Resource("Wood").ID].FreeResourceAmount > wood && stone->Amount == 4, 1500);
+    }
+
+    [Fact]
     public void AQuarryBesideAStoneDepositMinesItsStone()
     {
         World world = GameHost.NewGamePastTheIntro();
