@@ -17,6 +17,12 @@ public unsafe class ResourceTests
 
         Assert.True(world.DiscoveredResources[Resource("Wood").ID].Collected);
         Assert.Contains("NameLabel \"Wood\"", Commands.RenderScreen());
+
+        // A villager's needs at this population level, selected as a click would select them
+        world.Input.SelectedEntity = world.Workers.Values.First().ID;
+        GameHost.Run("frames 2");
+        Assert.All(Game.SceneReferences.UIRoot.DetailDisplay.WorkerNeeds.NeedUiElements, n => Assert.True(n.gameObject.activeInHierarchy));
+        Assert.Contains("StatusLabel \"0/1\"", Commands.RenderScreen());
     }
 
     [Fact]

@@ -68,5 +68,6 @@ public unsafe class SelectionTests
         GameHost.Run("press AllowPlantButton", "frames 1");
         Assert.False(Village.Get(world, farm).Cold->PlantationEnabled);
         Assert.True(Village.Get(world, farm).Cold->CollectionEnabled);
+        Assert.Contains("RateMultiplierLabel \"Growth rate: ", Commands.RenderScreen());
     }
 }

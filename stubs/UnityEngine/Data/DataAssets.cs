@@ -294,6 +294,17 @@ namespace UnityEngine
                 }
                 return list;
             }
+            if (value.ValueKind == JsonValueKind.Object && existing is IDictionary dictionary)
+            {
+                // A serialized dictionary (UnitySerializedDictionary) gives an entry per property, keyed by its name
+                Type[] entry = dictionary.GetType().GetInterface("IDictionary`2").GetGenericArguments();
+                foreach (JsonProperty property in value.EnumerateObject())
+                {
+                    object key = entry[0].IsEnum ? Enum.Parse(entry[0], property.Name, true) : System.Convert.ChangeType(property.Name, entry[0], CultureInfo.InvariantCulture);
+                    dictionary[key] = Convert(property.Value, entry[1], null);
+                }
+                return dictionary;
+            }
             if (value.ValueKind == JsonValueKind.Object)
             {
                 // A [SerializeReference] value (interface or abstract field type) names its class under "$type".

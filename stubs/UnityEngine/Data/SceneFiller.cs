@@ -74,8 +74,8 @@ namespace UnityEngine
                         else if (field.FieldType.IsArray && typeof(Component).IsAssignableFrom(field.FieldType.GetElementType())
                                  && field.GetValue(c) is Array { Length: 0 } && EnumArrayType(field) is Type enumType)
                         {
-                            // An [EnumArray(typeof(E))] list of components: the scene holds one per member of E.
-                            string[] names = Enum.GetNames(enumType);
+                            // An [EnumArray(typeof(E))] list of components: the scene holds one per member of E (not its Count/LASTENTRY end mark).
+                            string[] names = Enum.GetNames(enumType).Where(n => n != "Count" && n != "LASTENTRY").ToArray();
                             Array elements = Array.CreateInstance(field.FieldType.GetElementType(), names.Length);
                             for (int i = 0; i < names.Length; i++)
                             {

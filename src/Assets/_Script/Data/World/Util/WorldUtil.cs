@@ -288,8 +288,6 @@ public static unsafe class WorldUtil
             LastUpkeepTime = world.Time.Time,
             LastEatingTime = world.Time.Time
         };
-        for (int i = 0; i < worker.LastFoodsEaten.Length; i++)
-            worker.LastFoodsEaten[i] = new ResourceID(-1);
 
         world.Workers.Add(worker.ID.ID, worker);
         return worker;
