@@ -52,7 +52,61 @@ public unsafe class SelectionTests
         string screen = Commands.RenderScreen().Replace("\r", "");
         Assert.Contains("ValueLabel \"Hearty meal\"", screen);
         Assert.Contains("NameLabel \"Wood\"", screen);
+        Assert.Contains("RateMultiplierLabel \"Production speed: ", screen);
     }
+
+    [Fact]
+    public void TheToolCheckboxTurnsAWoodcuttersStoneToolsOffAndOn()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID woodcutter = BuiltAndSelected(world, "Woodcutter");
+        Assert.Contains("Checkbox [toggle on]", Commands.RenderScreen());
+
+        GameHost.Run("press Tools/Checkbox", "frames 1");
+        Assert.False(Village.Get(world, woodcutter).UsesTool());
+        GameHost.Run("press Tools/Checkbox", "frames 1");
+        Assert.True(Village.Get(world, woodcutter).UsesTool());
+    }
+
+    [Fact]
+    public void TheForemansJobTypeChooserNamesEachType()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID foreman = BuiltAndSelected(world, "Foreman");
+        Assert.Contains("ValueLabel \"Transport\"", Commands.RenderScreen());
+
+        GameHost.Run("press JobTypeChooser/RightButton", "frames 1");
+
+        Assert.Equal(WorkerJobType.Harvest, Village.Get(world, foreman).Cold->WorkerJobType);
+        Assert.Contains("ValueLabel \"Harvest\"", Commands.RenderScreen());
+    }
+
+    [Fact]
+    public void AFarmPlantsAndHarvestsOnTheCellsAssignedAsItsPlot()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID farm = BuiltAndSelected(world, "Farm");
+        GridPosition at = Village.Get(world, farm).Position;
+        GameHost.Run("press AssignPlotButton", "frames 1", $"point {at.X + 2} {at.Y}", "hold Mouse0", "frames 1",
+            $"point {at.X + 2} {at.Y + 1}", "frames 1", "release Mouse0", "frames 1", "press AssignPlotButton", "press MaxSpeedButton");
+        Assert.Equal(farm, world.Field(new GridPosition(at.X + 2, at.Y + 1))->PlotID);
+
+        Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y) == "BerrySeedling", 600);
+        // The grown bush harvested leaves its berries stacked where it stood
+        Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y) == "ResourceStack", 1200);
+    }
+
+    // Finished at once (no log entry links to it), selected as a click would select it
+    private static FieldOccupantID BuiltAndSelected(World world, string name)
+    {
+        FieldOccupantID building = Village.Build(world, name, 32, 31);
+        world.Input.SelectedEntity = building;
+        GameHost.Run("frames 2");
+        return building;
+    }
+
+    private static string OccupantAt(World world, int x, int y) =>
+        world.GetFieldOccupant(new GridPosition(x, y), out FieldOccupant occupant) ? occupant.Settings.name : null;
 
     [Fact]
     public void AFarmCanStopHarvestingButNotBothHarvestingAndPlanting()
