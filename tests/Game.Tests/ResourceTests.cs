@@ -17,6 +17,12 @@ public unsafe class ResourceTests
 
         Assert.True(world.DiscoveredResources[Resource("Wood").ID].Collected);
         Assert.Contains("NameLabel \"Wood\"", Commands.RenderScreen());
+
+        // A villager's needs at this population level, selected as a click would select them
+        world.Input.SelectedEntity = world.Workers.Values.First().ID;
+        GameHost.Run("frames 2");
+        Assert.All(Game.SceneReferences.UIRoot.DetailDisplay.WorkerNeeds.NeedUiElements, n => Assert.True(n.gameObject.activeInHierarchy));
+        Assert.Contains("StatusLabel \"0/1\"", Commands.RenderScreen());
     }
 
     [Fact]
@@ -54,6 +60,22 @@ public unsafe class ResourceTests
 
         Village.RunUntil(() => world.Workers.Values.Any(w => w.CurrentTaskType == JobType.FetchResource), 3000);
         Village.RunUntil(() => world.ResourceSlot(Resource("Wood").ResourceID, Village.Get(world, sawmill).Position)->Amount > 0, 3000);
+    }
+
+    [Fact]
+    public void AWoodcutterCutsTheTreesAroundItAndWearsOutItsStoneTools()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupantID woodcutter = Village.Build(world, "Woodcutter", 32, 31);
+        GridPosition at = Village.Get(world, woodcutter).Position;
+        GameHost.Run("console SpawnOccupant Tree", "hold leftShift", $"click {at.X + 2} {at.Y}", "frames 1", $"click {at.X + 2} {at.Y + 1}", "frames 1",
+            $"click {at.X - 1} {at.Y}", "frames 1", "release leftShift", "key escape");
+        world.Input.SelectedEntity = woodcutter;
+        GameHost.Run("frames 2", "console AddResourceToOccupant Meal 10", "press MaxSpeedButton");
+        int wood = world.GlobalResources[Resource("Wood").ID].FreeResourceAmount;
+        ResourceSlot* stone = world.ResourceSlot(Resource("Stone").ResourceID, at);
+
+        Village.RunUntil(() => world.GlobalResources[Resource("Wood").ID].FreeResourceAmount > wood && stone->Amount == 4, 1500);
     }
 
     [Fact]
