@@ -63,7 +63,7 @@ public unsafe class ResourceTests
     }
 
     [Fact]
-    public void AWoodcutterCutsTheTreesAroundItAndWearsOutItsStoneTools()
+    public void AWoodcutterCutsTheTreesAroundItAndWearsOutItsStoneToolsWhichItsCheckboxTurnsOffAndOn()
     {
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID woodcutter = Village.Build(world, "Woodcutter", 32, 31);
@@ -71,7 +71,13 @@ public unsafe class ResourceTests
         GameHost.Run("console SpawnOccupant Tree", "hold leftShift", $"click {at.X + 2} {at.Y}", "frames 1", $"click {at.X + 2} {at.Y + 1}", "frames 1",
             $"click {at.X - 1} {at.Y}", "frames 1", "release leftShift", "key escape");
         world.Input.SelectedEntity = woodcutter;
-        GameHost.Run("frames 2", "console AddResourceToOccupant Meal 10", "press MaxSpeedButton");
+        GameHost.Run("frames 2");
+        // Its tool section's checkbox turns the stone tools off and on again
+        Assert.Contains("Checkbox [toggle on]", Commands.RenderScreen());
+        GameHost.Run("press Tools/Checkbox", "frames 1");
+        Assert.False(Village.Get(world, woodcutter).UsesTool());
+        GameHost.Run("press Tools/Checkbox", "frames 1", "console AddResourceToOccupant Meal 10", "press MaxSpeedButton");
+        Assert.True(Village.Get(world, woodcutter).UsesTool());
         int wood = world.GlobalResources[Resource("Wood").ID].FreeResourceAmount;
         ResourceSlot* stone = world.ResourceSlot(Resource("Stone").ResourceID, at);
 

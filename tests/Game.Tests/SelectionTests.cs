@@ -56,19 +56,6 @@ public unsafe class SelectionTests
     }
 
     [Fact]
-    public void TheToolCheckboxTurnsAWoodcuttersStoneToolsOffAndOn()
-    {
-        World world = GameHost.NewGamePastTheIntro();
-        FieldOccupantID woodcutter = BuiltAndSelected(world, "Woodcutter");
-        Assert.Contains("Checkbox [toggle on]", Commands.RenderScreen());
-
-        GameHost.Run("press Tools/Checkbox", "frames 1");
-        Assert.False(Village.Get(world, woodcutter).UsesTool());
-        GameHost.Run("press Tools/Checkbox", "frames 1");
-        Assert.True(Village.Get(world, woodcutter).UsesTool());
-    }
-
-    [Fact]
     public void TheForemansJobTypeChooserNamesEachType()
     {
         World world = GameHost.NewGamePastTheIntro();
