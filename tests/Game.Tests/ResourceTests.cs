@@ -86,8 +86,10 @@ public unsafe class ResourceTests
         GameHost.Run("console FreeBuilding", "console SpawnOccupant StoneDeposit", $"click {cell.X} {cell.Y}",
             "frames 1", "console SpawnOccupant Quarry", $"click {cell.X + 1} {cell.Y}", "frames 2", "press MaxSpeedButton");
         Assert.True(world.GetFieldOccupant(new GridPosition(cell.X + 1, cell.Y), out FieldOccupant quarry));
+        // Read by its cell: the handle points at another occupant once any occupant is removed
+        ResourceSlot* stone = world.ResourceSlot(Resource("Stone").ResourceID, quarry.Position);
 
-        Village.RunUntil(() => world.ResourceSlot(Resource("Stone").ResourceID, quarry.Position)->Amount > 0, 3000);
+        Village.RunUntil(() => stone->Amount > 0, 3000);
     }
 
     [Fact]
