@@ -120,6 +120,8 @@ public unsafe class BuildingTests
         GameHost.Run("press DestroyToolButton", "press Constructions");
         Assert.Equal(InteractionMode.DestructionTool, world.StateManager.GetCurrentMode());
         GameHost.Run($"click {cell.X} {cell.Y}", "frames 1", $"click {siteCell.X} {siteCell.Y}", "frames 1");
+        // looked up again: a handle points at another occupant once one is removed
+        Assert.True(world.GetFieldOccupant(cell, out house));
         Assert.Equal(FieldOccupantState.Complete, house.State);
         Assert.False(world.GetFieldOccupant(siteCell, out site) && site.State == FieldOccupantState.MaterialGather);
 
