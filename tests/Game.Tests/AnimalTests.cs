@@ -16,10 +16,7 @@ public class AnimalTests
     {
         FieldOccupant occupant = Place(world, building, 30, 38);
         GameHost.Run("press MaxSpeedButton");
-        for (int i = 0; i < 3000 && !FieldOccupantSystem.IsReadyForAnimalMission(world, occupant); i++)
-        {
-            EngineLoop.RunFrame();
-        }
+        Village.RunUntil(() => FieldOccupantSystem.IsReadyForAnimalMission(world, occupant), 3000);
         GameHost.Run("point 30 34", "action General/AnimalView", "frames 120", $"press {mission}/Button", "frames 2");
         Assert.Equal(WorkType.AnimalMission, occupant.Cold->Work.Type);
     }
@@ -64,10 +61,7 @@ public class AnimalTests
         StartMission(world, "AnimalDoctor", "HealOnbu");
         var balloon = Assert.IsType<OnbuDoctorBalloon>(world.Animal.AnimalWorldInteractions.Single());
 
-        for (int i = 0; i < 6000 && !balloon.Started; i++)
-        {
-            EngineLoop.RunFrame();
-        }
+        Village.RunUntil(() => balloon.Started, 6000);
         GameHost.Run("frames 200");
         Assert.True(balloon.gameObject.activeSelf);
         Assert.Equal(balloon.BodypartPositions[(int) OnbuBodypartLocation.Head], balloon.Balloon.position);

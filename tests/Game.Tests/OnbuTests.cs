@@ -35,10 +35,7 @@ public class OnbuTests
         BiomeTileBehaviour[] track = world.BiomeTrack.Track.Select(t => t.BiomeTileGameObject).ToArray();
         GameHost.Run("console ToggleVillagerUpkeep", "console ToggleAnimalUpkeep", "console UnlockTimeScale", "action General/MaxSpeed");
         // The map is generated at random: the Onbu walks tile after tile until one lies in another biome
-        for (int i = 0; i < 20000 && world.BiomeTrack.CurrentBiome == start; i++)
-        {
-            EngineLoop.RunFrame();
-        }
+        Village.RunUntil(() => world.BiomeTrack.CurrentBiome != start, 20000);
         GameHost.Run("frames 2");
 
         BiomeSetting biome = world.BiomeTrack.CurrentBiome;
