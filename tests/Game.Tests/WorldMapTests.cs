@@ -8,6 +8,8 @@ public class WorldMapTests
     public void TheWorldMapOfANewGameLinksEveryTileToItsNearNeighbours()
     {
         World world = GameHost.NewGame();
+        // A new world's map moves its origin on the map thread first; a rebuild meanwhile would race it
+        SaveLoadTests.SettleWorldMap();
         WorldMapSystem.RebuildMap(world);
 
         var tiles = world.WorldMap.MapSections.SelectMany(column => column).SelectMany(section => section.Tiles).ToList();
