@@ -81,7 +81,10 @@ public unsafe class ResourceTests
         int wood = world.GlobalResources[Resource("Wood").ID].FreeResourceAmount;
         ResourceSlot* stone = world.ResourceSlot(Resource("Stone").ResourceID, at);
 
-        Village.RunUntil(() => world.GlobalResources[Resource("Wood").ID].FreeResourceAmount > wood && stone->Amount == 4, 1500);
+        // The stone comes in and one is used up (kept once seen, as more stone may be brought), then the free wood, which goes up and down, rises
+        bool stoneIn = false, toolUsed = false;
+        Village.RunUntil(() => (toolUsed |= (stoneIn |= stone->Amount == 5) && stone->Amount < 5)
+            && world.GlobalResources[Resource("Wood").ID].FreeResourceAmount > wood, 1500);
     }
 
     [Fact]
