@@ -18,6 +18,7 @@ public class DetailDisplay : CloseableUIComponent
     public StorageSection Storage;
     public ToolSection Tools;
     public ShowAnimalButtonSection ShowAnimalButton;
+    public ClimateControlSection ClimateControl;
 
     public TitleSectionWorker WorkerTitle;
     public WorkerStatusSection WorkerStatus;
@@ -37,7 +38,7 @@ public class DetailDisplay : CloseableUIComponent
         _occupantSections = new List<DetailDisplaySectionOccupant>
         {
             OccupantTitle, Status, WorkProgress, Workers, WorkerManagement, Production, Plantation, PlantationWork,
-            Plot, Research, Resource, Scavenger, Storage, Tools, ShowAnimalButton
+            Plot, Research, Resource, Scavenger, Storage, Tools, ShowAnimalButton, ClimateControl
         };
         _workerSections = new List<DetailDisplaySectionWorker>
         {
