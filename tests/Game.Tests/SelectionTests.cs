@@ -1,3 +1,5 @@
+using System;
+using Assets.Scripts.Gameplay.Plants;
 using Xunit;
 
 // The selected occupant's detail display: its status buttons and the sections that configure a building.
@@ -69,6 +71,26 @@ public unsafe class SelectionTests
     }
 
     [Fact]
+    public void ACampfireWarmsTheFarmBesideItWithinItsRange()
+    {
+        World world = GameHost.NewGamePastTheIntro();
+        FieldOccupant farm = Village.Get(world, Village.Build(world, "Farm", 32, 31));
+        TemperatureType before = FieldOccupantSystem.GetOccupantTemperature(world, farm.Position, farm.Settings.Size);
+        FieldOccupantID campfire = BuiltAndSelected(world, "Campfire", farm.Position.X + 3, farm.Position.Y);
+
+        // Its range is 0 to +2: the third press changes nothing
+        GameHost.Run("press IncreaseButton/Button", "press IncreaseButton/Button", "press IncreaseButton/Button", "frames 2");
+        Assert.Equal(2, Village.Get(world, campfire).Cold->ClimateControlTemperature);
+        Assert.Contains("TemperatureLabel \"Temperature: +2\"", Commands.RenderScreen());
+        Assert.Equal((TemperatureType)Math.Min((int)before + 2, (int)TemperatureType.Torrid),
+            FieldOccupantSystem.GetOccupantTemperature(world, farm.Position, farm.Settings.Size));
+
+        GameHost.Run("press DecreaseButton/Button", "press DecreaseButton/Button", "press DecreaseButton/Button", "frames 2");
+        Assert.Equal(0, Village.Get(world, campfire).Cold->ClimateControlTemperature);
+        Assert.Equal(before, FieldOccupantSystem.GetOccupantTemperature(world, farm.Position, farm.Settings.Size));
+    }
+
+    [Fact]
     public void AFarmPlantsAndHarvestsOnTheCellsAssignedAsItsPlot()
     {
         World world = GameHost.NewGamePastTheIntro();
@@ -84,9 +106,9 @@ public unsafe class SelectionTests
     }
 
     // Finished at once (no log entry links to it), selected as a click would select it
-    private static FieldOccupantID BuiltAndSelected(World world, string name)
+    private static FieldOccupantID BuiltAndSelected(World world, string name, int x = 32, int y = 31)
     {
-        FieldOccupantID building = Village.Build(world, name, 32, 31);
+        FieldOccupantID building = Village.Build(world, name, x, y);
         world.Input.SelectedEntity = building;
         GameHost.Run("frames 2");
         return building;
