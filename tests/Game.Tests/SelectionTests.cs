@@ -75,10 +75,17 @@ public unsafe class SelectionTests
         FieldOccupantID farm = BuiltAndSelected(world, "Farm");
         GridPosition at = Village.Get(world, farm).Position;
         GameHost.Run("press AssignPlotButton", "frames 1", $"point {at.X + 2} {at.Y}", "hold Mouse0", "frames 1",
-            $"point {at.X + 2} {at.Y + 1}", "frames 1", "release Mouse0", "frames 1", "press AssignPlotButton", "press MaxSpeedButton");
+            $"point {at.X + 2} {at.Y + 2}", "frames 1", "release Mouse0", "frames 1", "press AssignPlotButton", "press MaxSpeedButton");
         Assert.Equal(farm, world.Field(new GridPosition(at.X + 2, at.Y + 1))->PlotID);
 
         Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y) == "BerrySeedling", 600);
+        // The next seed chosen, the plot's next cell is planted with it; berries chosen again, the one after with berries
+        GameHost.Run("press SeedChooser/RightButton", "frames 1");
+        Assert.Contains("ValueLabel \"Tree seedling\"", Commands.RenderScreen());
+        Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y + 1) == "TreeSeedling", 300);
+        GameHost.Run("press SeedChooser/LeftButton", "frames 1");
+        Assert.Contains("ValueLabel \"Berry seedling\"", Commands.RenderScreen());
+        Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y + 2) == "BerrySeedling", 300);
         // The grown bush harvested leaves its berries stacked where it stood
         Village.RunUntil(() => OccupantAt(world, at.X + 2, at.Y) == "ResourceStack", 1200);
     }
