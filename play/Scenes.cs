@@ -257,6 +257,9 @@ public static class Scenes
     {
         AnimalStatusRing ring = Child(display.gameObject, name).AddComponent<AnimalStatusRing>();
         ring.Notification = DataAssets.Get<NotificationSetting>(notification);
+        // Hovering the ring shows its stat's value in its tooltip's term.
+        ring.ToolTip = ring.gameObject.AddComponent<UITooltip>();
+        ring.ToolTip.TooltipTerm = new TranslationTerm { Term = "Animal/StatusRings/" + name };
         return ring;
     }
 
