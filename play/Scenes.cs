@@ -5,6 +5,7 @@ using Assets.Scripts.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay;
 using Assets.Scripts.UI.Components.StartScreen;
 using Assets.Scripts.UI.Components.SettingsDisplay.Twitch;
+using Assets.Scripts.UI.Components.WorldMap;
 using QFSW.QC;
 using TMPro;
 using UnityEngine;
@@ -117,6 +118,17 @@ public static class Scenes
         // The category navigator steps through the category buttons (the building navigator is filled by BuildingDisplay).
         buildings.CategoryNavigator = Child(buildings.gameObject, "CategoryNavigator").AddComponent<ExposedButtonListNavigator>();
         buildings.CategoryNavigator.Children = categories;
+        // The building buttons' tooltip shows the cost in a grid of its own (as the glossary page does).
+        buildings.BuildingToolTip = Child(buildings.gameObject, "BuildingToolTip").AddComponent<BuildingButtonTooltip>();
+        buildings.BuildingToolTip.BuildingCostGrid = Child(buildings.BuildingToolTip.gameObject, "BuildingCostGrid").AddComponent<ResourceGrid>();
+        // The detail display's resource section and work and production progress have their own grid and bars too.
+        DetailDisplay details = Child(canvas, "DetailDisplay").AddComponent<DetailDisplay>();
+        details.Resource = Child(details.gameObject, "Resource").AddComponent<ResourceSection>();
+        details.Resource.ResourceGrid = Child(details.Resource.gameObject, "ResourceGrid").AddComponent<ResourceGrid>();
+        details.WorkProgress = Child(details.gameObject, "WorkProgress").AddComponent<WorkProgressSection>();
+        details.WorkProgress.Progress = Child(details.WorkProgress.gameObject, "Progress").AddComponent<ProgressBar>();
+        details.Production = Child(details.gameObject, "Production").AddComponent<ProductionSection>();
+        details.Production.Progress = Child(details.Production.gameObject, "Progress").AddComponent<ProgressBar>();
         // The ring menu reads the stick (or arrow keys) and leaves on Cancel, in the UI map that stays enabled while it is
         // open as a popup; it starts hidden, as popups do.
         RingMenuDisplay ring = Hidden<RingMenuDisplay>(canvas, "RingMenu");
@@ -125,6 +137,10 @@ public static class Scenes
         WorldMapLocationDisplay worldMap = Child(worldMapUi, "WorldMapLocationDisplay").AddComponent<WorldMapLocationDisplay>();
         worldMap.GoNorthButton = DirectionButton(worldMap.gameObject, "GoNorthButton", "GoNorth");
         worldMap.GoSouthButton = DirectionButton(worldMap.gameObject, "GoSouthButton", "GoSouth");
+        // It and the locations on the map show their own progress bars (as the research window does).
+        worldMap.ProgressBar = Child(worldMap.gameObject, "ProgressBar").AddComponent<ProgressBar>();
+        WorldMapModelUI locationUi = DataAssets.Get<WorldMapModelUI>("WorldMapLocationUiPrefab");
+        locationUi.MissionProgress = locationUi.MissionProgress ?? Child(locationUi.gameObject, "MissionProgress").AddComponent<ProgressBar>();
         // The decision popup fades its canvas group and holds a slot for each answer a decision offers (two in the data).
         GameObject decisionPopup = Hidden<CanvasGroup>(canvas, "DecisionPopup").gameObject;
         ScavengingDecisionDisplay decision = decisionPopup.AddComponent<ScavengingDecisionDisplay>();
@@ -138,6 +154,20 @@ public static class Scenes
         root.ResearchWindow = Hidden<ResearchWindow>(canvas, "ResearchWindow");
         GameObject research = root.ResearchWindow.gameObject;
         root.ResearchWindow.LineParents = new[] { Child(research, "Lines0").transform, Child(research, "Lines1").transform, Child(research, "Lines2").transform };
+        // Its progress bar sits in the section that it hides while nothing is researched.
+        root.ResearchWindow.ResearchProgressSection = Child(research, "ResearchProgressSection").transform;
+        root.ResearchWindow.ResearchProgressBar = Child(root.ResearchWindow.ResearchProgressSection.gameObject, "ResearchProgressBar").AddComponent<ProgressBar>();
+        // A research item's queue number sits on the badge that shows while it is queued (the item holds its background
+        // too, so no item's image is the single Image that the filler gives other objects); its tooltip's knowledge
+        // cost in the row that shows while it costs knowledge, its building cost in a grid of its own.
+        ResearchItem researchItem = DataAssets.Get<ResearchItem>("ResearchPrefab");
+        researchItem.Tooltip = researchItem.Tooltip ?? Child(researchItem.gameObject, "Tooltip").AddComponent<ResearchItemTooltip>();
+        researchItem.Tooltip.KnowledgeCostParent = researchItem.Tooltip.KnowledgeCostParent ?? Child(researchItem.Tooltip.gameObject, "KnowledgeCostParent");
+        researchItem.Tooltip.KnowledgeCostLabel = researchItem.Tooltip.KnowledgeCostLabel ?? Child(researchItem.Tooltip.KnowledgeCostParent, "KnowledgeCostLabel").AddComponent<TextMeshProUGUI>();
+        researchItem.Tooltip.BuildingCostGrid = researchItem.Tooltip.BuildingCostGrid ?? Child(researchItem.Tooltip.gameObject, "BuildingCostGrid").AddComponent<ResourceGrid>();
+        researchItem.BackgroundImage = researchItem.BackgroundImage ?? Child(researchItem.gameObject, "BackgroundImage").AddComponent<Image>();
+        researchItem.FutureResearchOrder = researchItem.FutureResearchOrder ?? Child(researchItem.gameObject, "FutureResearchOrder").AddComponent<Image>();
+        researchItem.ResearchOrder = researchItem.ResearchOrder ?? Child(researchItem.FutureResearchOrder.gameObject, "ResearchOrder").AddComponent<TextMeshProUGUI>();
         GlossaryDisplay glossaryDisplay = Hidden<GlossaryDisplay>(canvas, "Glossary");
         GameObject glossary = glossaryDisplay.gameObject;
         glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");
@@ -154,6 +184,7 @@ public static class Scenes
         glossaryDisplay.BuildingTitleLabel = Child(buildingPage, "BuildingTitleLabel").AddComponent<TextMeshProUGUI>();
         glossaryDisplay.BuildingDescriptionLabel = Child(buildingPage, "BuildingDescriptionLabel").AddComponent<TextMeshProUGUI>();
         glossaryDisplay.BuildingDetailsLabel = LinkText(buildingPage, "BuildingDetailsLabel");
+        glossaryDisplay.BuildingConstructionCostGrid = Child(buildingPage, "BuildingConstructionCostGrid").AddComponent<ResourceGrid>();
         TutorialUi tutorial = DataAssets.Get<TutorialUi>("TutorialPrefab");
         tutorial.Description = tutorial.Description ?? LinkText(tutorial.gameObject, "Description");
         NotificationLogEntry logEntry = DataAssets.Get<NotificationLogEntry>("EntryPrefab");
