@@ -1,8 +1,10 @@
 // Host side of the Unity Input System stand-in (no Unity counterpart): what a text console or a test uses to feed input.
 // Presses last one frame: pressed in the next frame, released in the frame after; SetKey holds a key (keyboard, mouse
 // button or gamepad button) until released, MoveStick a stick. The frame loop calls EndFrame() once at the end of every frame.
+// A mouse move ends the pointer's stay on the UI element it was on, unless that one is still under it (PointerHost).
 using System;
 using System.Linq;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
@@ -113,6 +115,10 @@ namespace UnityEngine.InputSystem
             mouse.delta.Set(screenPoint - mouse.position.ReadValue());
             mouse.position.Set(screenPoint);
             LastUsedDevice = mouse;
+            if (PointerHost.Target(screenPoint) == null)
+            {
+                ExecuteEvents.SimulateEnter(null);
+            }
         }
 
         public static void ClickMouse(Vector2 screenPoint, int button = 0)
