@@ -35,6 +35,7 @@ public static class Scenes
         SceneFiller.StartInactive(typeof(DemoWelcomeScreen));
         SceneFiller.StartInactive(typeof(InputDialog));
         SceneFiller.StartInactive(typeof(ConfirmationDialog));
+        SceneFiller.Prefab(typeof(ConfirmationDialog), dialog => Dialog((ConfirmationDialog)dialog));
     }
 
     private static void BuildStartscreen()
@@ -55,6 +56,36 @@ public static class Scenes
         // A save list's entry is its own button, which the list selects and moves between.
         SavefileListItem save = DataAssets.Get<SavefileListItem>("LoadButtonPrefab");
         save.Button = save.Button ?? save.gameObject.AddComponent<ExposedButton>();
+        // The new-game and load panels stand in front of the menu, their rows spanning its height, so that the stick finds
+        // their own buttons and never the menu behind; Back answers the Back action (Escape, East).
+        StartGamePanel newGame = ui.StartGamePanel = Child(canvas, "StartGamePanel").AddComponent<StartGamePanel>();
+        newGame.transform.localPosition = new Vector3(0f, 0f, -10f);
+        // Its mode page: the name, the modes in a row below it, and Back, Difficulty and Start in a row at the bottom.
+        GameObject modePage = newGame.GameModePanel = Child(newGame.gameObject, "GameModePanel");
+        newGame.NameInputField = Child(modePage, "NameInputField").AddComponent<TMP_InputField>();
+        newGame.DifficultyModesParent = Child(modePage, "DifficultyModesParent").AddComponent<HorizontalLayoutGroup>().transform;
+        newGame.DifficultyModesParent.localPosition = new Vector3(0f, -2.5f, 0f);
+        DifficultyModeButton mode = DataAssets.Get<DifficultyModeButton>("ModeButtonPrefab");
+        mode.Button = mode.Button ?? Child(mode.gameObject, "Button").AddComponent<ExposedButton>();
+        mode.Button.UseSpecificNavigation = true;
+        newGame.BackButton = PanelButton(modePage, "BackButton", 0f, -5f, "SettingsView/Back");
+        newGame.DifficultyButton = PanelButton(modePage, "DifficultyButton", 1f, -5f, null);
+        newGame.StartButton = PanelButton(modePage, "StartButton", 2f, -5f, null);
+        // Its difficulty page: the options in a column and its own Back. Shown, it selects its first option, and the mode page
+        // shown again its Difficulty button.
+        GameObject difficultyPage = newGame.DifficultyPanel = Child(newGame.gameObject, "DifficultyPanel");
+        newGame.NoSavesToggle = PanelToggle(difficultyPage, "NoSavesToggle", 0f);
+        newGame.NoVillagerDeathToggle = PanelToggle(difficultyPage, "NoVillagerDeathToggle", -1f);
+        newGame.NoOnbuDeathToggle = PanelToggle(difficultyPage, "NoOnbuDeathToggle", -2f);
+        newGame.DifficultyBackButton = PanelButton(difficultyPage, "DifficultyBackButton", 0f, -5f, "SettingsView/Back");
+        difficultyPage.AddComponent<ChangeControllerFocusOnEnable>().Target = newGame.NoSavesToggle.gameObject;
+        modePage.AddComponent<ChangeControllerFocusOnEnable>().Target = newGame.DifficultyButton.gameObject;
+        // The load panel's list walks its saves; Load (North) and Delete (West) press their buttons, in a row at the bottom.
+        LoadGamePanel load = ui.LoadGamePanel = Child(canvas, "LoadGamePanel").AddComponent<LoadGamePanel>();
+        load.transform.localPosition = new Vector3(0f, 0f, -10f);
+        load.BackButton = PanelButton(load.gameObject, "BackButton", 0f, -5f, "SettingsView/Back");
+        load.DeleteButton = PanelButton(load.gameObject, "DeleteButton", 1f, -5f, "UI/Delete");
+        load.LoadButton = PanelButton(load.gameObject, "LoadButton", 2f, -5f, "UI/Load");
         // The NDA overlays hold their confirm buttons.
         ui.NdaScreen = Child(canvas, "NdaScreen");
         ui.ConfirmNdaButton = Child(ui.NdaScreen, "ConfirmNdaButton").AddComponent<ExposedButton>();
@@ -244,6 +275,37 @@ public static class Scenes
         panel.navigator.RightAction = DataAssets.Get<InputActionReference>("SettingsView/NextTab");
         panel.BackButton = Child(panel.gameObject, "BackButton").AddComponent<ExposedButton>();
         panel.BackButton.InputAction = DataAssets.Get<InputActionReference>("SettingsView/Back");
+    }
+
+    // A panel's button that the stick finds at its place in the panel, pressed also by the action the scene gives it.
+    private static ExposedButton PanelButton(GameObject panel, string name, float x, float y, string action)
+    {
+        ExposedButton button = Navigable(Child(panel, name).AddComponent<ExposedButton>(), x, y);
+        button.InputAction = action == null ? null : DataAssets.Get<InputActionReference>(action);
+        return button;
+    }
+
+    private static ExposedButton Navigable(ExposedButton button, float x, float y)
+    {
+        button.UseSpecificNavigation = true;
+        button.transform.localPosition = new Vector3(x, y, 0f);
+        return button;
+    }
+
+    private static Toggle PanelToggle(GameObject panel, string name, float y)
+    {
+        Toggle toggle = Child(panel, name).AddComponent<Toggle>();
+        toggle.transform.localPosition = new Vector3(0f, y, 0f);
+        return toggle;
+    }
+
+    // A confirmation dialog (the game's prefab) stands in front of its panel, Yes and No side by side; it selects Yes when shown.
+    private static void Dialog(ConfirmationDialog dialog)
+    {
+        dialog.transform.localPosition = new Vector3(0f, 0f, -10f);
+        Navigable(dialog.YesButton, 0f, 0f);
+        Navigable(dialog.NoButton, 1f, 0f);
+        dialog.gameObject.AddComponent<ChangeControllerFocusOnEnable>().Target = dialog.YesButton.gameObject;
     }
 
     private static SubSettingsPanel SubPanel<T>(SettingsPanel panel, ESettingsCategory category) where T : SubSettingsPanel

@@ -1,4 +1,5 @@
-// Stand-in for the UnityEngine.UI layout groups and LayoutRebuilder (Unity UI): keep their settings; no layout is computed.
+// Stand-in for the UnityEngine.UI layout groups and LayoutRebuilder (Unity UI): keep their settings; no sizes are computed, a
+// horizontal group only sets its shown children one unit apart in a row (where the stick's navigation finds them).
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -22,6 +23,17 @@ namespace UnityEngine.UI
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        protected virtual void LateUpdate()
+        {
+            int column = 0;
+            foreach (Transform child in transform)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    child.localPosition = new Vector3(column++, 0f, 0f);
+                }
+            }
+        }
     }
 
     public class GridLayoutGroup : LayoutGroup

@@ -153,7 +153,7 @@ public class SaveLoadTests
     [Fact]
     public void AGameWithoutSavesCannotOpenTheSaveOrLoadPanel()
     {
-        StandardGame("Hardy", "press DifficultyButton", "press NoSavesToggle", "press DifficultyBackButton");
+        StandardGame("Hardy", "frames 1", "press DifficultyButton", "press NoSavesToggle", "press DifficultyBackButton");
         GameHost.Run("key escape", "frames 2");
 
         Assert.True(Game.Data.World.Difficulty.NoSaves);

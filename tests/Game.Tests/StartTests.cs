@@ -81,14 +81,27 @@ public class StartTests
         Assert.Contains("ValueLabel \"Inverted\"", Commands.RenderScreen());
         GameHost.Run("key rightShoulder", "frames 1");
         Assert.Equal("ResolutionChooser", EventSystem.current.currentSelectedGameObject.name);
-        GameHost.Run("key buttonEast", "frames 1", "press SettingsPanel/ConfirmationDialog/NoButton");
+        // The dialog asking to apply the changes selects Yes; the stick moves to No, South answers
+        GameHost.Run("key buttonEast", "frames 1");
+        Assert.Equal("YesButton", EventSystem.current.currentSelectedGameObject.name);
+        GameHost.Run("stick leftStick 1 0", "stick leftStick 0 0", "key buttonSouth", "frames 1");
         Assert.DoesNotContain("SettingsPanel", Commands.RenderScreen());
+        Assert.Equal(0.5f, GameSettings.Instance.ScrollSensitivity);
 
         GameHost.Run("gamepad off");
         Assert.Null(EventSystem.current.currentSelectedGameObject);
 
         GameHost.Run("point 0 0", "frames 1");
         Assert.True(Cursor.visible);
+
+        // With the pad again, East is Back on the new-game panel; below its name the stick finds the modes, below them Start
+        GameHost.Run("gamepad", "key leftStickPress", "frames 1", "key buttonSouth", "frames 1", "key buttonEast", "frames 1");
+        Assert.Equal("StartGameButton", EventSystem.current.currentSelectedGameObject.name);
+        GameHost.Run("key buttonSouth", "frames 1", "stick leftStick 0 -1", "stick leftStick 0 0", "stick leftStick 1 0", "stick leftStick 0 0",
+            "key buttonSouth", "frames 1", "stick leftStick 0 -1", "stick leftStick 0 0", "stick leftStick 1 0", "stick leftStick 0 0");
+        Assert.Equal("StartButton", EventSystem.current.currentSelectedGameObject.name);
+        GameHost.Run("key buttonSouth", "frames 200");
+        Assert.Equal("StandardMode", Game.CurrentSaveFile.DifficultyMode.name);
     }
 
     [Fact]

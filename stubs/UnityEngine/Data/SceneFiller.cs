@@ -50,6 +50,15 @@ namespace UnityEngine
             _startInactive.Add(type);
         }
 
+        private static readonly Dictionary<Type, Action<Component>> _prefabs = new Dictionary<Type, Action<Component>>();
+
+        // What the component's prefab holds beyond its references (navigation, places, helper components): each one the filler
+        // makes gets it once its references are filled.
+        public static void Prefab(Type type, Action<Component> complete)
+        {
+            _prefabs[type] = complete;
+        }
+
         public static void Fill(IEnumerable<GameObject> objects)
         {
             foreach (GameObject go in objects.ToArray())
@@ -158,6 +167,10 @@ namespace UnityEngine
             child.SetActive(componentType == null || !_startInactive.Any(t => t.IsAssignableFrom(componentType)));
             Component component = componentType == null ? child.transform : child.GetComponent(componentType) ?? child.AddComponent(componentType);
             FillObject(child);
+            if (componentType != null && _prefabs.TryGetValue(componentType, out Action<Component> complete))
+            {
+                complete(component);
+            }
             return component;
         }
 
