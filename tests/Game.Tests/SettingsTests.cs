@@ -93,8 +93,9 @@ public class SettingsTests
     {
         GameHost.StartScreen();
         // F1 is the strategy view's key: Overwrite moves it to the Pause action and clears it there
-        // A right click on a binding clears it
+        // A right click on a binding clears it, not once the mouse has moved off it
         GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Pause\"", "key f1", "press OverwriteButton",
+            "hover OverrideButtonPrimary \"Pause\"", "point 0 0", "key Mouse1",
             "hover OverrideButtonPrimary \"Animal view\"", "key Mouse1", "press ApplyButton");
         Keybind pause = GameSettings.Instance.Keybinds.KeyBinds.Single(k => k.PrimaryBindingPath == "/Keyboard/f1");
         Assert.Contains("Pause", pause.Name);
