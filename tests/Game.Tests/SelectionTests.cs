@@ -74,9 +74,17 @@ public unsafe class SelectionTests
     public void ACampfireWarmsTheFarmBesideItWithinItsRange()
     {
         World world = GameHost.NewGamePastTheIntro();
-        FieldOccupant farm = Village.Get(world, Village.Build(world, "Farm", 32, 31));
+        // The Farm where the Campfire has room three cells to its right, inside its radius (the new world's trees stand anywhere)
+        int x = 32;
+        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, 30), new GridPosition(6, 4), AnimalRegionType.FullAnimal)
+               || !world.IsGridRegionFree(new GridPosition(x - 1, 30), new GridPosition(6, 4), AnimalRegionType.FullAnimal))
+        {
+            x++;
+        }
+        FieldOccupant farm = Village.Get(world, Village.Build(world, "Farm", x, 31));
         TemperatureType before = FieldOccupantSystem.GetOccupantTemperature(world, farm.Position, farm.Settings.Size);
-        FieldOccupantID campfire = BuiltAndSelected(world, "Campfire", farm.Position.X + 3, farm.Position.Y);
+        FieldOccupantID campfire = BuiltAndSelected(world, "Campfire", x + 3, 31);
+        Assert.Equal(x + 3, Village.Get(world, campfire).Position.X);
 
         // Its range is 0 to +2: the third press changes nothing
         GameHost.Run("press IncreaseButton/Button", "press IncreaseButton/Button", "press IncreaseButton/Button", "frames 2");
