@@ -49,10 +49,7 @@ public static class Scenes
         string[] menu = { "ResumeButton", "StartGameButton", "LoadGameButton", "SettingsButton", "CreditsButton", "QuitGameButton" };
         for (int i = 0; i < menu.Length; i++)
         {
-            ExposedButton button = Child(canvas, menu[i]).AddComponent<ExposedButton>();
-            button.UseSpecificNavigation = true;
-            button.transform.localPosition = new Vector3(0f, -i, 0f);
-            Set(ui, menu[i], button);
+            Set(ui, menu[i], PanelButton(canvas, menu[i], 0f, -i, null));
         }
         // A save list's entry is its own button, which the list selects and moves between.
         SavefileListItem save = DataAssets.Get<SavefileListItem>("LoadButtonPrefab");

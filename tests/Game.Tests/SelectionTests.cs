@@ -76,8 +76,7 @@ public unsafe class SelectionTests
         World world = GameHost.NewGamePastTheIntro();
         // The Farm where the Campfire has room three cells to its right, inside its radius (the new world's trees stand anywhere)
         int x = 32;
-        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, 30), new GridPosition(6, 4), AnimalRegionType.FullAnimal)
-               || !world.IsGridRegionFree(new GridPosition(x - 1, 30), new GridPosition(6, 4), AnimalRegionType.FullAnimal))
+        while (!Village.Free(world, new GridPosition(x - 1, 30), new GridPosition(6, 4), AnimalRegionType.FullAnimal))
         {
             x++;
         }

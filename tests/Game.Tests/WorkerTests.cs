@@ -13,8 +13,7 @@ public static unsafe class Village
     {
         OccupantSettings settings = Game.Settings.OccupantSettings.First(o => o.name == name);
         GridPosition around = new GridPosition(settings.Size.X + 2, settings.Size.Y + 2);
-        while (!world.IsGridRegionFreeForBuildingPlacement(new GridPosition(x - 1, y - 1), around, settings.Region)
-               || !world.IsGridRegionFree(new GridPosition(x - 1, y - 1), around, settings.Region))
+        while (!Free(world, new GridPosition(x - 1, y - 1), around, settings.Region))
         {
             x = x < 50 ? x + 1 : 36;
             y = x == 36 ? y + 1 : y;
@@ -31,6 +30,10 @@ public static unsafe class Village
         Assert.Equal(name, building.Settings.name);
         return building.ID;
     }
+
+    // Whether a building of the region may stand on the cells from start over size: no occupant, no plot
+    public static bool Free(World world, GridPosition start, GridPosition size, AnimalRegionType region) =>
+        world.IsGridRegionFreeForBuildingPlacement(start, size, region) && world.IsGridRegionFree(start, size, region);
 
     public static FieldOccupant Get(World world, FieldOccupantID id)
     {
