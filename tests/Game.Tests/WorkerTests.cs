@@ -126,12 +126,17 @@ public unsafe class WorkerTests
         World world = GameHost.NewGamePastTheIntro();
         FieldOccupantID sawmill = Village.StaffedSawmill(world, out Worker worker, true);
         Village.SelectWorker(sawmill);
+        // Their status names the task they are on
+        Village.RunUntil(() => worker.Task != null && !worker.IdleTask, 600);
+        GameHost.Run("frames 1");
+        Assert.Matches("CurrentTaskText \"[^\"]+\"", Commands.RenderScreen());
 
         GameHost.Run("console DestroyEntities", "console DestroySelectedEntity", "frames 2");
 
         Assert.True(worker.IsDead);
         Assert.False(Village.Get(world, sawmill).HasWorker(worker.ID));
         Assert.Contains("died", Commands.RenderScreen());
+        Assert.Contains("CurrentTaskText \"Dead\"", Commands.RenderScreen());
     }
 
     [Fact]
