@@ -187,15 +187,31 @@ public static class Scenes
         root.ResearchWindow.ResearchProgressBar = Child(root.ResearchWindow.ResearchProgressSection.gameObject, "ResearchProgressBar").AddComponent<ProgressBar>();
         // A research item's queue number sits on the badge that shows while it is queued (the item holds its background
         // too, so no item's image is the single Image that the filler gives other objects); its tooltip's knowledge
-        // cost in the row that shows while it costs knowledge, its building cost in a grid of its own.
+        // cost, and the warning shown while there is too little, in the row that shows while it costs knowledge, its
+        // building cost in a grid of its own.
         ResearchItem researchItem = DataAssets.Get<ResearchItem>("ResearchPrefab");
         researchItem.Tooltip = researchItem.Tooltip ?? Child(researchItem.gameObject, "Tooltip").AddComponent<ResearchItemTooltip>();
         researchItem.Tooltip.KnowledgeCostParent = researchItem.Tooltip.KnowledgeCostParent ?? Child(researchItem.Tooltip.gameObject, "KnowledgeCostParent");
         researchItem.Tooltip.KnowledgeCostLabel = researchItem.Tooltip.KnowledgeCostLabel ?? Child(researchItem.Tooltip.KnowledgeCostParent, "KnowledgeCostLabel").AddComponent<TextMeshProUGUI>();
+        if (researchItem.Tooltip.NotEnoughKnowledgeWarning == null)
+        {
+            researchItem.Tooltip.NotEnoughKnowledgeWarning = Child(researchItem.Tooltip.KnowledgeCostParent, "NotEnoughKnowledgeWarning");
+            Child(researchItem.Tooltip.NotEnoughKnowledgeWarning, "WarningLabel").AddComponent<TextMeshProUGUI>().text = "Research/_Common/NotEnoughKnowledge".ToLocalized();
+        }
         researchItem.Tooltip.BuildingCostGrid = researchItem.Tooltip.BuildingCostGrid ?? Child(researchItem.Tooltip.gameObject, "BuildingCostGrid").AddComponent<ResourceGrid>();
         researchItem.BackgroundImage = researchItem.BackgroundImage ?? Child(researchItem.gameObject, "BackgroundImage").AddComponent<Image>();
         researchItem.FutureResearchOrder = researchItem.FutureResearchOrder ?? Child(researchItem.gameObject, "FutureResearchOrder").AddComponent<Image>();
         researchItem.ResearchOrder = researchItem.ResearchOrder ?? Child(researchItem.FutureResearchOrder.gameObject, "ResearchOrder").AddComponent<TextMeshProUGUI>();
+        // Its knowledge cost and icon, and those of a choice in the new-research popup, sit in the parents shown while it
+        // costs knowledge.
+        researchItem.KnowledgeIconParent = researchItem.KnowledgeIconParent ?? Child(researchItem.gameObject, "KnowledgeIconParent");
+        researchItem.ResearchKnowledge = researchItem.ResearchKnowledge ?? Child(researchItem.KnowledgeIconParent, "ResearchKnowledge").AddComponent<TextMeshProUGUI>();
+        researchItem.KnowledgeIcon = researchItem.KnowledgeIcon ?? Child(researchItem.KnowledgeIconParent, "KnowledgeIcon").AddComponent<Image>();
+        ResearchChoiceItem choiceItem = DataAssets.Get<ResearchChoiceItem>("ItemPrefab");
+        choiceItem.KnowledgeIconParent = choiceItem.KnowledgeIconParent ?? Child(choiceItem.gameObject, "KnowledgeIconParent");
+        choiceItem.KnowledgeIconLabel = choiceItem.KnowledgeIconLabel ?? Child(choiceItem.KnowledgeIconParent, "KnowledgeIconLabel").AddComponent<TextMeshProUGUI>();
+        choiceItem.KnowledgeCostParent = choiceItem.KnowledgeCostParent ?? Child(choiceItem.gameObject, "KnowledgeCostParent");
+        choiceItem.KnowledgeCostLabel = choiceItem.KnowledgeCostLabel ?? Child(choiceItem.KnowledgeCostParent, "KnowledgeCostLabel").AddComponent<TextMeshProUGUI>();
         GlossaryDisplay glossaryDisplay = Hidden<GlossaryDisplay>(canvas, "Glossary");
         GameObject glossary = glossaryDisplay.gameObject;
         glossaryDisplay.StartEntry = DataAssets.Get<GlossaryEntry>("GlossaryOnbu");

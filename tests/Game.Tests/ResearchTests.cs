@@ -16,12 +16,15 @@ public unsafe class ResearchTests
         string screen = Commands.RenderScreen();
         Assert.Contains("ResearchWindow", screen);
         Assert.Contains("ResearchTitle \"Masonry\"", screen);
+        // A free research shows no knowledge cost; Preservation shows its own
+        Assert.DoesNotContain("ResearchKnowledge", screen);
         Assert.Contains("Label \"Resources\"", screen);
 
         GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"");
         Assert.Contains("ResearchTitle \"Sawmill\"", Commands.RenderScreen());
         GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Onbu\"", "frames 2");
         Assert.Contains("ResearchTitle \"Preservation\"", Commands.RenderScreen());
+        Assert.Contains("ResearchKnowledge \"10\"", Commands.RenderScreen());
     }
 
     [Fact]
@@ -50,6 +53,26 @@ public unsafe class ResearchTests
         string screen = Commands.RenderScreen();
         Assert.Contains("NameLabel \"Preservation\"", screen);
         Assert.Contains("Lines0\n      LineRendererPrefab(Clone) [line]", screen);
+        Assert.Contains("KnowledgeCostLabel \"Knowledge cost: 10\"", screen);
+
+        // Researchers in a library take the queue in order: Onbu care, then Preservation, which waits for its knowledge
+        GameHost.Run("press BackButton");
+        Village.Build(world, "Library", 40, 40);
+        GameHost.Run("press MaxSpeedButton");
+        Village.RunUntil(() => world.Research.CurrentResearch == Research("Research_Preservation"), 3000);
+        GameHost.Run("press NormalSpeedButton", "frames 60", "press TechTreeButton", "press CategoryButtonPrefab(Clone)/Button \"Onbu\"",
+            "hover ResearchPrefab(Clone)/Button \"Preservation\"", "frames 2");
+        Assert.False(world.Research.CurrentResearchStarted);
+        Assert.Equal(0f, world.Research.CurrentResearchAmount);
+        Assert.Contains("WarningLabel \"Not enough knowledge\"", Commands.RenderScreen());
+
+        // Enough knowledge starts it and is spent; a cancel gives it back
+        GameHost.Run("console AddKnowledge 15", "frames 2");
+        Assert.True(world.Research.CurrentResearchStarted);
+        Assert.Contains("KnowledgeAmount \"5\"", Commands.RenderScreen());
+        GameHost.Run("press ResearchPrefab(Clone)/Button \"Preservation\"", "press YesButton", "frames 2");
+        Assert.Null(world.Research.CurrentResearch);
+        Assert.Equal(15, world.Research.KnowledgeAmount);
     }
 
     [Fact]
@@ -68,6 +91,8 @@ public unsafe class ResearchTests
         GameHost.Run("frames 600");
         Assert.Contains("ResearchPopup", Commands.RenderScreen());
         Assert.Contains("Estimate: ", Commands.RenderScreen());
+        Assert.DoesNotContain("KnowledgeIconLabel", Commands.RenderScreen());
+        Assert.DoesNotContain("KnowledgeCostLabel", Commands.RenderScreen());
         GameHost.Run("press OpenTechTreeButton", "frames 2");
         Assert.Contains("1 researchers, speed ", Commands.RenderScreen());
     }
