@@ -30,9 +30,11 @@ public unsafe class ScavengingTests
     private static bool InView(World world, WorldMapModel model) => model.IsInVisibleList
         && Vector3.Distance(model.transform.position, world.WorldMap.PlayerPosition) < world.WorldMap.ViewRadius - 0.5f;
 
-    // A click where the world map shows the model selects it.
+    // A click where the world map shows the model selects it. The map settles first: a rebuild that lands in the click's
+    // frame moves every model by a section before the click's ray is cast.
     private static void Click(World world, WorldMapModel model)
     {
+        SaveLoadTests.SettleWorldMap();
         GameHost.Run(System.FormattableString.Invariant($"click {model.transform.position.x} {model.transform.position.z}"), "frames 2");
         Assert.Equal(model, world.WorldMap.SelectedObject);
     }
