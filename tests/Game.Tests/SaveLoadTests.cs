@@ -118,7 +118,15 @@ public class SaveLoadTests
     public void ExitToTheMenuAutosavesAndResumeLoadsThatSave()
     {
         World world = StandardGame("Pioneers");
+        // Sawmill, the first of the settings' research, under way in a library
+        Village.Build(world, "Library", 40, 40);
+        GameHost.Run("press TechTreeButton", "frames 2", "press CategoryButtonPrefab(Clone)/Button \"Resources\"",
+            "press ResearchPrefab(Clone)/Button \"Sawmill\"", "press BackButton", "press MaxSpeedButton");
+        Village.RunUntil(() => world.Research.CurrentResearchAmount > 0, 3000);
+        GameHost.Run("press NormalSpeedButton");
+        SettleWorldMap();
         string[] saved = Contents(world);
+        float progress = world.Research.CurrentResearchAmount;
 
         GameHost.Run("key escape", "frames 2", "press ExitToMainMenuButton", "frames 3");
         Assert.True(File.Exists(Path.Combine(SaveSystem.SaveFileFolderPath, "Pioneers (Autosave).onbu")));
@@ -130,6 +138,8 @@ public class SaveLoadTests
         Assert.True(Game.CurrentSaveFile.AutoSave);
         Assert.Equal(saved.Length, Contents(Game.Data.World).Length);
         Assert.Equal(world.Workers.Keys.OrderBy(k => k), Game.Data.World.Workers.Keys.OrderBy(k => k));
+        Assert.Same(Game.Settings.ResearchSettings[0], Game.Data.World.Research.CurrentResearch);
+        Assert.True(Game.Data.World.Research.CurrentResearchAmount >= progress);
     }
 
     [Fact]

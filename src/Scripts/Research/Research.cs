@@ -191,7 +191,7 @@ public class Research
             }
         }
         CurrentResearchId = indexLookup.ResearchSettings.GetNewIndex(reader.ReadInt16());
-        CurrentResearch = CurrentResearchId > 0 ? Game.Settings.ResearchSettings[CurrentResearchId] : null;
+        CurrentResearch = CurrentResearchId >= 0 ? Game.Settings.ResearchSettings[CurrentResearchId] : null;
         CurrentResearchStarted = reader.ReadBoolean();
         CurrentResearchAmount = reader.ReadSingle();
         ResearchSpeed = reader.ReadSingle();
