@@ -37,6 +37,12 @@ public unsafe class ResearchTests
         Assert.Equal(Research("Research_Masonry"), world.Research.CurrentResearch);
         Assert.True(world.Research.CurrentResearchStarted);
 
+        // Another research, clicked while this one runs, asks first: No leaves it out of the queue
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Resources\"", "press ResearchPrefab(Clone)/Button \"Sawmill\"", "press NoButton", "frames 2");
+        Assert.Equal(Research("Research_Masonry"), world.Research.CurrentResearch);
+        Assert.False(ResearchSystem.IsFutureResearch(world, Research("Research_Sawmill"), out int _));
+        GameHost.Run("press CategoryButtonPrefab(Clone)/Button \"Village\"");
+
         GameHost.Run("press ResearchPrefab(Clone)/Button");
         Assert.Contains("Are you sure you want to cancel Masonry?", Commands.RenderScreen());
         GameHost.Run("press YesButton", "frames 2");

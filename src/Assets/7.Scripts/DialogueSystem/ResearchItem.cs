@@ -291,7 +291,7 @@ public class ResearchItem : MonoBehaviour
                 });
             }
 
-            if (isFutureResearch)
+            else if (isFutureResearch)
             {
                 if (shiftPressed)
                 {
