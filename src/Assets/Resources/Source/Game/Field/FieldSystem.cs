@@ -32,6 +32,7 @@ public static class FieldSystem
 				{
 					if (fieldsPtr->Enabled)
 					{
+						fieldsPtr->Dirty = false;
 						for (int typeIndex = 1; typeIndex < fieldsCount; typeIndex++)
 						{
 							Vector4 blend = CalculateBlend(world, fieldsPtr, typeIndex);
@@ -42,7 +43,7 @@ public static class FieldSystem
 
 							weightsPtr++;
 
-							fieldsPtr->Dirty = !setFieldClean;
+							fieldsPtr->Dirty |= !setFieldClean;
 						}
 					} else
 					{
