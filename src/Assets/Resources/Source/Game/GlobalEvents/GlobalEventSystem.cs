@@ -358,7 +358,10 @@ public static class GlobalEventSystem
 			var outcome = selectedAnswer.Outcomes.RandomItemProbability(o => o.Chance, random);
 			if (outcome?.Outcome != null)
 			{
-				ScheduleEvent(world, outcome.Outcome, eventData.Seed);
+				if (eventData.ScavengingBuildingId != FieldOccupantID.None)
+					ScheduleEvent(world, outcome.Outcome, eventData.ScavengingBuildingId, eventData.Seed);
+				else
+					ScheduleEvent(world, outcome.Outcome, eventData.Seed);
 			}
 
 			eventData.DecisionMade = true;
