@@ -90,7 +90,7 @@ public struct OccupantCircleIterator : IEnumerator<FieldOccupant>, IDisposable
 				var closest = new GridPosition();
 				foreach (var resPos in Iterator.World.GridRect(CurrentOccupant.Position, CurrentOccupant.Settings.Size))
 				{
-					var newDist = (resPos - pos).SqrDistance;
+					var newDist = (new GridPosition(resPos.X * 2 + 1, resPos.Y * 2 + 1) - Iterator.Center2).SqrDistance;
 					if (newDist < dist)
 					{
 						dist = newDist;
