@@ -113,7 +113,7 @@ public abstract class AnimalWorldInteraction : MonoBehaviour
         interaction.Started = reader.ReadBoolean();
         interaction.StartTime = reader.ReadDouble();
         interaction.LoadData(reader, version);
-        interaction.gameObject.SetActive(false);
+        interaction.gameObject.SetActive(interaction.Started);
         return interaction;
     }
 }
