@@ -21,6 +21,9 @@ namespace Assets.Scripts.Helpers
     public IEnumerator Execute(float timeout = 10)
     {
       HasResult = false;
+      HasError = false;
+      Error = null;
+      Result = null;
       float timeToWait = timeout;
       RestClient.Get<T>(new RequestHelper
       {
