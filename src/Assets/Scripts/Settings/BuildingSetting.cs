@@ -113,7 +113,7 @@ using Random = System.Random;
         {
             var target = CollectTargets[i];
             
-            if ((target.Type != OccupantType.Plant && target.Type != OccupantType.ResourceStack) || !target.Plant.Function.Has(PlantFunction.Collectable))
+            if ((target.Type != OccupantType.Plant && target.Type != OccupantType.ResourceStack) || (target.Type == OccupantType.Plant && !target.Plant.Function.Has(PlantFunction.Collectable)))
             {
                 message = $"Collection->GatherTarget {target.Name} has to be a resource stack or plant with Function Collectable";
                 return false;
