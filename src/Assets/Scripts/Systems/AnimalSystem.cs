@@ -243,12 +243,12 @@ public static partial class AnimalSystem
                     if (WorldUtil.FindRegionInRadiusForPoison(world, pos, default(GridPosition), 20, occsettings.Size, occsettings.Region, out GridPosition location))
                     {
                         
-                        if (WorldUtil.GetFieldOccupant(world, pos, out FieldOccupant occ))
+                        if (WorldUtil.GetFieldOccupant(world, location, out FieldOccupant occ))
                         {
                             FieldOccupantSystem.InfectOccupant(occ, world);
                         }else
                         {
-                            WorldUtil.CreateFieldOccupant(world, occsettings, pos, FieldOccupantState.Complete, false, 0);
+                            WorldUtil.CreateFieldOccupant(world, occsettings, location, FieldOccupantState.Complete, false, 0);
                         }
                     }
                 }
