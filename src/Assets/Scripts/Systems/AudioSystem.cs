@@ -45,7 +45,7 @@ public static class AudioSystem
 
         sound.Play();
 
-        LeanPool.Despawn(sound, setting.Clip.length * sound.pitch + 1f);
+        LeanPool.Despawn(sound, clip.length / sound.pitch + 1f);
 
         return sound;
     }
