@@ -70,7 +70,7 @@ public static class RenderSystem
         _groundPass = new GroundPass(Game.Settings.FloorMaterial, textureArray, world.GridCount);
 
         const int renderThreadCount = 8;
-        int       maxLength         = (world.GridWidth / renderThreadCount) * world.GridHeight;
+        int       maxLength         = ((world.GridWidth + renderThreadCount - 1) / renderThreadCount) * world.GridHeight;
 
         _threadGroundPass = new GroundPass[renderThreadCount];
         _renderGridBatchContexts = new GridBatchContext[renderThreadCount];
@@ -321,6 +321,16 @@ public static class RenderSystem
         RenderWorkerPass(_pass.WorkerPass);
 
         RenderCombinedPass(_pass.CombinedPass);
+
+        for (int i = 0; i < _passes.Length; i++)
+        {
+            RenderSinglePass(_passes[i].PlainPass);
+            RenderSinglePass(_passes[i].PlainPassID);
+            RenderSinglePass(_passes[i].BillboardPass);
+            RenderSinglePass(_passes[i].BillboardPassID);
+            RenderWorkerPass(_passes[i].WorkerPass);
+            RenderCombinedPass(_passes[i].CombinedPass);
+        }
 
 
         _firstFrame = false;
