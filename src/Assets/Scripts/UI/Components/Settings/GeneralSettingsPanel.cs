@@ -142,6 +142,7 @@ namespace Assets.Scripts.UI.Components.SettingsDisplay
             {
                 TutorialChooser.SetSelectedValue(true);
             }
+            ApplySettings();
             ResetWasChanged();
         }
 
