@@ -109,5 +109,10 @@ public class SettingsTests
 
         Assert.Equal("/Keyboard/f1", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == pause.Name).PrimaryBindingPath);
         Assert.Equal("", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "AnimalView").PrimaryBindingPath);
+
+        // A key that no other action has is bound at once, and the action, held off while the prompt waits, works again
+        GameHost.Run("press SettingsButton", "press ControlsButton", "press OverrideButtonPrimary \"Animal view\"", "key f9");
+        Assert.Equal("/Keyboard/f9", GameSettings.Instance.Keybinds.KeyBinds.First(k => k.Name == "AnimalView").PrimaryBindingPath);
+        Assert.True(Game.Settings.GameActionSettings.AnimalViewAction.action.enabled);
     }
 }

@@ -114,7 +114,7 @@ public class BindingPromptPanel : MonoBehaviour
                     {
                         _parent.SetNewBinding(_currentBinding, _primary, _key);
                         _parent.SetWasChanged(true);
-                        Show(false);
+                        Close();
                         break;
                     }
                 }
