@@ -315,6 +315,10 @@ public abstract class PopUpComponent : CloseableUIComponent
                 if (!popUp.Options.HasFlag(PopUpWindowOption.Unclosable))
                 {
                     popUp.Show(world, false);
+                    if (popUp.IsShown())
+                    {
+                        success = false;
+                    }
                 }
                 else
                 {
