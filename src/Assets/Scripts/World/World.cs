@@ -936,6 +936,7 @@ public unsafe class World
       List<(SpritePlacement, Vector3)> spritePlacements = new();
       if (occupant.AdditionalSprites != null)
         for (int spriteSetIndex = 0; spriteSetIndex < occupant.AdditionalSprites.Length; spriteSetIndex++)
+          if (occupant.AdditionalSprites[spriteSetIndex].SpriteSettings != null)
           foreach (var spP in occupant.AdditionalSprites[spriteSetIndex].SpriteSettings.Sprites)
           {
             var sP = spP;
@@ -947,10 +948,11 @@ public unsafe class World
               maxVariantIndex = Utilities.MathUtil.Max(maxVariantIndex, sP.ConditionSetting.VariantIndex);
           }
 
-      if (occupant.Building.ConstructionSettings != null)
+      if (occupant.Building.ConstructionSettings != null && occupant.Building.ConstructionSettings.Sprites != null)
       {
         var construction = occupant.Building.ConstructionSettings;
         for (int spriteSetIndex = 0; spriteSetIndex < construction.Sprites.Length; spriteSetIndex++)
+          if (construction.Sprites[spriteSetIndex].SpriteSettings != null)
           foreach (var spP in construction.Sprites[spriteSetIndex].SpriteSettings.Sprites)
           {
             var sP = spP;
