@@ -43,7 +43,7 @@ namespace Assets.Scripts.ParticleEffects
                 Vector3 basewiggle3 = 0.2f * Vector3.up * (Mathf.PerlinNoise(_timer, 2000f) - 0.5f + (Mathf.PerlinNoise((_timer + _offset) * OctaveSize, 2500f) - 0.5f) * OctaveAmplitude);
 
                 // stacking them
-                Vector3 wigglePosition = basewiggle1 + basewiggle2 + basewiggle3 * WiggleSize * (1 - Mathf.Pow(1 - lifetimeFraction, WiggleFallOff));
+                Vector3 wigglePosition = (basewiggle1 + basewiggle2 + basewiggle3) * WiggleSize * (1 - Mathf.Pow(1 - lifetimeFraction, WiggleFallOff));
 
                 // particle position
                 _particles[i].position = Vector3.Lerp(transform.position, SingleSporeParticleSystem.transform.position, lifetimeFraction) + wigglePosition;
