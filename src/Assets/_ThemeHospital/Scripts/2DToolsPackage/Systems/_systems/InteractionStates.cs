@@ -176,6 +176,7 @@ namespace Assets.Scripts.Systems.InteractionStates
         public void ResetFilter()
         {
             _orFilters.Clear();
+            _andFilters.Clear();
         }
 
         public void AddOrFilter(Func<FieldOccupant, bool> filter)
