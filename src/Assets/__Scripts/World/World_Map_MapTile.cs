@@ -100,7 +100,7 @@ public class MapTile
         var onbuDistance = Vector3.Distance(WorldPosition, world.WorldMap.PlayerPosition);
         float eventDistance = 0;
         var isInVisibleRadius = onbuDistance <= visibleRadius;
-        var isPrePos = Vector3.Cross(modelPosition - world.WorldMap.PlayerPosition, PreWayDirection).magnitude < Mathf.Epsilon;
+        var isPrePos = Vector3.Dot(world.WorldMap.PlayerPosition - modelPosition, PreWayDirection) > 0;
 
         if (CalculatedEventDistance > 0)
         {
