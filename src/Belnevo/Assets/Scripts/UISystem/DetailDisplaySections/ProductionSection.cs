@@ -59,13 +59,13 @@ public class ProductionSection : DetailDisplaySectionOccupant
         
         if (activeProduct < 0)
         {
-            activeProduct = products.First().Index;
+            activeProduct = 0;
         }
 
         if (products.Count <= 1)
         {
             ProductChooser.gameObject.SetActive(false);
-            occupant.Cold->Production_ProductionIndex = 0;
+            occupant.Cold->Production_ProductionIndex = products.Count == 1 ? products[0].Index : (byte)0;
             return;
         }
         
