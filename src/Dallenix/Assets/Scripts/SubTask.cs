@@ -488,7 +488,7 @@ public struct SubTask {
                     if (subTask.Target != FieldOccupantID.None) {
                         WorldUtil.GetFieldOccupant(world, subTask.Target, out var occupant);
                         position = occupant.CalculateDoorPosition(position);
-                        subTask.TargetPosition = position;
+                        task[i].TargetPosition = position;
                     } else {
                         position = world.ClampIntoBounds(subTask.TargetPosition);
                     }
