@@ -222,7 +222,7 @@ public static class ResourceSystem
             return true;
         }
 
-        return false;
+        return foundStorage;
     }
 
     public static unsafe bool FindNearestResources(this World world, GridPosition center,
