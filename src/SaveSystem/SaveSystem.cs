@@ -107,7 +107,7 @@ public class SaveSystem
         }
 
         // Iterate files sorted by the date, newest first.
-        foreach (var saveFile in new DirectoryInfo(SaveFileFolderPath).GetFiles("*" + SaveFileExtension + "*", SearchOption.AllDirectories).OrderByDescending(f => f.LastWriteTime))
+        foreach (var saveFile in new DirectoryInfo(SaveFileFolderPath).GetFiles("*" + SaveFileExtension, SearchOption.AllDirectories).OrderByDescending(f => f.LastWriteTime))
         {
             // There may be corrupt files, therefore take the failable approach
             // (assign null on fail instead of throwing an exception and returning nothing).
@@ -383,16 +383,23 @@ public class SaveSystem
             return;
         }
 
-        // Open file.
-        using (FileStream fileStream = File.Open(savefile.FilePath, FileMode.Create))
+        byte[] data;
+        // Write into memory first.
+        using (MemoryStream memoryStream = new MemoryStream())
         {
-            using (DeflateStream deflateStream = new DeflateStream(fileStream, CompressionMode.Compress))
+            using (DeflateStream deflateStream = new DeflateStream(memoryStream, CompressionMode.Compress))
             {
                 BinaryWriter writer = new BinaryWriter(deflateStream);
 
                 savefile.Save(writer);
                 world.Save(writer);
             }
+            data = memoryStream.ToArray();
+        }
+
+        if (!SecureSave(savefile.FilePath, data, out Exception exception))
+        {
+            throw exception;
         }
     }
 
@@ -442,9 +449,9 @@ public class SaveSystem
         try
         {
             exception = null;
-            // If a .tmp and .regular file exist, the program crashed before the atomic switch could happen,
+            // If only a .tmp file exists, the program crashed during the atomic switch,
             // so load the .tmp file.
-            if (File.Exists(filePath + ".tmp"))
+            if (File.Exists(filePath + ".tmp") && !File.Exists(filePath))
             {
                 exception = null;
                 outData = ReadFile(filePath + ".tmp");

@@ -94,6 +94,9 @@ public class SaveLoadTests
         File.SetLastWriteTimeUtc(save.FilePath, new System.DateTime(2000, 1, 1));
         GameHost.Run("press SaveGameButton", "press SaveButtonPrefab(Clone)/Button \"Camp\"", "press SaveButton", "press SaveGamePanel/ConfirmationDialog/YesButton");
         Assert.True(File.GetLastWriteTimeUtc(save.FilePath).Year > 2000);
+        // The save it overwrote stays beside it as a backup, which the list doesn't show as a save
+        Assert.True(File.Exists(save.FilePath + ".bak"));
+        Assert.Equal("Camp", SaveSystem.GetAllSaveFiles().Single(s => !s.AutoSave).Name);
     }
 
     [Fact]
