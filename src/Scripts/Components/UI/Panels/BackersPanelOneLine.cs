@@ -58,6 +58,7 @@ public class BackersPanelOneLine : PanelBase
         catch (FileNotFoundException e)
         {
             Debug.LogError(e);
+            _backerList = new string[0];
         }
 
         sb = new StringBuilder();
@@ -151,7 +152,7 @@ public class BackersPanelOneLine : PanelBase
         string startSize = "<size=" + size + ">";
         string endSize = "</size>";
         sb.AppendLine(startSize + text + endSize);
-        _nameLength.Add(startSize.Length + text.Length + endSize.Length + 2);
+        _nameLength.Add(startSize.Length + text.Length + endSize.Length + Environment.NewLine.Length);
         _current++;
     }
 
