@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Scripts.UI.Components.SettingsDisplay;
 using UnityEngine.SceneManagement;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class SettingsTests
@@ -41,6 +42,15 @@ public class SettingsTests
         Assert.DoesNotContain("GeneralSettingsPanel", Commands.RenderScreen());
         GameHost.Run("press SettingsButton");
         Assert.Contains("TypeLabel \"Scrollrichtung\"", Commands.RenderScreen());
+
+        // Switched mouse buttons stay switched when the tab is applied again, and Default switches them back
+        InputBinding Click() => Game.Settings.GameActionSettings.LeftClickAction.action.bindings.First(b => b.path == "<Mouse>/leftButton");
+        GameHost.Run("press SwitchMouseButtons/LeftButton", "press ApplyButton", "press SettingsButton", "slide ScrollSensitivitySlider/Slider 0.5", "press ApplyButton");
+        Assert.True(GameSettings.Instance.SwitchMouseButtons);
+        Assert.Equal("<Mouse>/rightButton", Click().effectivePath);
+        GameHost.Run("press SettingsButton", "press DefaultButton", "press ConfirmationDialog/YesButton");
+        Assert.False(GameSettings.Instance.SwitchMouseButtons);
+        Assert.Equal("<Mouse>/leftButton", Click().effectivePath);
     }
 
     [Fact]

@@ -281,7 +281,7 @@ public class GameSettings : MonoBehaviour
                 {
                     ReadOnlyArray<InputBinding> bindings = action.bindings;
                     InputBinding binding = bindings[i];
-                    if (binding.effectivePath == "<Mouse>/rightButton")
+                    if (binding.path == "<Mouse>/rightButton")
                     {
                         if (SwitchMouseButtons)
                         {
@@ -292,7 +292,7 @@ public class GameSettings : MonoBehaviour
                             action.RemoveBindingOverride(i);
                         }
                     }
-                    else if (binding.effectivePath == "<Mouse>/leftButton")
+                    else if (binding.path == "<Mouse>/leftButton")
                     {
                         if (SwitchMouseButtons)
                         {
