@@ -155,6 +155,16 @@ public class TwitchPollPopup : PopUpComponent
         {
             int result;
             int finalTotalVotes = TwitchManager.Instance.GetTotalVotes();
+            for(int i = 0; i < _options.Count; i++)
+            {
+                int finalVotes = TwitchManager.Instance.GetVotes(_options[i]);
+                if(finalVotes > _heighestVote)
+                {
+                    _heighestVote = finalVotes;
+                    _heighestIndex = i;
+                }
+            }
+            if(_heighestIndex < 0) finalTotalVotes = 0;
             if(finalTotalVotes == 0 || System.Math.Abs((float)_heighestVote/ (float)finalTotalVotes - (1f / _options.Count)) < Mathf.Epsilon )
             {
                 result = Random.Range(0, _options.Count);
