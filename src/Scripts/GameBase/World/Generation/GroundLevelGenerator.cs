@@ -94,7 +94,7 @@ public class GroundLevelGenerator : ScriptableObject
         //determine ghround level seed positions
         foreach (var type in Settings.UsedGrounds)
         {
-            if(type.PercentageOfGround == 0) break;
+            if(type.PercentageOfGround == 0) continue;
             var groundSeedlings = type.StartSeedlings;
             for (int seedIndex = 0; seedIndex < groundSeedlings; ++seedIndex)
             {
