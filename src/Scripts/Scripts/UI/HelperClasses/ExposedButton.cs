@@ -421,7 +421,7 @@ public class ExposedButton : Button
 
     public void SetActive(bool value)
     {
-        if (gameObject.activeInHierarchy != value)
+        if (gameObject.activeSelf != value)
         {
             _hover = false;
             gameObject.SetActive(value);
