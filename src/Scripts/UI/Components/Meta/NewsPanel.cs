@@ -18,6 +18,8 @@ public class NewsPanel : PanelBase
     public string ShowMode;  // dev or prod
     private bool _isDownloading;
     private bool _urlIsSet;
+    private bool _networkProblem;
+    private bool _imgIsDirty;
     public override void Init(World world) { }
 
     public bool GetIsDownloading() { return _isDownloading; }
@@ -25,11 +27,11 @@ public class NewsPanel : PanelBase
 
     public bool GetUrlIsSet() { return _urlIsSet; }
     
-    public bool GetNetworkProblem() { return _isDownloading; }
-    public void SetNetworkProblem(bool val) { _isDownloading = val; }
+    public bool GetNetworkProblem() { return _networkProblem; }
+    public void SetNetworkProblem(bool val) { _networkProblem = val; }
 
-    public bool GetImgIsDirty() { return _isDownloading; }
-    public void SetImgIsDirty(bool val) { _isDownloading = val; }
+    public bool GetImgIsDirty() { return _imgIsDirty; }
+    public void SetImgIsDirty(bool val) { _imgIsDirty = val; }
 
     public bool SpriteIsSet() 
     { 
