@@ -123,13 +123,13 @@ public class VideoPanel : MonoBehaviour
 		
 		if (_timeout)
 		{
+			_timeout = false;
 			UnityEngine.Cursor.visible = true;
 			ErrorText.text = LocalizationManager.GetTermTranslation("StartScene/Intro/CouldNotPlay");
 			BGPanel.SetActive(false);
 			ErrorPanel.SetActive(true);
 			
-			new WaitForSecondsRealtime(2f);
-			_startGamePanel.StartNewGame();
+			StartCoroutine(StartNewGameDelayed());
 		}
 		
 	}
@@ -206,6 +206,12 @@ public class VideoPanel : MonoBehaviour
 			_videoStarted = true;
 			_videoStartTime = DateTime.UtcNow;
 		}
+	}
+
+	private IEnumerator StartNewGameDelayed()
+	{
+		yield return new WaitForSecondsRealtime(2f);
+		_startGamePanel.StartNewGame();
 	}
 
 	private void VideoPlayer_errorReceived(VideoPlayer source, string message)
