@@ -179,7 +179,7 @@ public class ValueChooser : Selectable
 
 		var selectedVal = GetSelectedValue();
 		if(ValueLabel != null) {
-			ValueLabel.text = selectedVal.ToString();
+			ValueLabel.text = selectedVal != null ? selectedVal.ToString() : string.Empty;
 			if(selectedVal is System.Enum selectedEnum) {
 				ValueLabel.text = selectedEnum.ToLocalizedString(true);
 			} else if(selectedVal is bool selectedBool) {
