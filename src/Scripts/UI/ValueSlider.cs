@@ -129,13 +129,13 @@ public class ValueSlider : Selectable
 				Slider.ForcePressedState(true);
 
 				if(_timeDiff <= 0) {//Action has just been triggered
-					SetValue(Slider.value + (Mathf.Sign(triggerValue) * 0.01f));
+					SetValue(Slider.value + (Mathf.Sign(triggerValue) * (Slider.wholeNumbers ? 1f : 0.01f)));
 				}
 
 				_timeDiff += Time.unscaledDeltaTime;
 
 				if(_timeDiff >= _delay) {//Action has been held for at least the delay
-					SetValue(Slider.value + (triggerValue * Time.unscaledDeltaTime));
+					SetValue(Slider.value + (Slider.wholeNumbers ? Mathf.Sign(triggerValue) : (triggerValue * Time.unscaledDeltaTime)));
 				}
 			} else {
 				_timeDiff = 0;
