@@ -63,7 +63,7 @@ public static class FieldOccupantUtil
                         case BuildingFunction.Research:
                             {
                                 if (occupant.HasFunction(functionValue))
-                                    findOrder.Add(new FunctionOrder(i, functionValue));
+                                    findOrder.Add(new FunctionOrder((byte)findOrder.Count, functionValue));
                             }
                             break;
                     }
