@@ -417,7 +417,7 @@ public static class UISystem
 
         var currentDevice = Game.Settings.PlayerInput.currentControlScheme;
 
-        var inputSettings = currentDevice.Contains("keyboard") ? null : Game.Settings.InputImageSettings.Xbox;
+        var inputSettings = currentDevice.IndexOf("keyboard", StringComparison.OrdinalIgnoreCase) >= 0 ? null : Game.Settings.InputImageSettings.Xbox;
         if (inputSettings == null)
         {
             return null;
