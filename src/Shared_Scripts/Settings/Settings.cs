@@ -150,9 +150,9 @@ public class Settings : ScriptableObject
 
 	public static void SetIDs(ScriptableObjectGUID[] assets)
 	{
-		for (byte i = 0; i < assets.Length; i++)
+		for (int i = 0; i < assets.Length; i++)
 		{
-			assets[i].ID = i;
+			assets[i].ID = (byte)i;
 		}
 	}
 
