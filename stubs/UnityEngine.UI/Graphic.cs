@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity UI): colour and rect of a drawn UI element; draws nothing.
+// Stand-in for UnityEngine.UI.Graphic, MaskableGraphic and VertexHelper (Unity UI): colour and rect of a drawn UI element; draws nothing.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -24,6 +24,19 @@ namespace UnityEngine.UI
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
             m_CrossFadeColor = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, m_CrossFadeColor.a);
+        }
+
+        // The mesh a graphic would draw; nothing is drawn here.
+        protected virtual void OnPopulateMesh(VertexHelper vh)
+        {
+        }
+    }
+
+    // The vertices of a UI mesh being built; nothing is drawn here, so it holds none.
+    public class VertexHelper
+    {
+        public void Clear()
+        {
         }
     }
 
