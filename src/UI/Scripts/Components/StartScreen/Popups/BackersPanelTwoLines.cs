@@ -169,7 +169,15 @@ public class BackersPanelTwoLines : PanelBase
                             }
                         }
                         AddLine(true, _backerList[_current], 25);
-                        AddLine(false, _backerList[_current], 25);
+                        if (_current < _backerList.Length)
+                        {
+                            AddLine(false, _backerList[_current], 25);
+                        }
+                        else
+                        {
+                            AddLine(false, " ", 25);
+                            _current--;
+                        }
                     }
                     BackersLeft.text = _sbL.ToString();
                     BackersRight.text = _sbR.ToString();
@@ -302,7 +310,7 @@ public class BackersPanelTwoLines : PanelBase
             else
             {
                 _sbL.AppendLine(open + text + close);
-                _nameLengthLeft.Add(new CreditsLine(open.Length + text.Length + close.Length + size.ToString().Length, size));
+                _nameLengthLeft.Add(new CreditsLine(open.Length + text.Length + close.Length + Environment.NewLine.Length, size));
             }
         }
         else
@@ -310,7 +318,7 @@ public class BackersPanelTwoLines : PanelBase
             if (text.Length < MaxCharsPerLine)
             {
                 _sbR.AppendLine(open + text + close);
-                _nameLengthRight.Add(new CreditsLine(open.Length + text.Length + close.Length + size.ToString().Length, size));
+                _nameLengthRight.Add(new CreditsLine(open.Length + text.Length + close.Length + Environment.NewLine.Length, size));
             }
             else
             {
@@ -391,12 +399,12 @@ public class BackersPanelTwoLines : PanelBase
             if (left)
             {
                 _sbL.AppendLine(open + split1 + close);
-                _nameLengthLeft.Add(new CreditsLine(open.Length + split1.Length + close.Length + size.ToString().Length, size));
+                _nameLengthLeft.Add(new CreditsLine(open.Length + split1.Length + close.Length + Environment.NewLine.Length, size));
             }
             else
             {
                 _sbR.AppendLine(open + split1 + close);
-                _nameLengthRight.Add(new CreditsLine(open.Length + split1.Length + close.Length + size.ToString().Length, size));
+                _nameLengthRight.Add(new CreditsLine(open.Length + split1.Length + close.Length + Environment.NewLine.Length, size));
             }
         }
         else
@@ -405,15 +413,15 @@ public class BackersPanelTwoLines : PanelBase
             {
                 _sbL.AppendLine(open + split1 + close);
                 _sbL.AppendLine(open + split2 + close);
-                _nameLengthLeft.Add(new CreditsLine(open.Length + split1.Length + close.Length + size.ToString().Length, size));
-                _nameLengthLeft.Add(new CreditsLine(open.Length + split2.Length + close.Length + size.ToString().Length, size));
+                _nameLengthLeft.Add(new CreditsLine(open.Length + split1.Length + close.Length + Environment.NewLine.Length, size));
+                _nameLengthLeft.Add(new CreditsLine(open.Length + split2.Length + close.Length + Environment.NewLine.Length, size));
             }
             else
             {
                 _sbR.AppendLine(open + split1 + close);
                 _sbR.AppendLine(open + split2 + close);
-                _nameLengthRight.Add(new CreditsLine(open.Length + split1.Length + close.Length + size.ToString().Length, size));
-                _nameLengthRight.Add(new CreditsLine(open.Length + split2.Length + close.Length + size.ToString().Length, size));
+                _nameLengthRight.Add(new CreditsLine(open.Length + split1.Length + close.Length + Environment.NewLine.Length, size));
+                _nameLengthRight.Add(new CreditsLine(open.Length + split2.Length + close.Length + Environment.NewLine.Length, size));
             }
             
             
