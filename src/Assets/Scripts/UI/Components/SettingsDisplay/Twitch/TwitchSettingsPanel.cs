@@ -79,6 +79,7 @@ namespace Assets.Scripts.UI.Components.SettingsDisplay.Twitch
         {
             ViewerNamesEnabled.SetSelectedValue(true);
             OnbuDecisionsEnabled.SetSelectedValue(true);
+            ApplySettings();
             ResetWasChanged();
         }
 
