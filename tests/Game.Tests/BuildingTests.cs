@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The building and interaction modes (jobs.md §6, BI1-BI12), run through the game as play/ runs it.
+// The building and interaction modes, run through the game as play/ runs it.
 public unsafe class BuildingTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// §11 Events (EV1-EV3): global events scheduled into the running world and processed by GlobalEventSystem.
+// Events: global events scheduled into the running world and processed by GlobalEventSystem.
 public class EventTests
 {
     [Fact]

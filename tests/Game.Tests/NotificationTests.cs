@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// §15 Notifications (NO1-NO2): posted into the world's list and the log panel on screen.
+// Notifications: posted into the world's list and the log panel on screen.
 public class NotificationTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// §12 World map & scavenging (WM2-WM5): locations selected on the map, parties sent and tracked, the path chosen.
+// World map & scavenging: locations selected on the map, parties sent and tracked, the path chosen.
 public unsafe class ScavengingTests
 {
     // The world map in the overview camera, settled (its first rebuilds replace the tiles); the villagers' upkeep off, lest

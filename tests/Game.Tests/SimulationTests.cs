@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// §5 In-game world simulation (SIM1-SIM12) through the running game.
+// In-game world simulation through the running game.
 public class SimulationTests
 {
     [Fact]
