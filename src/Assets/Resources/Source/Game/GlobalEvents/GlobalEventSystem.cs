@@ -358,10 +358,7 @@ public static class GlobalEventSystem
 			var outcome = selectedAnswer.Outcomes.RandomItemProbability(o => o.Chance, random);
 			if (outcome?.Outcome != null)
 			{
-				if (eventData.ScavengingBuildingId != FieldOccupantID.None)
-					ScheduleEvent(world, outcome.Outcome, eventData.ScavengingBuildingId, eventData.Seed);
-				else
-					ScheduleEvent(world, outcome.Outcome, eventData.Seed);
+				ScheduleEvent(world, outcome.Outcome, eventData.ScavengingBuildingId, eventData.Seed);
 			}
 
 			eventData.DecisionMade = true;
