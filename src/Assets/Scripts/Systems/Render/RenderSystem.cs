@@ -310,30 +310,30 @@ public static class RenderSystem
             RenderGroundPass(_threadGroundPass[i]);
         }
 
-        RenderSinglePass(_pass.PlainPass);
-
-        RenderSinglePass(_pass.PlainPassID);
-
-        RenderSinglePass(_pass.BillboardPass);
-
-        RenderSinglePass(_pass.BillboardPassID);
-
-        RenderWorkerPass(_pass.WorkerPass);
-
-        RenderCombinedPass(_pass.CombinedPass);
+        RenderAllPasses(_pass);
 
         for (int i = 0; i < _passes.Length; i++)
         {
-            RenderSinglePass(_passes[i].PlainPass);
-            RenderSinglePass(_passes[i].PlainPassID);
-            RenderSinglePass(_passes[i].BillboardPass);
-            RenderSinglePass(_passes[i].BillboardPassID);
-            RenderWorkerPass(_passes[i].WorkerPass);
-            RenderCombinedPass(_passes[i].CombinedPass);
+            RenderAllPasses(_passes[i]);
         }
 
 
         _firstFrame = false;
+    }
+
+    private static void RenderAllPasses(RenderPasses pass)
+    {
+        RenderSinglePass(pass.PlainPass);
+
+        RenderSinglePass(pass.PlainPassID);
+
+        RenderSinglePass(pass.BillboardPass);
+
+        RenderSinglePass(pass.BillboardPassID);
+
+        RenderWorkerPass(pass.WorkerPass);
+
+        RenderCombinedPass(pass.CombinedPass);
     }
 
     private static Vector3 GridPointFromViewPort(World world, Camera camera, float x, float y)
