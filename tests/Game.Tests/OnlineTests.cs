@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using AeLa.EasyFeedback;
 using TwitchChat;
 using UnityEngine;
 using Xunit;
@@ -115,7 +116,7 @@ public class OnlineTests
     [Fact]
     public void FeedbackThatCannotBeSentIsStoredLocally()
     {
-        GameHost.NewGamePastTheIntro();
+        World world = GameHost.NewGamePastTheIntro();
         SaveLoadTests.SettleWorldMap();
         GameHost.Run("action UI/SelectSettings", "press FeedbackButton", "frames 5");
         Assert.Contains("ValueLabel \"Feedback\"", Commands.RenderScreen());
@@ -129,5 +130,24 @@ public class OnlineTests
         // the attachments: the save, the settings, the key bindings and the log
         Assert.Superset(new HashSet<string> { "Onbuwalksbackwa.onbu", "Settings.ini", "control.json", "log.txt" },
             Directory.GetFiles(folder).Select(Path.GetFileName).ToHashSet());
+
+        // kept here by the settings, the stored report stays when the next game starts, and no sending hangs
+        EFConfig config = Game.SceneReferences.UIRoot.UserReportPanel.Config;
+        config.StoreLocal = true;
+        try
+        {
+            GameHost.Run("press InfoBox/CloseButton", "press ExitToMainMenuButton", "frames 5", "press StartGameButton",
+                "press NameInputField", "type Settlers", "press ModeButtonPrefab(Clone)/Button", "press StartButton");
+            for (int i = 0; i < 600 && !(Game.Data.FinishedLoading && Game.Data.World != null && Game.Data.World != world); i++)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.True(Directory.Exists(folder));
+            Assert.False(Game.SceneReferences.UIRoot.UserReportPanel.IsSubmitting());
+        }
+        finally
+        {
+            config.StoreLocal = false;
+        }
     }
 }

@@ -83,9 +83,9 @@ public class UserReportPanel : PopUpComponent
         if (!Config.StoreLocal)
         {
             InitTrelloAPI();
+            // Check for unsent reports.
+            CheckForUnsentReports();
         }
-        // Check for unsent reports.
-        CheckForUnsentReports();
     }
 
     private void CheckForUnsentReports()
