@@ -169,7 +169,9 @@ public unsafe class WorkerTests
         Assert.Contains(ErrorMessage.NoWorker, Village.Errors(world, sawmill));
         StatusIcon[] icons = Game.SceneReferences.UIRoot.DetailDisplay.Status.StatusIconsList.GetComponentsInChildren<StatusIcon>();
         Assert.Equal(Village.Errors(world, sawmill).Length, icons.Length);
-        Assert.Contains(icons, i => i.Tooltip.CustomText == Game.Settings.IconSettings.ErrorIcons[(int)ErrorMessage.NoWorker].Tooltip.ToString());
+        ErrorIconSet noWorker = Game.Settings.IconSettings.ErrorIcons[(int)ErrorMessage.NoWorker];
+        Assert.Contains(icons, i => i.Tooltip.CustomText == noWorker.Tooltip.ToString() && i.Icon.sprite == noWorker.UiIcon.Sprite);
+        Assert.NotNull(noWorker.UiIcon.Sprite);
     }
 
     [Fact]

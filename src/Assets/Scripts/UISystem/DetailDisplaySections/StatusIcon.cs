@@ -9,6 +9,7 @@ public class StatusIcon : MonoBehaviour
 
     public void Init(ErrorMessage message)
     {
+        Icon.sprite = Game.Settings.IconSettings.ErrorIcons[(int)message].UiIcon.Sprite;
         Tooltip.SetTooltip(Game.Settings.IconSettings.ErrorIcons[(int)message].Tooltip.ToString());
         gameObject.SetActive(true);
     }
