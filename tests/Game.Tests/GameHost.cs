@@ -24,6 +24,12 @@ public static class GameHost
     public static World NewGame(string name = "Pioneers")
     {
         StartScreen();
+        return NewGameFromTheStartScreen(name);
+    }
+
+    // A new game started from the start screen that is showing, as play/new-game.txt starts it; returns the running world.
+    public static World NewGameFromTheStartScreen(string name)
+    {
         Run("press StartGameButton", "press NameInputField", "type " + name, "press ModeButtonPrefab(Clone)/Button", "press StartButton");
         for (int i = 0; i < 600 && !(Game.Data.FinishedLoading && Game.Data.World != null); i++)
         {

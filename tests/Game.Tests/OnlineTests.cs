@@ -136,12 +136,8 @@ public class OnlineTests
         config.StoreLocal = true;
         try
         {
-            GameHost.Run("press InfoBox/CloseButton", "press ExitToMainMenuButton", "frames 5", "press StartGameButton",
-                "press NameInputField", "type Settlers", "press ModeButtonPrefab(Clone)/Button", "press StartButton");
-            for (int i = 0; i < 600 && !(Game.Data.FinishedLoading && Game.Data.World != null && Game.Data.World != world); i++)
-            {
-                EngineLoop.RunFrame();
-            }
+            GameHost.Run("press InfoBox/CloseButton", "press ExitToMainMenuButton", "frames 5");
+            Assert.NotSame(world, GameHost.NewGameFromTheStartScreen("Settlers"));
             Assert.True(Directory.Exists(folder));
             Assert.False(Game.SceneReferences.UIRoot.UserReportPanel.IsSubmitting());
         }
